@@ -1,0 +1,632 @@
+using FBComponent;
+using PSExpressUtilityComponent;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Net.Http;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices.WindowsRuntime;
+using System.Threading.Tasks;
+using Windows.Data.Json;
+namespace OzComponent
+{
+	internal sealed partial class OzConnection2 : IOzConnectionClass
+	{
+		private void HandleLoadAssetInformationOzResponse(HttpResponseMessage response, IDictionary<string, object> stateInfo)
+		{
+			string content = null;
+			bool hasResponse = response != null;
+			if (hasResponse)
+			{
+				content = response.Content.ReadAsStringAsync().Result;
+			}
+			string errorMessage = null;
+			double errorCode = -1.0;
+			JsonObject errorObject = null;
+			bool hasError = this.checkForOzError(content, out errorMessage, out errorCode, out errorObject);
+			bool isFailed = hasError || content == null;
+			if (isFailed)
+			{
+				// The presence of "imageFilePath" in the state separates a plain asset-info load
+				// from a share flow. Load listeners receive nulls on failure. A share instead has
+				// its images deleted and its listeners told the share finished with an empty
+				// result.
+				bool hasImageFilePath = stateInfo.ContainsKey("imageFilePath");
+				if (hasImageFilePath)
+				{
+					EventRegistrationTokenTable<LoadAssetInfoHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAssetInfoRegistrations).InvocationList((string)stateInfo["assetId"], null, null, (string)stateInfo["imageFilePath"]);
+				}
+				else
+				{
+					(stateInfo["shareProperties"] as IDictionary<string, string>)["LINK_LATEST_REVISION"] = null;
+					(stateInfo["shareProperties"] as IDictionary<string, string>)["OZ_ASSET_ID"] = (stateInfo["assetId"] as string);
+					ShareHelper.deleteImages(stateInfo["shareId"] as string);
+					bool hasShareHandlers = EventRegistrationTokenTable<ShareCompletionHandler>.GetOrCreateEventRegistrationTokenTable(ref this.shareCompletionHandlerTokens).InvocationList != null;
+					if (hasShareHandlers)
+					{
+						EventRegistrationTokenTable<ShareCompletionHandler>.GetOrCreateEventRegistrationTokenTable(ref this.shareCompletionHandlerTokens).InvocationList(stateInfo["shareId"] as string, "", null);
+					}
+				}
+			}
+			else
+			{
+				// On success, a body that contains "links" is required, while "payload" is
+				// optional and is passed on as null when it is absent.
+				JsonValue jsonValue = JsonValue.Parse(content.Substring(13));
+				JsonObject payload = null;
+				bool hasPayload = jsonValue.GetObject().ContainsKey("payload");
+				if (hasPayload)
+				{
+					payload = jsonValue.GetObject().GetNamedObject("payload");
+				}
+				JsonObject links = jsonValue.GetObject().GetNamedObject("links");
+				string masterAssetId = null;
+				string revisionAssetId = null;
+				bool hasLatestRevision = (jsonValue.GetObject().GetNamedObject("links").GetObject().ContainsKey("/rels/latest_revision") && jsonValue.GetObject().GetNamedObject("links").GetObject().GetNamedObject("/rels/latest_revision") != null);
+				if (hasLatestRevision)
+				{
+					revisionAssetId = jsonValue.GetObject().GetNamedObject("links").GetObject().GetNamedObject("/rels/latest_revision").GetNamedString(OzConstants.ASSET_INFO_ASSET_LINKS_HREF);
+				}
+				bool hasMaster = (jsonValue.GetObject().GetNamedObject("links").GetObject().ContainsKey(OzConstants.ASSET_INFO_ASSET_LINKS_MASTER) && jsonValue.GetObject().GetNamedObject("links").GetObject().GetNamedObject(OzConstants.ASSET_INFO_ASSET_LINKS_MASTER) != null);
+				if (hasMaster)
+				{
+					masterAssetId = jsonValue.GetObject().GetNamedObject("links").GetObject().GetNamedObject(OzConstants.ASSET_INFO_ASSET_LINKS_MASTER).GetNamedString(OzConstants.ASSET_INFO_ASSET_LINKS_HREF);
+				}
+				// Only the links are read into the share properties. "OZ_ASSET_ID" always gets the
+				// requested id from the state, not the "_id" returned by the server.
+				bool hasImageFilePath = stateInfo.ContainsKey("imageFilePath");
+				if (hasImageFilePath)
+				{
+					EventRegistrationTokenTable<LoadAssetInfoHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAssetInfoRegistrations).InvocationList(jsonValue.GetObject().GetNamedString("_id"), links, payload, (string)stateInfo["imageFilePath"]);
+				}
+				else
+				{
+					(stateInfo["shareProperties"] as IDictionary<string, string>)["LINK_MASTER"] = masterAssetId;
+					(stateInfo["shareProperties"] as IDictionary<string, string>)["LINK_LATEST_REVISION"] = revisionAssetId;
+					(stateInfo["shareProperties"] as IDictionary<string, string>)["OZ_ASSET_ID"] = (stateInfo["assetId"] as string);
+					// When the share is flagged "DUPLICATE_MASTER", the asset id is dropped before
+					// uploading, so the image goes up as a new asset instead of a revision of the
+					// existing one.
+					bool isDuplicateMaster = (stateInfo["shareProperties"] as IDictionary<string, string>).ContainsKey("DUPLICATE_MASTER");
+					if (isDuplicateMaster)
+					{
+						(stateInfo["shareProperties"] as IDictionary<string, string>).Remove("OZ_ASSET_ID");
+						this.UploadImageToRevelCreateNewAsset(stateInfo["shareId"] as string, stateInfo);
+					}
+					else
+					{
+						this.CreateNewAssetRevisionOnOz(stateInfo["shareId"] as string, stateInfo);
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Reads the first asset of an album to use as its thumbnail, stores it in the database and
+		/// then notifies listeners. On failure, listeners get the album unchanged.
+		/// </summary>
+		private void HandleLoadAlbumInformationOzResponse(HttpResponseMessage response, IDictionary<string, object> stateInfo)
+		{
+			OzAlbum2 albumItemInfo = stateInfo["albumItem"] as OzAlbum2;
+			string content = null;
+			bool hasResponse = response != null;
+			if (hasResponse)
+			{
+				content = response.Content.ReadAsStringAsync().Result;
+			}
+			string errorMessage = null;
+			double errorCode = -1.0;
+			JsonObject errorObject = null;
+			bool hasError = this.checkForOzError(content, out errorMessage, out errorCode, out errorObject);
+			bool isFailed = hasError || content == null;
+			if (isFailed)
+			{
+				bool hasAlbumInfoHandlers = EventRegistrationTokenTable<LoadAlbumInfoHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAlbumInfoRegistrations).InvocationList != null;
+				if (hasAlbumInfoHandlers)
+				{
+					EventRegistrationTokenTable<LoadAlbumInfoHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAlbumInfoRegistrations).InvocationList(albumItemInfo);
+				}
+			}
+			else
+			{
+				try
+				{
+					JsonValue jsonValue = JsonValue.Parse(content.Substring(13));
+					JsonArray assetArray = jsonValue.GetObject().GetNamedArray(OzConstants.ASSET_INFO_ASSET_GROUP);
+					Dictionary<string, OzAsset2> dictionary = new Dictionary<string, OzAsset2>();
+					this.ParseForAssetInformation(assetArray, dictionary);
+					// An empty album keeps its previous thumbnail fields, but it is still written
+					// to the database and reported to listeners.
+					bool hasAssets = dictionary != null && dictionary.Count > 0;
+					if (hasAssets)
+					{
+						// The thumbnail is the first entry the dictionary enumerates, using its 2x
+						// rendition link, which is never null because of the placeholder set
+						// during parsing.
+						albumItemInfo.ThumbAssetId = dictionary.ElementAt(0).Key;
+						albumItemInfo.ThumbAssetOzPath = dictionary.ElementAt(0).Value.Link2XRendition;
+					}
+					DBManager.GetInstance().UpdateAlbumThumbInfoInDatabase(albumItemInfo);
+					EventRegistrationTokenTable<LoadAlbumInfoHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAlbumInfoRegistrations).InvocationList(albumItemInfo);
+				}
+				catch
+				{
+				}
+			}
+		}
+
+		private void HandleLoadAlbumCountInformationOzResponse(HttpResponseMessage response, IDictionary<string, object> stateInfo)
+		{
+			string content = null;
+			bool hasResponse = response != null;
+			if (hasResponse)
+			{
+				content = response.Content.ReadAsStringAsync().Result;
+			}
+			string errorMessage = null;
+			double errorCode = -1.0;
+			JsonObject errorObject = null;
+			bool hasError = this.checkForOzError(content, out errorMessage, out errorCode, out errorObject);
+			OzAlbum2 albumItemInfo = stateInfo["albumItem"] as OzAlbum2;
+			bool isFailed = hasError || content == null;
+			if (isFailed)
+			{
+				bool hasCountHandlers = EventRegistrationTokenTable<LoadAssetCountInAlbumHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAssetCountInAlbumRegistrations).InvocationList != null;
+				if (hasCountHandlers)
+				{
+					// A failed count is reported as 0 assets, and the stored album count is left
+					// as it was.
+					EventRegistrationTokenTable<LoadAssetCountInAlbumHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAssetCountInAlbumRegistrations).InvocationList((string)stateInfo["catalogId"], ((OzAlbum2)stateInfo["albumItem"]).AlbumId, 0);
+				}
+			}
+			else
+			{
+				JsonValue jsonValue = JsonValue.Parse(content.Substring(13));
+				albumItemInfo.CountOfAssets = (int)jsonValue.GetObject().GetNamedNumber(OzConstants.ALBUM_INFO_ASSET_COUNT);
+				DBManager.GetInstance().UpdateAlbumCountInDatabase(albumItemInfo);
+				bool hasCountHandlers = EventRegistrationTokenTable<LoadAssetCountInAlbumHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAssetCountInAlbumRegistrations).InvocationList != null;
+				if (hasCountHandlers)
+				{
+					EventRegistrationTokenTable<LoadAssetCountInAlbumHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAssetCountInAlbumRegistrations).InvocationList((string)stateInfo["catalogId"], ((OzAlbum2)stateInfo["albumItem"]).AlbumId, albumItemInfo.CountOfAssets);
+				}
+			}
+		}
+
+		private async void HandleLoadAlbumsCountInCatalogOzResponse(HttpResponseMessage response, IDictionary<string, object> stateInfo)
+		{
+			string responseText = null;
+			bool hasResponse = response != null;
+			if (hasResponse)
+			{
+				responseText = response.Content.ReadAsStringAsync().Result;
+			}
+			string errorMessage = null;
+			double errorCode = -1.0;
+			JsonObject errorJsonObject = null;
+			bool hasError = this.checkForOzError(responseText, out errorMessage, out errorCode, out errorJsonObject);
+			// The catalog list is read from the database off the calling thread. An empty or null
+			// result leaves the catalog unset, which the success path reports below.
+			IDictionary<string, OzCatalog2> catalogDictionary = await Task.Run<IDictionary<string, OzCatalog2>>(new Func<IDictionary<string, OzCatalog2>>(OzConnection2.GetCatalogDictionary1));
+			OzCatalog2 catalog = null;
+			bool hasCatalogs = catalogDictionary != null && catalogDictionary.Count > 0;
+			if (hasCatalogs)
+			{
+				catalog = catalogDictionary[stateInfo["catalogId"] as string];
+			}
+			bool isFailed = hasError || responseText == null;
+			if (isFailed)
+			{
+				bool hasAlbumCountHandlers = EventRegistrationTokenTable<LoadAlbumCountInCatalogHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAlbumCountTokens).InvocationList != null;
+				if (hasAlbumCountHandlers)
+				{
+					EventRegistrationTokenTable<LoadAlbumCountInCatalogHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAlbumCountTokens).InvocationList(stateInfo["catalogId"] as string, -1);
+				}
+			}
+			else
+			{
+				try
+				{
+					JsonValue jsonValue = JsonValue.Parse(responseText.Substring(13));
+					bool isCatalogMissing = catalog == null;
+					if (isCatalogMissing)
+					{
+						DebugHelper.SendDebugNotification("HandleLoadAlbumsCountInCatalogOzResponse: catalogDictionary is empty");
+						// A missing catalog is reported with an empty catalog id and a count of 0,
+						// while a failed request reports -1.
+						EventRegistrationTokenTable<LoadAlbumCountInCatalogHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAlbumCountTokens).InvocationList("", 0);
+					}
+					else
+					{
+						int totalCount = (int)jsonValue.GetObject().GetNamedNumber("total_count");
+						// The stored album count is one more than the server's "total_count"; for
+						// example, a total_count of 5 is saved and reported as 6.
+						catalog.AlbumCount = totalCount + 1;
+						DBManager.GetInstance().UpdateAlbumCountForACatalogInDatabase(catalog);
+						bool hasAlbumCountHandlers = EventRegistrationTokenTable<LoadAlbumCountInCatalogHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAlbumCountTokens).InvocationList != null;
+						if (hasAlbumCountHandlers)
+						{
+							EventRegistrationTokenTable<LoadAlbumCountInCatalogHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAlbumCountTokens).InvocationList(catalog.CatalogId, catalog.AlbumCount);
+						}
+					}
+				}
+				catch (Exception)
+				{
+				}
+			}
+		}
+
+		[DebuggerStepThrough]
+		private void HandleLoadAssetsInAlbumOzResponse(HttpResponseMessage response, IDictionary<string, object> stateInfo)
+		{
+			// Starts AssetListLoader as an async void operation. State -1 marks it as not yet
+			// started, and Start runs it on this thread until its first await.
+			OzConnection2.AssetListLoader stateMachine = default(OzConnection2.AssetListLoader);
+			stateMachine.Owner = this;
+			stateMachine.response = response;
+			stateMachine.stateInfo = stateInfo;
+			stateMachine.Builder = AsyncVoidMethodBuilder.Create();
+			stateMachine.State = -1;
+			AsyncVoidMethodBuilder builder = stateMachine.Builder;
+			builder.Start<OzConnection2.AssetListLoader>(ref stateMachine);
+		}
+
+		private void NotifyLoadAlbumsInCatalogCompletion(IDictionary<string, OzAsset2> assetDictionary, int pageNo)
+		{
+			bool hasAssetListHandlers = EventRegistrationTokenTable<LoadAssetListHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAssetListRegistrations).InvocationList != null;
+			if (hasAssetListHandlers)
+			{
+				EventRegistrationTokenTable<LoadAssetListHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAssetListRegistrations).InvocationList(assetDictionary, pageNo);
+			}
+		}
+
+		[DebuggerStepThrough]
+		private void HandleLoadAssetOzResponse(HttpResponseMessage response, IDictionary<string, object> stateInfo)
+		{
+			// Same start-up pattern as above, this time for AssetFileSaver.
+			OzConnection2.AssetFileSaver stateMachine = default(OzConnection2.AssetFileSaver);
+			stateMachine.Owner = this;
+			stateMachine.response = response;
+			stateMachine.stateInfo = stateInfo;
+			stateMachine.Builder = AsyncVoidMethodBuilder.Create();
+			stateMachine.State = -1;
+			AsyncVoidMethodBuilder builder = stateMachine.Builder;
+			builder.Start<OzConnection2.AssetFileSaver>(ref stateMachine);
+		}
+
+		private void NotifyLoadAssetCompletion(string assetId, string imageFilePath)
+		{
+			bool hasAssetHandlers = EventRegistrationTokenTable<LoadAssetHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAssetRegistrations).InvocationList != null;
+			if (hasAssetHandlers)
+			{
+				EventRegistrationTokenTable<LoadAssetHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAssetRegistrations).InvocationList(assetId, imageFilePath);
+			}
+		}
+
+		/// <summary>
+		/// Any "error" key in the sign-in reply reports a null user. On success, the tokens must be
+		/// stored before the exchange call, because the exchange sends mAccessToken.
+		/// </summary>
+		private void HandleLoginOzResponse(HttpResponseMessage response, IDictionary<string, object> stateInfo)
+		{
+			string str = response.Content.ReadAsStringAsync().Result;
+			JsonValue loggedInUserValue = JsonValue.Parse(str);
+			bool hasError = loggedInUserValue.GetObject().ContainsKey("error");
+			if (hasError)
+			{
+				this.NotifyLoadLoggedInUserInfoCompletion(null);
+			}
+			else
+			{
+				this.isUserloggedOut = false;
+				this.mAccessToken = loggedInUserValue.GetObject().GetNamedString(OzConstants.AUTHENTICATION_ACCESS_TOKEN);
+				this.mRefreshToken = loggedInUserValue.GetObject().GetNamedString(OzConstants.AUTHENTICATION_REFRESH_TOKEN);
+				// Only the "facebook" scope triggers the token exchange. The scope is saved as
+				// "SSO_OPTION" whatever its value.
+				this.IMSExchangeForAccessToken(stateInfo["scope"] as string);
+				ApplicationSettings.SetApplicationSettingsStringForKey("SSO_OPTION", stateInfo["scope"] as string);
+				this.LoadLoggedInUserInfo(str);
+			}
+		}
+
+		private void IMSExchangeForAccessToken(string scope)
+		{
+			bool isFacebookScope = scope != null && scope.Equals("facebook");
+			if (isFacebookScope)
+			{
+				Dictionary<string, string> dictionary = new Dictionary<string, string>();
+				dictionary.Add("access_token", this.mAccessToken);
+				dictionary.Add("client_id", this.ozClientId);
+				dictionary.Add("client_secret", this.ozClientSecret);
+				string url = this.mIMSBaseURL + "/ims/exchange/access_token";
+				NetworkManager.GetInstance().SendPostRequest(url, dictionary, new Action<HttpResponseMessage, Dictionary<string, object>>(this.HandleIMSExchangeForAccessTokenResponse), null);
+			}
+		}
+
+		public void ValidateAndRefreshCurrentAccessToken()
+		{
+			string url = string.Concat(new string[]
+			{
+				this.mIMSBaseURL,
+				"/ims/validate_token/v1?client_id=",
+				this.ozClientId,
+				"&token=",
+				this.mAccessToken
+			});
+			NetworkManager.GetInstance().SendGetRequest(url, new Action<HttpResponseMessage, Dictionary<string, object>>(this.HandleValidateAndRefreshCurrentAccessTokenOzResponse), null);
+		}
+
+		private void HandleValidateAndRefreshCurrentAccessTokenOzResponse(HttpResponseMessage response, IDictionary<string, object> stateInfo)
+		{
+			// Only a 200 status counts as a reply. Any other status, or a body that contains
+			// "error", ends here without notifying anyone.
+			bool isSuccess = response != null && response.IsSuccessStatusCode && (int)response.StatusCode == 200;
+			if (isSuccess)
+			{
+				string str = response.Content.ReadAsStringAsync().Result;
+				JsonValue jsonValue = JsonValue.Parse(str);
+				bool hasError = jsonValue.GetObject().ContainsKey("error");
+				if (!hasError)
+				{
+					bool isValid = jsonValue.GetObject().GetNamedBoolean("valid");
+					bool hasValidateHandlers = EventRegistrationTokenTable<ValidateAndRefreshCurrentAccessTokenHandler>.GetOrCreateEventRegistrationTokenTable(ref this.validateAccessTokenRegistrations).InvocationList != null;
+					if (hasValidateHandlers)
+					{
+						// Listeners learn whether the token is valid before any refresh starts. An
+						// invalid token then triggers a refresh with no request kept for replay.
+						EventRegistrationTokenTable<ValidateAndRefreshCurrentAccessTokenHandler>.GetOrCreateEventRegistrationTokenTable(ref this.validateAccessTokenRegistrations).InvocationList(isValid);
+					}
+					bool isInvalid = !isValid;
+					if (isInvalid)
+					{
+						this.RefreshAccessToken(null);
+					}
+				}
+			}
+		}
+
+		private void HandleIMSExchangeForAccessTokenResponse(HttpResponseMessage response, IDictionary<string, object> stateInfo)
+		{
+			// The body must contain "facebook_token". Existing social-network credentials are
+			// deleted before the new token is stored.
+			string str = response.Content.ReadAsStringAsync().Result;
+			JsonValue jsonValue = JsonValue.Parse(str);
+			string facebookToken = jsonValue.GetObject().GetNamedString("facebook_token");
+			FBConnection.GetInstance().DeleteAllCredentials();
+			ApplicationUtils.StoreSecurePassword("FacebookInApp", "FacebookInApp", facebookToken);
+		}
+
+		private void HandleRefreshAccessTokenOzResponse(HttpResponseMessage response, IDictionary<string, object> stateInfo)
+		{
+			string httpResponseMessage = response.Content.ReadAsStringAsync().Result;
+			JsonValue jsonValue = JsonValue.Parse(httpResponseMessage);
+			// An error reply signs the user out only while the user is still signed in, and it
+			// drops any request that was waiting for a new token.
+			bool hasError = jsonValue.GetObject().ContainsKey("error") && !this.isUserloggedOut;
+			if (hasError)
+			{
+				ApplicationNotifications.ShowSingleStringTextNotification("There was a problem accessing your Adobe Revel account. Please sign in again.");
+				this.Logout();
+				this.backupFailedCall = null;
+			}
+			else
+			{
+				this.mAccessToken = jsonValue.GetObject().GetNamedString(OzConstants.AUTHENTICATION_ACCESS_TOKEN);
+				this.mRefreshToken = jsonValue.GetObject().GetNamedString(OzConstants.AUTHENTICATION_REFRESH_TOKEN);
+				this.CurrentAccountInfo = new OzAccount();
+				this.CurrentAccountInfo.AccountId = jsonValue.GetObject().GetNamedString(OzConstants.ACCOUNT_INFO_ACCOUNT_ID);
+				this.CurrentAccountInfo.FullName = jsonValue.GetObject().GetNamedString(OzConstants.ACCOUNT_INFO_FULL_NAME);
+				this.CurrentAccountInfo.FirstName = jsonValue.GetObject().GetNamedString(OzConstants.ACCOUNT_INFO_FIRST_NAME);
+				this.CurrentAccountInfo.Email = jsonValue.GetObject().GetNamedString(OzConstants.ACCOUNT_INFO_EMAIL);
+				this.CurrentAccountInfo.CurrentUploadCount = 0.0;
+				this.CurrentAccountInfo.MaxUploadLimit = 0.0;
+				// Tokens and account details are stored in the secure store, keyed by the account
+				// email.
+				ApplicationUtils.StoreSecurePassword(OzConstants.OZ_PASSWORD_STORE_RESOURCE_NAME, this.CurrentAccountInfo.Email, this.mAccessToken);
+				ApplicationUtils.StoreSecurePassword(OzConstants.OZ_REFRESH_STORE_RESOURCE_NAME, this.CurrentAccountInfo.Email, this.mRefreshToken);
+				ApplicationUtils.StoreSecurePassword(OzConstants.OZ_USER_ID_STORE_RESOURCE_NAME, this.CurrentAccountInfo.Email, this.CurrentAccountInfo.AccountId);
+				ApplicationUtils.StoreSecurePassword(OzConstants.ACCOUNT_INFO_FULL_NAME, this.CurrentAccountInfo.Email, this.CurrentAccountInfo.FullName);
+				ApplicationUtils.StoreSecurePassword(OzConstants.ACCOUNT_INFO_FIRST_NAME, this.CurrentAccountInfo.Email, this.CurrentAccountInfo.FirstName);
+				ApplicationUtils.StoreSecurePassword(OzConstants.ACCOUNT_INFO_EMAIL, this.CurrentAccountInfo.Email, this.CurrentAccountInfo.Email);
+				// A request that failed for want of a token is resent with the new access token.
+				// Without one, user info is reloaded instead. Either way, the saved request is
+				// cleared so it runs at most once.
+				bool hasFailedCall = this.backupFailedCall != null;
+				if (hasFailedCall)
+				{
+					NetworkManager.GetInstance().MakeHttpCall(this.backupFailedCall, this.mAccessToken);
+				}
+				else
+				{
+					this.LoadLoggedInUserInfo(null);
+				}
+				this.backupFailedCall = null;
+			}
+		}
+
+		/// <summary>
+		/// Joins parameters as key=value pairs separated by "&amp;", in the sorted key order the
+		/// SortedDictionary provides, without URL encoding. For example, {b=2, a=1} gives
+		/// "a=1&amp;b=2". An empty set returns null, not "".
+		/// </summary>
+		private string CreateSignatureParamString(SortedDictionary<string, string> parameters)
+		{
+			string text = null;
+			bool isFirst = true;
+			foreach (KeyValuePair<string, string> keyValuePair in parameters)
+			{
+				string key = keyValuePair.Key;
+				string value = keyValuePair.Value;
+				bool appendFirst = isFirst;
+				if (appendFirst)
+				{
+					text = key + "=" + value;
+					isFirst = false;
+				}
+				else
+				{
+					string str = text;
+					text = string.Concat(new string[]
+					{
+						str,
+						"&",
+						key,
+						"=",
+						value
+					});
+				}
+			}
+			return text;
+		}
+
+		/// <summary>
+		/// Adds one OzAsset2 per array entry to assetInfo. When ids repeat, the first occurrence
+		/// wins and later ones are parsed but discarded. Every entry must have id, subtype, time,
+		/// payload and links fields, or the named lookups throw.
+		/// </summary>
+		private void ParseForAssetInformation(JsonArray assetsObject, IDictionary<string, OzAsset2> assetInfo)
+		{
+			foreach (IJsonValue jsonValue in assetsObject)
+			{
+				JsonValue assetValue = (JsonValue)jsonValue;
+				OzAsset2 ozAssetInfo = new OzAsset2();
+				string assetId = assetValue.GetObject().GetNamedString(OzConstants.ASSET_INFO_ASSET_ID);
+				ozAssetInfo.AssetId = assetId;
+				ozAssetInfo.SubType = assetValue.GetObject().GetNamedString(OzConstants.ASSET_INFO_ASSET_SUBTYPE);
+				ozAssetInfo.UpdatedTime = assetValue.GetObject().GetNamedString(OzConstants.ASSET_INFO_ASSET_UPDATED_TIME);
+				ozAssetInfo.CreatedTime = assetValue.GetObject().GetNamedString(OzConstants.ASSET_INFO_ASSET_CREATED_TIME);
+				JsonObject payload = assetValue.GetObject().GetNamedObject(OzConstants.ASSET_INFO_ASSET_PAYLOAD);
+				bool hasPayload = payload != null;
+				if (hasPayload)
+				{
+					// Height and width are optional and stay at their defaults when they are
+					// absent.
+					bool hasHeight = payload.GetObject().ContainsKey(OzConstants.ASSET_INFO_ASSET_HEIGHT);
+					if (hasHeight)
+					{
+						ozAssetInfo.Height = (int)payload.GetObject().GetNamedNumber(OzConstants.ASSET_INFO_ASSET_HEIGHT);
+					}
+					bool hasWidth = payload.GetObject().ContainsKey(OzConstants.ASSET_INFO_ASSET_WIDTH);
+					if (hasWidth)
+					{
+						ozAssetInfo.Width = (int)payload.GetObject().GetNamedNumber(OzConstants.ASSET_INFO_ASSET_WIDTH);
+					}
+				}
+				JsonObject links = assetValue.GetObject().GetNamedObject(OzConstants.ASSET_INFO_ASSET_LINKS);
+				bool hasLinks = links != null;
+				if (hasLinks)
+				{
+					bool has144Rendition = links.GetObject().ContainsKey(OzConstants.ASSET_INFO_ASSET_LINKS_RENDITION_144) && links.GetObject().GetNamedObject(OzConstants.ASSET_INFO_ASSET_LINKS_RENDITION_144) != null;
+					if (has144Rendition)
+					{
+						ozAssetInfo.Link144Rendition = links.GetObject().GetNamedObject(OzConstants.ASSET_INFO_ASSET_LINKS_RENDITION_144).GetNamedString(OzConstants.ASSET_INFO_ASSET_LINKS_HREF);
+					}
+					bool has2XRendition = links.GetObject().ContainsKey(OzConstants.ASSET_INFO_ASSET_LINKS_RENDITION_2X) && links.GetObject().GetNamedObject(OzConstants.ASSET_INFO_ASSET_LINKS_RENDITION_2X) != null;
+					if (has2XRendition)
+					{
+						ozAssetInfo.Link2XRendition = links.GetObject().GetNamedObject(OzConstants.ASSET_INFO_ASSET_LINKS_RENDITION_2X).GetNamedString(OzConstants.ASSET_INFO_ASSET_LINKS_HREF);
+					}
+				}
+				bool isNewAsset = !assetInfo.ContainsKey(assetId);
+				if (isNewAsset)
+				{
+					// Missing rendition links fall back to a bundled placeholder image, so callers
+					// never see a null link for a newly added asset.
+					bool lacks144Rendition = ozAssetInfo.Link144Rendition == null;
+					if (lacks144Rendition)
+					{
+						ozAssetInfo.Link144Rendition = "ms-appx:///Assets/Preview_thumb.png";
+					}
+					bool lacks2XRendition = ozAssetInfo.Link2XRendition == null;
+					if (lacks2XRendition)
+					{
+						ozAssetInfo.Link2XRendition = "ms-appx:///Assets/Preview_thumb.png";
+					}
+					assetInfo.Add(assetId, ozAssetInfo);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Returns true for a JSON body that has an "errors" key, and also for a body that cannot
+		/// be parsed at all (message "Unknown", code -1). A null or empty body returns false, so
+		/// callers must test for null content themselves.
+		/// </summary>
+		private bool checkForOzError(string httpResponseMessage, out string message, out double errorCode, out JsonObject errorJsonObject)
+		{
+			bool result = false;
+			message = null;
+			errorCode = -1.0;
+			errorJsonObject = null;
+			bool hasContent = httpResponseMessage != null && httpResponseMessage.Length > 0;
+			if (hasContent)
+			{
+				try
+				{
+					JsonValue jsonValue = JsonValue.Parse(httpResponseMessage.Substring(13));
+					bool hasErrors = jsonValue.GetObject().ContainsKey("errors");
+					if (hasErrors)
+					{
+						message = jsonValue.GetObject().GetNamedString("description");
+						errorCode = jsonValue.GetObject().GetNamedNumber("code");
+						errorJsonObject = jsonValue.GetObject().GetNamedObject("errors");
+						// Codes 4999 and 9999 show a notification to the user. Every other error
+						// code is only returned to the caller through the out parameters.
+						bool isConnectionError = errorCode == 4999.0;
+						if (isConnectionError)
+						{
+							ApplicationNotifications.ShowSingleStringTextNotificationWithHeader("Adobe Revel", "There was an error connecting to your Adobe Revel account. Please try again.");
+						}
+						else
+						{
+							bool isServiceUnavailable = errorCode == 9999.0;
+							if (isServiceUnavailable)
+							{
+								ApplicationNotifications.ShowSingleStringTextNotificationWithHeader("Adobe Revel", "Service is temporarily unavailable");
+							}
+						}
+						result = true;
+					}
+				}
+				catch
+				{
+					message = "Unknown";
+					errorCode = -1.0;
+					errorJsonObject = null;
+					result = true;
+				}
+			}
+			return result;
+		}
+
+		private static IDictionary<string, OzCatalog2> GetCatalogDictionary1()
+		{
+			return DBManager.GetInstance().GetAllCatalogs();
+		}
+
+		private static IDictionary<string, OzCatalog2> GetCatalogDictionary2()
+		{
+			return DBManager.GetInstance().GetAllCatalogs();
+		}
+
+		private static IDictionary<string, OzCatalog2> GetCatalogDictionary3()
+		{
+			return DBManager.GetInstance().GetAllCatalogs();
+		}
+
+		private static IDictionary<string, OzCatalog2> GetCatalogDictionary4()
+		{
+			return DBManager.GetInstance().GetAllCatalogs();
+		}
+
+		private static IDictionary<string, OzCatalog2> GetCatalogDictionary5()
+		{
+			return DBManager.GetInstance().GetAllCatalogs();
+		}
+
+		private static IDictionary<string, OzCatalog2> GetCatalogDictionary6()
+		{
+			return DBManager.GetInstance().GetAllCatalogs();
+		}
+	}
+}

@@ -1,0 +1,16 @@
+using Windows.UI.Notifications;
+
+namespace PSExpressUtilityComponent
+{
+    public sealed partial class DebugHelper
+    {
+        /// <summary>
+        /// Each call raises a new toast built from the message; nothing throttles repeated calls.
+        /// </summary>
+        public static void SendDebugNotification(string debugMessage)
+        {
+            ToastNotifier notifier = ToastNotificationManager.CreateToastNotifier();
+            notifier.Show(new ToastNotification(DebugLogUtils.BuildDebugInfoToast(debugMessage)));
+        }
+    }
+}
