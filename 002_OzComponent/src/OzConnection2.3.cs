@@ -41,7 +41,7 @@ namespace OzComponent
 				{
 					(stateInfo["shareProperties"] as IDictionary<string, string>)["LINK_LATEST_REVISION"] = null;
 					(stateInfo["shareProperties"] as IDictionary<string, string>)["OZ_ASSET_ID"] = (stateInfo["assetId"] as string);
-					ShareHelper.deleteImages(stateInfo["shareId"] as string);
+					ShareHelper2.deleteImages(stateInfo["shareId"] as string);
 					bool hasShareHandlers = EventRegistrationTokenTable<ShareCompletionHandler>.GetOrCreateEventRegistrationTokenTable(ref this.shareCompletionHandlerTokens).InvocationList != null;
 					if (hasShareHandlers)
 					{

@@ -55,7 +55,7 @@ namespace OzComponent {
             System.IO.Stream stream = null;
             try
             {
-                string filePath = PSExpressUtilityComponent.ShareHelper.getPathForImage(userData["shareId"] as string, "Original");
+                string filePath = PSExpressUtilityComponent.ShareHelper2.getPathForImage(userData["shareId"] as string, "Original");
                 Windows.Storage.StorageFile imageFile = await PSExpressUtilityComponent.ApplicationFileUtils.getStorageFileForPath(filePath);
 
                 // Any failure to resolve the path, get the file or open the stream is swallowed,
@@ -118,7 +118,7 @@ namespace OzComponent {
             System.IO.Stream stream = null;
             try
             {
-                string filePath = PSExpressUtilityComponent.ShareHelper.getPathForImage(userData["shareId"] as string, "144h_Original");
+                string filePath = PSExpressUtilityComponent.ShareHelper2.getPathForImage(userData["shareId"] as string, "144h_Original");
                 Windows.Storage.StorageFile imageFile = await PSExpressUtilityComponent.ApplicationFileUtils.getStorageFileForPath(filePath);
 
                 stream = await imageFile.OpenStreamForReadAsync();
@@ -170,7 +170,7 @@ namespace OzComponent {
             System.IO.Stream stream = null;
             try
             {
-                string filePath = PSExpressUtilityComponent.ShareHelper.getPathForImage(userData["shareId"] as string, "1440_Original");
+                string filePath = PSExpressUtilityComponent.ShareHelper2.getPathForImage(userData["shareId"] as string, "1440_Original");
                 Windows.Storage.StorageFile imageFile = await PSExpressUtilityComponent.ApplicationFileUtils.getStorageFileForPath(filePath);
 
                 stream = await imageFile.OpenStreamForReadAsync();
@@ -226,7 +226,7 @@ namespace OzComponent {
             System.IO.Stream stream = null;
             try
             {
-                string filePath = PSExpressUtilityComponent.ShareHelper.getPathForImage(userData["shareId"] as string, "thumbnail2x_Original");
+                string filePath = PSExpressUtilityComponent.ShareHelper2.getPathForImage(userData["shareId"] as string, "thumbnail2x_Original");
                 Windows.Storage.StorageFile imageFile = await PSExpressUtilityComponent.ApplicationFileUtils.getStorageFileForPath(filePath);
 
                 stream = await imageFile.OpenStreamForReadAsync();

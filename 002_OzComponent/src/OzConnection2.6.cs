@@ -159,7 +159,7 @@ namespace OzComponent
             Stream imageStream = null;
             try
             {
-                string imagePath = ShareHelper.getPathForImage(requestParams["shareId"] as string, "thumbnail2x_Edited");
+                string imagePath = ShareHelper2.getPathForImage(requestParams["shareId"] as string, "thumbnail2x_Edited");
                 StorageFile storageFile = await ApplicationFileUtils.getStorageFileForPath(imagePath);
                 imageStream = await storageFile.OpenStreamForReadAsync();
             }
@@ -203,7 +203,7 @@ namespace OzComponent
             Stream imageStream = null;
             try
             {
-                string imagePath = ShareHelper.getPathForImage(requestParams["shareId"] as string, "144h_Edited");
+                string imagePath = ShareHelper2.getPathForImage(requestParams["shareId"] as string, "144h_Edited");
                 StorageFile storageFile = await ApplicationFileUtils.getStorageFileForPath(imagePath);
                 imageStream = await storageFile.OpenStreamForReadAsync();
             }

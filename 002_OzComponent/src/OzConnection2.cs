@@ -323,7 +323,7 @@ namespace OzComponent
                     {
                         //Only remove the thumbnails / Final JPEG not required as it is not saved yet to isolated store
                         //in this case
-                        PSExpressUtilityComponent.ShareHelper.deleteImages(stateInfo["shareId"] as string);
+                        PSExpressUtilityComponent.ShareHelper2.deleteImages(stateInfo["shareId"] as string);
                         //Share notification callback
                         if (EventRegistrationTokenTable<ShareCompletionHandler>.GetOrCreateEventRegistrationTokenTable(ref shareCompletionHandlerTokens).InvocationList != null)
                         {
@@ -399,7 +399,7 @@ namespace OzComponent
                 {
                     //Only remove the thumbnails / Final JPEG not required as it is not saved yet to isolated store
                     //in this case
-                    PSExpressUtilityComponent.ShareHelper.deleteImages(stateInfo["shareId"] as string);
+                    PSExpressUtilityComponent.ShareHelper2.deleteImages(stateInfo["shareId"] as string);
                     //Share notification callback
                     if (EventRegistrationTokenTable<ShareCompletionHandler>.GetOrCreateEventRegistrationTokenTable(ref shareCompletionHandlerTokens).InvocationList != null)
                     {
@@ -1003,7 +1003,7 @@ namespace OzComponent
         /// </summary>
         private void CreateNewAssetRevisionNotifyCompletion(IDictionary<string, object> stateInfo)
         {
-            PSExpressUtilityComponent.ShareHelper.deleteImages(stateInfo["shareId"] as String);
+            PSExpressUtilityComponent.ShareHelper2.deleteImages(stateInfo["shareId"] as String);
 
             //Notify Refreshing latest asset
             GetInstance().LoadAssetInformation(stateInfo["catalog_id"] as String, stateInfo["assetId"] as String);

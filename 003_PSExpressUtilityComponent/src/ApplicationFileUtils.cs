@@ -3,7 +3,6 @@ using System.Runtime.InteropServices.WindowsRuntime;
 using System.Threading.Tasks;
 using Windows.Foundation;
 using Windows.Storage;
-using Windows.Storage.AccessCache;
 
 
 namespace PSExpressUtilityComponent
@@ -40,17 +39,13 @@ namespace PSExpressUtilityComponent
             return getStorageFileForPathTask(filePath).AsAsyncOperation();
         }
 
-        /// <summary>
-        /// The argument is used as a future-access-list token, not as a file system path, so a
-        /// plain path would not resolve.
-        /// </summary>
         private static async Task<StorageFile> getStorageFileForPathTask(String filePath)
         {
             StorageFile storageFile = null;
 
             try
             {
-                storageFile = await StorageApplicationPermissions.FutureAccessList.GetFileAsync(filePath);
+                storageFile = await StorageFile.GetFileFromPathAsync(filePath);
             }
             catch (Exception ex)
             {

@@ -1,10 +1,8 @@
 using System;
 using System.Linq;
-using Windows.ApplicationModel.Core;
 using Windows.Foundation;
 using Windows.Networking.Connectivity;
 using Windows.Storage;
-using Windows.UI.Core;
 using Windows.UI.Popups;
 
 namespace PSExpressUtilityComponent
@@ -30,27 +28,32 @@ namespace PSExpressUtilityComponent
         // @param password: password to be stored on the password vault
         public static void StoreSecurePassword(String service, String username, String password)
         {
-            SecurePasswordUtils.SaveUsernameAndPassword(service, username, password);
+            ApplicationUtilsHelper.StoreSecurePassword(service, username, password);
             
         }
 
         // Retrieves a username and password from the password vault in string form, tokenized by ":::"
         // @param service: URL that the server lives on
         // @param username: username to search for on the password vault
+        public static string GetSecurePasswordForUserName(String service)
+        {
+            return GetSecurePasswordForUserName(service, null);
+        }
+
+        // A null username takes the first credential stored for the service, whatever its user.
         public static string GetSecurePasswordForUserName(String service, String username)
         {
-            // Empty string is the "not found" result, so callers must test for empty rather than
-            // null.
-            String result = String.Empty;
+            // Null is the "not found" result, as callers test it.
+            String result = null;
             try
             {
                 // Any exception from the lookup is swallowed, not only a missing entry, and the
-                // caller still gets empty.
-                result = SecurePasswordUtils.GetPasswordForUsername(service, username);
+                // caller still gets null.
+                result = ApplicationUtilsHelper.GetSecurePasswordForUserName(service, username);
             }
             catch (Exception e)
             {
-                // Password wasn't found so return an empty string
+                // Password wasn't found so return null
             }
             return result;
         }
@@ -58,11 +61,14 @@ namespace PSExpressUtilityComponent
         // Locates and deletes saved username and password keyed from service and username fields in password vault
         // @param service: URL that the server lives on
         // @param username: username to search for on the password vault
+        public static void DeleteSecurePassword(String service)
+        {
+            DeleteSecurePassword(service, null);
+        }
+
         public static void DeleteSecurePassword(String service, String username)
         {
-            // Arguments go to the vault helper as username first, then service, the reverse of
-            // this method's own order.
-            SecurePasswordUtils.DeleteUsernameAndPasswordForService(username, service);
+            ApplicationUtilsHelper.DeleteSecurePassword(service, username);
         }
 
         public static string GetStringFromResourcesForKey(String key)
@@ -70,31 +76,30 @@ namespace PSExpressUtilityComponent
 
             // The string is returned as the resource helper gives it, with no fallback applied
             // here.
-            string result = ResourceHelper.Instance.ResourceMapStringForKey(key);
+            string result = ApplicationUtilsHelper.GetStringFromResourcesForKey(key);
             
             return result;
         }
 
         public static bool IsNetworkConnected(bool showNotification)
         {
-            var connects = NetworkConnectivityInfo.NetworkConnectionState();
-            // Only the OFFLINE state counts as disconnected; every other state reports connected.
-            if (connects == NetworkConnectState.OFFLINE)
+            var connects = ApplicationDeviceUtils.isNetworkUp();
+            if (!connects)
             {
                 // The notification only decides whether a popup is attempted; the return value is
                 // the same either way.
                 if(showNotification)
-                    ShowPopup(ResourceHelper.Instance.ResourceMapStringForKey("GENERIC.NETERR"), ResourceHelper.Instance.ResourceMapStringForKey("CLIENT.RETURN_ERR_TEXT"));
+                    ShowPopup(GetStringFromResourcesForKey("GENERIC.NETERR"), GetStringFromResourcesForKey("CLIENT.RETURN_ERR_TEXT"));
             }
-           return connects != NetworkConnectState.OFFLINE;
+           return connects;
             
         }
 
-        private static void ShowPopup(String message, String title)
+        private static async void ShowPopup(String message, String title)
         {
             DebugHelper.LogAMessage("Displaying popup..."+message);
-            // The dialog is built but never shown, so the only visible effect is the log line.
             var messageDialog = new MessageDialog(message, title);
+            await messageDialog.ShowAsync();
         }
     }
 } 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices.WindowsRuntime;
-using Windows.ApplicationModel.Email;
 using Windows.Security.Credentials;
 using Windows.UI.Notifications;
 using Windows.ApplicationModel.Resources;
@@ -180,7 +179,7 @@ namespace PSExpressUtilityComponent
                 {
                     // This message is hard-coded English and is not taken from the resource
                     // loader.
-                    PSExpressUtilityComponent.ToastNotificationHelper.ShowSingleStringTextNotification("Internet connection is not available");
+                    PSExpressUtilityComponent.ApplicationNotifications.ShowSingleStringTextNotification("Internet connection is not available");
                 }
             }
 

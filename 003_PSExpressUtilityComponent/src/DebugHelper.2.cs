@@ -1,5 +1,3 @@
-using Windows.UI.Notifications;
-
 namespace PSExpressUtilityComponent
 {
     public sealed partial class DebugHelper
@@ -9,8 +7,7 @@ namespace PSExpressUtilityComponent
         /// </summary>
         public static void SendDebugNotification(string debugMessage)
         {
-            ToastNotifier notifier = ToastNotificationManager.CreateToastNotifier();
-            notifier.Show(new ToastNotification(DebugLogUtils.BuildDebugInfoToast(debugMessage)));
+            ApplicationNotifications.ShowSingleStringTextNotification(debugMessage);
         }
     }
 }

@@ -2,12 +2,12 @@ using System.Diagnostics;
 
 namespace PSExpressUtilityComponent
 {
-    public sealed class DebugHelper
+    public sealed partial class DebugHelper
     {
         /// <summary>
         /// Output only appears while a debugger is attached.
         /// </summary>
-        public static void SendDebugNotification(string debugMessage)
+        public static void LogAMessage(string debugMessage)
         {
             // For debug log
             Debug.WriteLine(debugMessage);

@@ -1,4 +1,3 @@
-using Windows.ApplicationModel.AppService;
 using Windows.Foundation.Collections;
 
 namespace PSExpressUtilityComponent

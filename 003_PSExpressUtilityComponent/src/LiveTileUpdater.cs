@@ -25,9 +25,11 @@ namespace PSExpressUtilityComponent
             {
                 // Create file and its uri
                 String toAddFilename = inNewFileLocalPath.Substring(inNewFileLocalPath.LastIndexOf("\\") + 1);
-                // Only the file name is kept; the image is expected to already be in the local
-                // LiveTiles folder under that name.
+                // The image is copied into the local LiveTiles folder, where the tile reads it.
                 String toAddUri = "ms-appdata:///local/" + LIVETILES_FOLDER + "/" + toAddFilename;
+                StorageFolder tilesFolder = await ApplicationData.Current.LocalFolder.CreateFolderAsync(LIVETILES_FOLDER, CreationCollisionOption.OpenIfExists);
+                StorageFile newFile = await StorageFile.GetFileFromPathAsync(inNewFileLocalPath);
+                await newFile.CopyAsync(tilesFolder, toAddFilename, NameCollisionOption.ReplaceExisting);
 
                 // Retrieve local settings container
                 ApplicationDataContainer localSettings = ApplicationData.Current.LocalSettings;

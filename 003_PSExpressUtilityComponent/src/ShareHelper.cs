@@ -98,10 +98,8 @@ public static void deleteShareCharmImages()
             {
                 // if the file name has the word register at the start
 
-                string fileName = localFile.Path;
-                                
-                // The test is made against the full path from localFile.Path, not the bare file
-                // name.
+                string fileName = localFile.Name;
+
                 if (fileName.StartsWith("register") )
                 {
 
@@ -119,7 +117,7 @@ public static void deleteShareCharmImages()
                     // Pads to three digits to match ids from GetUniqueShareId, e.g. 7 becomes
                     // "007".
                     String intVersionUniqueIDOutputStr = String.Format("{0:D3}", intVersionUniqueID);
-                    uniqueId = localFile.Path.Replace(fileName, intVersionUniqueIDOutputStr);
+                    uniqueId = localFile.Name.Replace(fileName, intVersionUniqueIDOutputStr);
 
                     // delete the 300 and  600 image
                     ShareHelper.deleteImages(uniqueId);
@@ -146,7 +144,7 @@ public static void deleteShareCharmImages()
 
             foreach (var localFile in localFiles)
             {
-                string fileName = localFile.Path;
+                string fileName = localFile.Name;
 
                 if (fileName.StartsWith("register"))
                 {
@@ -157,7 +155,7 @@ public static void deleteShareCharmImages()
                     uniqueId = uniqueId.Replace("register", "");
                     // The whole string equals fileName, so uniqueId becomes the extracted id
                     // itself.
-                    uniqueId = localFile.Path.Replace(fileName, uniqueId);
+                    uniqueId = localFile.Name.Replace(fileName, uniqueId);
 
                  
                     // delete the 300 and  600 image

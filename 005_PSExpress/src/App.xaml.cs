@@ -140,7 +140,7 @@ namespace PSExpress
             // Pending tasks saved at suspension are started again on every launch.
             TaskQueueManager.GetInstance().InitiatePendingTaskExecution();
             // Deletes images that earlier share operations left behind.
-            ShareHelper.deleteShareCharmImages();
+            ShareHelper2.deleteShareCharmImages();
         }
 
         private void MySettings_CommandsRequested(SettingsPane sender, SettingsPaneCommandsRequestedEventArgs args)

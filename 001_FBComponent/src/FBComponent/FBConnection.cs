@@ -216,7 +216,7 @@ namespace FBComponent
         {
             dynamic parameters = new ExpandoObject();
             parameters.AccessToken = facebookClient.AccessToken;
-            string imagePath = ShareHelper.getPathForImage(shareID, "2048_Edited");           
+            string imagePath = ShareHelper2.getPathForImage(shareID, "2048_Edited");           
             StorageFile imageFile = null;
 
             try

@@ -8,11 +8,11 @@ namespace PSExpressUtilityComponent
     /// Each method picks the text-only template or, when an image path is given, the image-and-text
     /// variant with the same text slots.
     /// </summary>
-    public sealed class ToastNotificationHelper
+    public sealed class ApplicationNotifications
     {
         public static void ShowSingleStringTextNotification(String toastMessage)
         {
-            ToastNotificationHelper.ShowSingleStringTextNotification(toastMessage, null);
+            ApplicationNotifications.ShowSingleStringTextNotification(toastMessage, null);
         }
 
         public static void ShowSingleStringTextNotification(String toastMessage, String imagePath)
@@ -46,7 +46,7 @@ namespace PSExpressUtilityComponent
 
         public static void ShowSingleStringTextNotificationWithHeader(String toastHeader, String toastMessage)
         {
-            ToastNotificationHelper.ShowSingleStringTextNotificationWithHeader(toastHeader, toastMessage, null);
+            ApplicationNotifications.ShowSingleStringTextNotificationWithHeader(toastHeader, toastMessage, null);
         }
 
         public static void ShowSingleStringTextNotificationWithHeader(String toastHeader, String toastMessage, String imagePath)
@@ -77,7 +77,7 @@ namespace PSExpressUtilityComponent
 
         public static void ShowDoubleStringTextNotificationWithHeader(String toastHeader, String toastMessageOne, String toastMessageTwo)
         {
-            ToastNotificationHelper.ShowDoubleStringTextNotificationWithHeader(toastHeader, toastMessageOne, toastMessageTwo, null);
+            ApplicationNotifications.ShowDoubleStringTextNotificationWithHeader(toastHeader, toastMessageOne, toastMessageTwo, null);
         }
 
         public static void ShowDoubleStringTextNotificationWithHeader(String toastHeader, String toastMessageOne, String toastMessageTwo, String imagePath)
