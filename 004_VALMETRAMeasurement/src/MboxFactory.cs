@@ -19,6 +19,11 @@ namespace VALMETRA.Measurement
 		private readonly static string MBOX_SERVER_SUFFIX = ".tt.omtrdc.net";
 		private readonly static string COOKIE_JAR = "CookieJar";
 
+		public string clientCode;
+		public string mboxServerURL;
+		public bool debugLogging;
+		public bool isEnabled;
+
 		// constructor
 		public MboxFactory()
 		{
@@ -34,14 +39,14 @@ namespace VALMETRA.Measurement
 			: this()
 		{
 			clientCode = theClientCode;
-			mboxServerURL = string.Format("{0}{1}{2}", MBOX_SERVER_PROTOCOL, theClientCode, MBOX_SERVER_SUFFIX); //"https://{Client Code}.tt.omtrdc.net"
+			// The MBOX_SERVER_URL setting, when present, names the host instead.
+			mboxServerURL = string.Format("{0}{1}", MBOX_SERVER_PROTOCOL, LocalSettingsHelper.GetValue("MBOX_SERVER_URL") as string ?? theClientCode + MBOX_SERVER_SUFFIX); //"https://{Client Code}.tt.omtrdc.net"
 		}
 
 		// public methods
 		public void ClearCookies()
 		{
-			List<string> cookies = LocalSettingsHelper.GetValue(string.Format("{0}{1}", COOKIE_JAR, _pcId)) as List<string>;
-			cookies.Clear();
+			LocalSettingsHelper.SetValueForKey(string.Format("{0}{1}", COOKIE_JAR, _pcId), null);
 		}
 
 		public MboxImpl Create(string mboxName, MboxContentConsumerDelegate mboxDelegate)
@@ -72,7 +77,7 @@ namespace VALMETRA.Measurement
 			HttpClient client = new HttpClient();
 			// The cookie list is kept per mboxPC value, so changing it through
 			// UseFirstPartyCookieOnly switches to a different list.
-			List<string> cookies = LocalSettingsHelper.GetValue(string.Format("{0}{1}", COOKIE_JAR, _pcId)) as List<string>;
+			List<string> cookies = new List<string>(LocalSettingsHelper.GetValue(string.Format("{0}{1}", COOKIE_JAR, _pcId)) as string[] ?? new string[0]);
 			string cookieString = string.Empty;
 			foreach (string cookie in cookies)
 			{
@@ -82,16 +87,20 @@ namespace VALMETRA.Measurement
 					cookieString += string.Format("{0};", cookieValue);
 				}
 			}
-			client.DefaultRequestHeaders.Add("Cookie", cookieString);
+			client.DefaultRequestHeaders.TryAddWithoutValidation("Cookie", cookieString);
 			HttpResponseMessage valmetraResponse = await client.GetAsync(url);
-			// GetValues throws when the response carries no Set-Cookie header.
-			IEnumerable<string> valmetraCookies = valmetraResponse.Headers.GetValues("Set-Cookie");
+			IEnumerable<string> valmetraCookies;
+			if (!valmetraResponse.Headers.TryGetValues("Set-Cookie", out valmetraCookies))
+			{
+				return;
+			}
 			foreach (string valmetraCookie in valmetraCookies)
 			{
-				// Received cookies are appended to the stored list in memory; earlier copies with
-				// the same name are kept too.
+				// Received cookies are appended to the stored list; earlier copies with the same
+				// name are kept too.
 				cookies.Add(valmetraCookie);
 			}
+			LocalSettingsHelper.SetValueForKey(string.Format("{0}{1}", COOKIE_JAR, _pcId), cookies.ToArray());
 		}
 
 		private string GetValueFromCookie(string cookie)

@@ -1,12 +1,6 @@
 using Windows.Foundation;
 using Windows.Foundation.Collections;
 using Windows.UI.Xaml;
-using Windows.UI.Xaml.Controls;
-using Windows.UI.Xaml.Controls.Primitives;
-using Windows.UI.Xaml.Data;
-using Windows.UI.Xaml.Input;
-using Windows.UI.Xaml.Media;
-using Windows.UI.Xaml.Navigation;
 using System;
 
 using System.Net.Http;
@@ -21,6 +15,15 @@ namespace VALMETRA.Measurement
         /// Fallback response timeout in seconds, used when maxResponseTime is zero or negative.
         /// </summary>
         private static double DEFAULT_TIMEOUT = 2; // seconds
+
+        public string name;
+        public MboxContentConsumerDelegate mboxDelegate;
+        public MboxFactory parentFactory;
+        /// <summary>
+        /// Seconds to wait for the mbox server.
+        /// </summary>
+        public double maxResponseTime;
+        public string defaultContent;
 
         private HttpClient _httpClient;
         private IDictionary<String, Object> _mboxParameters;

@@ -492,11 +492,10 @@ namespace VALMETRA.Measurement
 
         public static void SetParameterWithFilter(IDictionary<string, object> dictionary, object value, string key, bool filter, bool lightFilter)
         {
-            // A null value removes the key under its raw name, before any renaming. With filtering
-            // on, the renamed key is therefore not the one removed.
+            // A null value removes the key under the name it is stored under.
             if (value == null)
             {
-                dictionary.Remove(key);
+                dictionary.Remove(filter || lightFilter ? VALMETRA_DefaultValues.CleanParameterKey(key) : key);
                 return;
             }
 
@@ -901,7 +900,7 @@ namespace VALMETRA.Measurement
         /// </summary>
         public static List<string> ValidLightKeys()
         {
-            if (_validLightKeys == null || (_validKeys != null && _validLightKeys.Count == 0))
+            if (_validLightKeys == null || (_validLightKeys != null && _validLightKeys.Count == 0))
             {
                 _validLightKeys = new List<string>();
                 _validLightKeys.Add(VALMETRA_DefaultValues.VALMETRA_CharacterSet);

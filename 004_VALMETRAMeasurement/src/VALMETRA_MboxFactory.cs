@@ -1,12 +1,6 @@
 using Windows.Foundation;
 using Windows.Foundation.Collections;
 using Windows.UI.Xaml;
-using Windows.UI.Xaml.Controls;
-using Windows.UI.Xaml.Controls.Primitives;
-using Windows.UI.Xaml.Data;
-using Windows.UI.Xaml.Input;
-using Windows.UI.Xaml.Media;
-using Windows.UI.Xaml.Navigation;
 using System.Runtime.InteropServices.WindowsRuntime;
 
 namespace VALMETRA.Measurement
@@ -20,6 +14,17 @@ namespace VALMETRA.Measurement
     /// Interface form of MboxContentConsumerDelegate for callers that pass an object rather than a
     /// delegate.
     /// </summary>
+    /// <summary>
+    /// What an mbox factory offers: mboxes that load content, events, and its cookies.
+    /// </summary>
+    internal interface IADMS_MboxFactoryClass
+    {
+        void ClearCookies();
+        MboxImpl Create(string mboxName, MboxContentConsumerDelegate mboxDelegate);
+        void RecordEvent(string mboxName);
+        void UseFirstPartyCookieOnly(string mboxSession, string mboxPC);
+    }
+
     public interface IMboxContentConsumerDelegate
     {
         void Consume(string content);

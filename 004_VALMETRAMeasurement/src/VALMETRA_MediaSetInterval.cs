@@ -55,7 +55,7 @@ namespace VALMETRA.Measurement
     {
         static List<object> monitorList;
 
-        public f Measurement;
+        public VALMETRA_MediaMeasurement Measurement;
         public object node;
         internal VALMETRA_MediaPlayerMonitorHandler monitor;
         private int interval;
@@ -95,7 +95,7 @@ namespace VALMETRA.Measurement
         {
             string name = null;
             try {
-                if (name != null)
+                if (node != null)
                 {
                     name = node as string;
                 } 
@@ -110,6 +110,7 @@ namespace VALMETRA.Measurement
             {
                 // Cancels the timer and removes this monitor from the list.
                 stop();
+                return;
             } else {
                 monitor(this);
             }

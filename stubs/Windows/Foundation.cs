@@ -1,5 +1,6 @@
 // Stand-in for the Windows Runtime host: the async types and the projection helpers that turn them
 // into tasks and back.
+using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
@@ -7,6 +8,15 @@ using Windows.Foundation;
 
 namespace Windows.Foundation
 {
+    public struct Rect
+    {
+        public Rect(double x, double y, double width, double height) { X = x; Y = y; Width = width; Height = height; }
+        public double X { get; set; }
+        public double Y { get; set; }
+        public double Width { get; set; }
+        public double Height { get; set; }
+    }
+
     public interface IAsyncAction
     {
         Task AsTask();
@@ -15,6 +25,22 @@ namespace Windows.Foundation
     public interface IAsyncOperation<TResult>
     {
         Task<TResult> AsTask();
+    }
+
+    /// <summary>Runs work at once and hands back its result, or its failure as a faulted operation.</summary>
+    internal static class Operation
+    {
+        internal static IAsyncOperation<TResult> Run<TResult>(Func<TResult> work)
+        {
+            try { return Task.FromResult(work()).AsAsyncOperation(); }
+            catch (Exception e) { return Task.FromException<TResult>(e).AsAsyncOperation(); }
+        }
+
+        internal static IAsyncAction Run(Action work)
+        {
+            try { work(); return Task.CompletedTask.AsAsyncAction(); }
+            catch (Exception e) { return Task.FromException(e).AsAsyncAction(); }
+        }
     }
 
     internal sealed class AsyncAction : IAsyncAction

@@ -50,7 +50,7 @@ namespace Windows.Networking.Connectivity
         {
             var names = new List<HostName> { new HostName(Dns.GetHostName(), HostNameType.DomainName) };
             foreach (var address in NetworkInterface.GetAllNetworkInterfaces().SelectMany(i => i.GetIPProperties().UnicastAddresses))
-                names.Add(new HostName(address.Address.ToString(), address.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 ? HostNameType.Ipv6 : HostNameType.Ipv4));
+                names.Add(new HostName(address.Address.ToString(), address.Address.AddressFamily == global::System.Net.Sockets.AddressFamily.InterNetworkV6 ? HostNameType.Ipv6 : HostNameType.Ipv4));
             return names;
         }
     }

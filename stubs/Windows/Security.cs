@@ -38,10 +38,10 @@ namespace Windows.Security.Credentials
 
         private static List<string[]> Read()
         {
-            return System.IO.File.Exists(File) ? JsonSerializer.Deserialize<List<string[]>>(System.IO.File.ReadAllText(File)) : new List<string[]>();
+            return global::System.IO.File.Exists(File) ? JsonSerializer.Deserialize<List<string[]>>(global::System.IO.File.ReadAllText(File)) : new List<string[]>();
         }
 
-        private static void Write(List<string[]> entries) { System.IO.File.WriteAllText(File, JsonSerializer.Serialize(entries)); }
+        private static void Write(List<string[]> entries) { global::System.IO.File.WriteAllText(File, JsonSerializer.Serialize(entries)); }
 
         public void Add(PasswordCredential credential)
         {
@@ -96,9 +96,9 @@ namespace Windows.Security.Cryptography.Core
 
     public sealed class HashAlgorithmProvider
     {
-        private readonly System.Security.Cryptography.HashAlgorithmName name;
+        private readonly global::System.Security.Cryptography.HashAlgorithmName name;
 
-        private HashAlgorithmProvider(string algorithm) { name = new System.Security.Cryptography.HashAlgorithmName(algorithm); }
+        private HashAlgorithmProvider(string algorithm) { name = new global::System.Security.Cryptography.HashAlgorithmName(algorithm); }
 
         public static HashAlgorithmProvider OpenAlgorithm(string algorithm) { return new HashAlgorithmProvider(algorithm); }
 
@@ -106,7 +106,7 @@ namespace Windows.Security.Cryptography.Core
 
         public IBuffer HashData(IBuffer data)
         {
-            using (var hash = System.Security.Cryptography.IncrementalHash.CreateHash(name))
+            using (var hash = global::System.Security.Cryptography.IncrementalHash.CreateHash(name))
             {
                 hash.AppendData(((ByteBuffer)data).Data);
                 return new ByteBuffer(hash.GetHashAndReset());

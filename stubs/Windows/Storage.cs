@@ -26,7 +26,7 @@ namespace Windows.Storage
     public sealed class ApplicationData
     {
         internal static readonly string DataRoot = Environment.GetEnvironmentVariable("PSEXPRESS_DATA")
-            ?? System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "PSExpress");
+            ?? global::System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "PSExpress");
 
         private static readonly Lazy<ApplicationData> current = new Lazy<ApplicationData>(() => new ApplicationData());
         public static ApplicationData Current { get { return current.Value; } }
@@ -37,9 +37,9 @@ namespace Windows.Storage
 
         private ApplicationData()
         {
-            LocalFolder = StorageFolder.Open(System.IO.Path.Combine(DataRoot, "LocalState"));
-            TemporaryFolder = StorageFolder.Open(System.IO.Path.Combine(DataRoot, "TempState"));
-            LocalSettings = SettingsFile.Load(System.IO.Path.Combine(DataRoot, "settings.json"));
+            LocalFolder = StorageFolder.Open(global::System.IO.Path.Combine(DataRoot, "LocalState"));
+            TemporaryFolder = StorageFolder.Open(global::System.IO.Path.Combine(DataRoot, "TempState"));
+            LocalSettings = SettingsFile.Load(global::System.IO.Path.Combine(DataRoot, "settings.json"));
         }
     }
 
@@ -189,32 +189,48 @@ namespace Windows.Storage
         internal static string Native(string path) { return path.Replace('\\', '/'); }
 
         public string Path { get; private set; }
-        public string Name { get { return System.IO.Path.GetFileName(Path.TrimEnd('/')); } }
+        public string Name { get { return global::System.IO.Path.GetFileName(Path.TrimEnd('/')); } }
 
         public static IAsyncOperation<StorageFolder> GetFolderFromPathAsync(string path)
         {
             string native = Native(path);
-            return Task.FromResult(Directory.Exists(native) ? new StorageFolder(native) : throw new FileNotFoundException(path)).AsAsyncOperation();
+            return Operation.Run(() => Directory.Exists(native) ? new StorageFolder(native) : throw new FileNotFoundException(path));
         }
 
         public IAsyncOperation<StorageFile> GetFileAsync(string name)
         {
-            return StorageFile.GetFileFromPathAsync(System.IO.Path.Combine(Path, Native(name)));
+            return StorageFile.GetFileFromPathAsync(global::System.IO.Path.Combine(Path, Native(name)));
         }
 
         public IAsyncOperation<StorageFolder> GetFolderAsync(string name)
         {
-            return GetFolderFromPathAsync(System.IO.Path.Combine(Path, Native(name)));
+            return GetFolderFromPathAsync(global::System.IO.Path.Combine(Path, Native(name)));
         }
 
         public IAsyncOperation<StorageFolder> CreateFolderAsync(string name, CreationCollisionOption option)
         {
-            string path = System.IO.Path.Combine(Path, Native(name));
-            if (Directory.Exists(path) && option == CreationCollisionOption.FailIfExists)
-                throw new IOException("Cannot create a folder that already exists: " + path);
-            if (Directory.Exists(path) && option == CreationCollisionOption.ReplaceExisting)
-                Directory.Delete(path, true);
-            return Task.FromResult(Open(path)).AsAsyncOperation();
+            string path = global::System.IO.Path.Combine(Path, Native(name));
+            return Operation.Run(() =>
+            {
+                if (Directory.Exists(path) && option == CreationCollisionOption.FailIfExists)
+                    throw new IOException("Cannot create a folder that already exists: " + path);
+                if (Directory.Exists(path) && option == CreationCollisionOption.ReplaceExisting)
+                    Directory.Delete(path, true);
+                return Open(path);
+            });
+        }
+
+        public IAsyncOperation<StorageFile> CreateFileAsync(string desiredName, CreationCollisionOption option)
+        {
+            string path = global::System.IO.Path.Combine(Path, Native(desiredName));
+            return Operation.Run(() =>
+            {
+                if (File.Exists(path) && option == CreationCollisionOption.FailIfExists)
+                    throw new IOException("Cannot create a file that already exists: " + path);
+                if (!File.Exists(path) || option == CreationCollisionOption.ReplaceExisting)
+                    File.WriteAllBytes(path, new byte[0]);
+                return new StorageFile(path);
+            });
         }
 
         public IAsyncOperation<IReadOnlyList<StorageFile>> GetFilesAsync()
@@ -229,18 +245,26 @@ namespace Windows.Storage
         }
     }
 
+    public static class FileIO
+    {
+        public static IAsyncAction AppendTextAsync(StorageFile file, string contents)
+        {
+            return Operation.Run(() => File.AppendAllText(file.Path, contents));
+        }
+    }
+
     public sealed class StorageFile
     {
         internal StorageFile(string path) { Path = path; }
 
         public string Path { get; private set; }
-        public string Name { get { return System.IO.Path.GetFileName(Path); } }
+        public string Name { get { return global::System.IO.Path.GetFileName(Path); } }
         public DateTimeOffset DateCreated { get { return File.GetCreationTime(Path); } }
 
         public static IAsyncOperation<StorageFile> GetFileFromPathAsync(string path)
         {
             string native = StorageFolder.Native(path);
-            return Task.FromResult(File.Exists(native) ? new StorageFile(native) : throw new FileNotFoundException("The system cannot find the file specified.", path)).AsAsyncOperation();
+            return Operation.Run(() => File.Exists(native) ? new StorageFile(native) : throw new FileNotFoundException("The system cannot find the file specified.", path));
         }
 
         public IAsyncOperation<StorageFile> CopyAsync(StorageFolder destinationFolder)
@@ -250,17 +274,19 @@ namespace Windows.Storage
 
         public IAsyncOperation<StorageFile> CopyAsync(StorageFolder destinationFolder, string desiredNewName, NameCollisionOption option)
         {
-            string target = System.IO.Path.Combine(destinationFolder.Path, StorageFolder.Native(desiredNewName));
+            string target = global::System.IO.Path.Combine(destinationFolder.Path, StorageFolder.Native(desiredNewName));
             for (int i = 2; File.Exists(target) && option == NameCollisionOption.GenerateUniqueName; i++)
-                target = System.IO.Path.Combine(destinationFolder.Path, System.IO.Path.GetFileNameWithoutExtension(desiredNewName) + " (" + i + ")" + System.IO.Path.GetExtension(desiredNewName));
-            File.Copy(Path, target, option == NameCollisionOption.ReplaceExisting);
-            return Task.FromResult(new StorageFile(target)).AsAsyncOperation();
+                target = global::System.IO.Path.Combine(destinationFolder.Path, global::System.IO.Path.GetFileNameWithoutExtension(desiredNewName) + " (" + i + ")" + global::System.IO.Path.GetExtension(desiredNewName));
+            return Operation.Run(() =>
+            {
+                File.Copy(Path, target, option == NameCollisionOption.ReplaceExisting);
+                return new StorageFile(target);
+            });
         }
 
         public IAsyncAction DeleteAsync()
         {
-            File.Delete(Path);
-            return Task.CompletedTask.AsAsyncAction();
+            return Operation.Run(() => File.Delete(Path));
         }
 
         public IAsyncAction DeleteAsync(StorageDeleteOption option)
@@ -270,7 +296,13 @@ namespace Windows.Storage
 
         public IAsyncOperation<IRandomAccessStreamWithContentType> OpenReadAsync()
         {
-            return Task.FromResult<IRandomAccessStreamWithContentType>(new FileRandomAccessStream(File.OpenRead(Path))).AsAsyncOperation();
+            return Operation.Run<IRandomAccessStreamWithContentType>(() => new FileRandomAccessStream(File.OpenRead(Path)));
+        }
+
+        public IAsyncOperation<IRandomAccessStream> OpenAsync(FileAccessMode accessMode)
+        {
+            return Operation.Run<IRandomAccessStream>(() => new FileRandomAccessStream(accessMode == FileAccessMode.Read
+                ? File.OpenRead(Path) : File.Open(Path, FileMode.OpenOrCreate, FileAccess.ReadWrite)));
         }
 
         public IAsyncOperation<BasicProperties> GetBasicPropertiesAsync()
@@ -312,7 +344,7 @@ namespace Windows.Storage.Search
         {
             SearchOption depth = options.FolderDepth == FolderDepth.Deep ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly;
             IReadOnlyList<StorageFile> files = Directory.GetFiles(folder.Path, "*", depth)
-                .Where(f => options.FileTypeFilter.Count == 0 || options.FileTypeFilter.Contains(System.IO.Path.GetExtension(f), StringComparer.OrdinalIgnoreCase))
+                .Where(f => options.FileTypeFilter.Count == 0 || options.FileTypeFilter.Contains(global::System.IO.Path.GetExtension(f), StringComparer.OrdinalIgnoreCase))
                 .OrderBy(f => f).Select(f => StorageFile.GetFileFromPathAsync(f).AsTask().Result).ToList();
             return Task.FromResult(files).AsAsyncOperation();
         }
@@ -393,6 +425,22 @@ namespace Windows.Storage.Streams
         public void ReadBytes(byte[] value)
         {
             for (int i = 0; i < value.Length; i++) value[i] = loaded.Dequeue();
+        }
+
+        /// <summary>Reads that many bytes of UTF-8 text.</summary>
+        public string ReadString(uint codeUnitCount)
+        {
+            byte[] value = new byte[codeUnitCount];
+            ReadBytes(value);
+            return global::System.Text.Encoding.UTF8.GetString(value);
+        }
+
+        /// <summary>Leaves the stream open for its owner instead of closing it with the reader.</summary>
+        public IInputStream DetachStream()
+        {
+            IInputStream detached = input;
+            input = null;
+            return detached;
         }
 
         public void Dispose() { input?.Dispose(); }

@@ -42,8 +42,25 @@ namespace Windows.UI.ViewManagement
     }
 }
 
+namespace Windows.UI.Core
+{
+    /// <summary>The stand-in has no core windows; the XAML Window stands for the app's one window.</summary>
+    public sealed class CoreWindow
+    {
+        public static CoreWindow GetForCurrentThread() { return null; }
+        public Rect Bounds { get; private set; }
+    }
+}
+
 namespace Windows.UI.Xaml
 {
+    public sealed class Window
+    {
+        /// <summary>Null until the app's start creates its window.</summary>
+        public static Window Current { get; internal set; }
+        public Rect Bounds { get; } = new Rect(0, 0, 1366, 768);
+    }
+
     public sealed class DispatcherTimer
     {
         private Timer timer;

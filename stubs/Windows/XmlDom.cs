@@ -13,12 +13,12 @@ namespace Windows.Data.Xml.Dom
 
     public class XmlNode : IXmlNode
     {
-        internal XmlNode(System.Xml.XmlNode node) { Node = node; }
-        internal System.Xml.XmlNode Node { get; private set; }
+        internal XmlNode(global::System.Xml.XmlNode node) { Node = node; }
+        internal global::System.Xml.XmlNode Node { get; private set; }
 
-        internal static IXmlNode Wrap(System.Xml.XmlNode node)
+        internal static IXmlNode Wrap(global::System.Xml.XmlNode node)
         {
-            return node is System.Xml.XmlElement ? new XmlElement(node) : new XmlNode(node);
+            return node is global::System.Xml.XmlElement ? new XmlElement(node) : new XmlNode(node);
         }
 
         public string InnerText { get { return Node.InnerText; } }
@@ -32,9 +32,9 @@ namespace Windows.Data.Xml.Dom
 
     public sealed class XmlElement : XmlNode
     {
-        internal XmlElement(System.Xml.XmlNode node) : base(node) { }
-        public void SetAttribute(string attributeName, string attributeValue) { ((System.Xml.XmlElement)Node).SetAttribute(attributeName, attributeValue); }
-        public string GetAttribute(string attributeName) { return ((System.Xml.XmlElement)Node).GetAttribute(attributeName); }
+        internal XmlElement(global::System.Xml.XmlNode node) : base(node) { }
+        public void SetAttribute(string attributeName, string attributeValue) { ((global::System.Xml.XmlElement)Node).SetAttribute(attributeName, attributeValue); }
+        public string GetAttribute(string attributeName) { return ((global::System.Xml.XmlElement)Node).GetAttribute(attributeName); }
     }
 
     public sealed class XmlNodeList : IReadOnlyList<IXmlNode>
@@ -49,7 +49,7 @@ namespace Windows.Data.Xml.Dom
 
     public sealed class XmlDocument
     {
-        private readonly System.Xml.XmlDocument document = new System.Xml.XmlDocument();
+        private readonly global::System.Xml.XmlDocument document = new global::System.Xml.XmlDocument();
 
         public void LoadXml(string xml) { document.LoadXml(xml); }
         public string GetXml() { return document.OuterXml; }
@@ -57,7 +57,7 @@ namespace Windows.Data.Xml.Dom
 
         public XmlNodeList GetElementsByTagName(string tagName)
         {
-            return new XmlNodeList(document.GetElementsByTagName(tagName).Cast<System.Xml.XmlNode>().Select(XmlNode.Wrap));
+            return new XmlNodeList(document.GetElementsByTagName(tagName).Cast<global::System.Xml.XmlNode>().Select(XmlNode.Wrap));
         }
     }
 }

@@ -1,8 +1,14 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Net.Http;
 using System.Runtime.CompilerServices;
+using System.Text.Json;
 using System.Threading;
+using Microsoft.AspNetCore.Builder;
+using PSExpress.Services;
+using Windows.Storage;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -16,6 +22,25 @@ namespace PSExpress.Tests
         internal static void UseFreshDataFolder()
         {
             Environment.SetEnvironmentVariable("PSEXPRESS_DATA", Path.Combine(Path.GetTempPath(), "psexpress-tests-" + Guid.NewGuid().ToString("N")));
+        }
+
+        private static readonly HttpClient client = new HttpClient();
+
+        /// <summary>The stand-in services, started once on a free port, with the settings pointing the app at them.</summary>
+        private static readonly Lazy<string> services = new Lazy<string>(() =>
+        {
+            WebApplication app = StandInServices.Start(0);
+            string host = "localhost:" + new Uri(app.Urls.First()).Port;
+            foreach (string key in new[] { "TRACKING_SERVER_URL", "MBOX_SERVER_URL" })
+                ApplicationData.Current.LocalSettings.Values[key] = host;
+            return "https://" + host;
+        });
+
+        internal static string Services { get { return services.Value; } }
+
+        internal static JsonElement[] Get(string path)
+        {
+            return JsonSerializer.Deserialize<JsonElement[]>(client.GetStringAsync(Services + path).Result);
         }
 
         internal static string Printed(Action action)

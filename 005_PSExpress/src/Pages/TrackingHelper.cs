@@ -15,7 +15,8 @@ namespace PSExpress.Pages
     {
         
         private static String TRACKING_RSID = "YOUR_REPORT_SUITE_ID";
-        private static String TRACKING_SERVER = "metrics.example";
+        // The TRACKING_SERVER_URL setting, when present, names the tracking host instead.
+        private static String TRACKING_SERVER = ApplicationData.Current.LocalSettings.Values["TRACKING_SERVER_URL"] as String ?? "metrics.example";
         private static String OMNITURE_KEY = "OmnitureEnabled";
         private static String TRACKING_CONTAINER_NAME = "OMNITURESESSIONDATA";
         private static String TRACKING_IMAGE_SAVED = "ImageSaved";
@@ -153,9 +154,9 @@ namespace PSExpress.Pages
                 {
                     measurement.ConfigureMeasurement(TRACKING_RSID, TRACKING_SERVER);
                     // Offline tracking queues hits while the device has no network.
-                    measurement.put_offlineTrackingEnabled(true);
-                    measurement.put_ssl(true);
-                    measurement.put_debugLogging(false);
+                    measurement.offlineTrackingEnabled = true;
+                    measurement.ssl = true;
+                    measurement.debugLogging = false;
                 }
                 catch (Exception ex)
                 {

@@ -1,0 +1,123 @@
+using System;
+using System.Linq;
+using System.Text.Json;
+using System.Net.Http;
+using PSExpress.Pages;
+using VALMETRA.Measurement;
+using Windows.Storage;
+using Xunit;
+
+namespace PSExpress.Tests
+{
+    public class MeasurementTests
+    {
+        private static JsonElement[] Hits(Func<string, bool> match)
+        {
+            return TestHost.Get("/hits").Where(h => match(Uri.UnescapeDataString(h.GetProperty("query").GetString()))).ToArray();
+        }
+
+        private static JsonElement ArrivedHit(Func<string, bool> match)
+        {
+            Assert.True(TestHost.Eventually(() => Hits(match).Length > 0));
+            return Hits(match).Single();
+        }
+
+        public MeasurementTests()
+        {
+            Assert.NotNull(TestHost.Services);
+            TrackingHelper.ConfigureAppMeasurement();
+        }
+
+        [Fact]
+        public void ATrackedStateArrivesWithItsValues()
+        {
+            TrackingHelper.TrackCustomAppState("Main", "Camera");
+            JsonElement hit = ArrivedHit(q => q.Contains("pageName=Main: Camera"));
+
+            string query = Uri.UnescapeDataString(hit.GetProperty("query").GetString());
+            Assert.Equal("YOUR_REPORT_SUITE_ID", hit.GetProperty("reportSuites").GetString());
+            Assert.Contains("ce=UTF-8", query);
+            Assert.Matches("(^|&)vid=[0-9a-f]{36}(&|$)", query);
+            Assert.Matches("(^|&)ts=[0-9]+(&|$)", query);
+            Assert.Contains("&c.&", query);
+            Assert.Contains("a.OSVersion=Windows 8", query);
+            Assert.StartsWith("Mozilla/5.0 (compatible; MSIE 10.0; Windows NT 6.2", hit.GetProperty("userAgent").GetString());
+        }
+
+        [Fact]
+        public void TrackingSwitchedOffSendsNothingAndStaysOff()
+        {
+            try
+            {
+                TrackingHelper.SwitchTracking(false);
+                Assert.Equal(false, ApplicationData.Current.LocalSettings.Values["OmnitureEnabled"]);
+                TrackingHelper.ConfigureAppMeasurement();
+                Assert.False(TrackingHelper.isTracking());
+                TrackingHelper.TrackCustomAppState("Main", "While off");
+                // The state is checked on the thread pool, so it is left time to run while off.
+                System.Threading.Thread.Sleep(500);
+            }
+            finally
+            {
+                TrackingHelper.SwitchTracking(true);
+            }
+            TrackingHelper.TrackCustomAppState("Main", "Back on");
+            ArrivedHit(q => q.Contains("pageName=Main: Back on"));
+            Assert.Empty(Hits(q => q.Contains("While off")));
+        }
+
+        [Fact]
+        public void SessionsSendLifecycleAndCountsAndAResumeIsNoNewSession()
+        {
+            TrackingHelper.SaveCountFor(TrackingHelper.PSXOMNITURECOUNTTYPE.IMAGEOPENED);
+            TrackingHelper.SaveCountFor(TrackingHelper.PSXOMNITURECOUNTTYPE.IMAGEOPENED);
+            TrackingHelper.SaveCountFor(TrackingHelper.PSXOMNITURECOUNTTYPE.IMAGESHARED);
+            TrackingHelper.StartSession();
+
+            JsonElement lifecycle = ArrivedHit(q => q.Contains("pev2=VALMETRA BP Event"));
+            string query = Uri.UnescapeDataString(lifecycle.GetProperty("query").GetString());
+            Assert.Contains("pe=o", query);
+            Assert.Matches("pageName=PSExpress/1.0.0.0 1.0 \\(1.0.0.0\\) Install", query);
+            Assert.Contains("a.InstallEvent=InstallEvent", query);
+            Assert.Contains("a.Launches=1", query);
+            string counts = Uri.UnescapeDataString(ArrivedHit(q => q.Contains("c50=2")).GetProperty("query").GetString());
+            Assert.Contains("c52=1", counts);
+            Assert.DoesNotContain("c51=", counts);
+            Assert.Equal(0, ApplicationData.Current.LocalSettings.Containers["OMNITURESESSIONDATA"].Values["ImageOpened"]);
+
+            TrackingHelper.StopSession();
+            Assert.True(TestHost.Eventually(() => ApplicationData.Current.LocalSettings.Values["OMCK7"] is true));
+            TrackingHelper.StartSession();
+            TrackingHelper.TrackCustomAppState("Main", "After resume");
+            string after = Uri.UnescapeDataString(ArrivedHit(q => q.Contains("pageName=Main: After resume")).GetProperty("query").GetString());
+            Assert.DoesNotContain("c50=", after);
+            Assert.Single(Hits(q => q.Contains("pev2=VALMETRA BP Event")));
+        }
+    
+        [Fact]
+        public void MboxLoadsItsContentOrTheDefaultAndKeepsItsCookies()
+        {
+            new HttpClient().PutAsync(TestHost.Services + "/mbox/offer", new StringContent("Spring sale")).Result.EnsureSuccessStatusCode();
+            var factory = new MboxFactory("psx");
+            string offer = null, other = null;
+            MboxImpl offerBox = factory.Create("offer", content => offer = content);
+            MboxImpl otherBox = factory.Create("other", content => other = content);
+            offerBox.defaultContent = otherBox.defaultContent = "default";
+            offerBox.Load();
+            otherBox.Load();
+            Assert.True(TestHost.Eventually(() => offer != null && other != null));
+            Assert.Equal("Spring sale", offer);
+            Assert.Equal("default", other);
+
+            factory.RecordEvent("offer");
+            Assert.True(TestHost.Eventually(() => ApplicationData.Current.LocalSettings.Values["CookieJar"] is string[]));
+            string visitor = ((string[])ApplicationData.Current.LocalSettings.Values["CookieJar"])[0].Split(';')[0];
+            Assert.StartsWith("mboxPC=", visitor);
+            factory.RecordEvent("offer");
+            Assert.True(TestHost.Eventually(() => TestHost.Get("/mbox-requests").Any(r => r.GetProperty("cookie").GetString().Contains(visitor))));
+
+            factory.ClearCookies();
+            Assert.Null(ApplicationData.Current.LocalSettings.Values["CookieJar"]);
+        }
+    }
+}
