@@ -23,7 +23,7 @@ namespace Windows.Storage
     public enum FileAccessMode { Read, ReadWrite }
     public enum ApplicationDataCreateDisposition { Always, Existing }
 
-    public sealed class ApplicationData
+    public sealed partial class ApplicationData
     {
         internal static readonly string DataRoot = Environment.GetEnvironmentVariable("PSEXPRESS_DATA")
             ?? global::System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "PSExpress");
@@ -43,7 +43,7 @@ namespace Windows.Storage
         }
     }
 
-    public sealed class ApplicationDataContainer
+    public sealed partial class ApplicationDataContainer
     {
         private readonly Dictionary<string, ApplicationDataContainer> containers = new Dictionary<string, ApplicationDataContainer>();
         private readonly Action save;
@@ -175,7 +175,7 @@ namespace Windows.Storage
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
-    public sealed class StorageFolder
+    public sealed partial class StorageFolder
     {
         private StorageFolder(string path) { Path = path; }
 
@@ -245,7 +245,7 @@ namespace Windows.Storage
         }
     }
 
-    public static class FileIO
+    public static partial class FileIO
     {
         public static IAsyncAction AppendTextAsync(StorageFile file, string contents)
         {
@@ -253,7 +253,7 @@ namespace Windows.Storage
         }
     }
 
-    public sealed class StorageFile
+    public sealed partial class StorageFile
     {
         internal StorageFile(string path) { Path = path; }
 
@@ -402,7 +402,7 @@ namespace Windows.Storage.Streams
         public void Dispose() { stream.Dispose(); }
     }
 
-    public sealed class DataReader : IDisposable
+    public sealed partial class DataReader : IDisposable
     {
         private IInputStream input;
         private readonly Queue<byte> loaded = new Queue<byte>();

@@ -31,7 +31,7 @@ namespace PSExpress.Tests
         {
             WebApplication app = StandInServices.Start(0);
             string host = "localhost:" + new Uri(app.Urls.First()).Port;
-            foreach (string key in new[] { "TRACKING_SERVER_URL", "MBOX_SERVER_URL" })
+            foreach (string key in new[] { "TRACKING_SERVER_URL", "MBOX_SERVER_URL", "GRAPH_SERVER_URL", "OZ_SERVER_URL", "IMS_SERVER_URL" })
                 ApplicationData.Current.LocalSettings.Values[key] = host;
             return "https://" + host;
         });
