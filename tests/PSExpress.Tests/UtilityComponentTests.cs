@@ -24,11 +24,11 @@ namespace PSExpress.Tests
         [Fact]
         public void SettingsAreSetReadWithDefaultAndRemoved()
         {
-            Assert.Equal("fallback", ApplicationSettings.GetApplicationSettingsStringForKey("OZ_SERVER_URL", "fallback"));
-            ApplicationSettings.SetApplicationSettingsStringForKey("OZ_SERVER_URL", "https://localhost:5001");
-            Assert.Equal("https://localhost:5001", ApplicationSettings.GetApplicationSettingsStringForKey("OZ_SERVER_URL", "fallback"));
-            ApplicationSettings.RemoveApplicationSettingsStringUsingKey("OZ_SERVER_URL");
-            Assert.Null(ApplicationSettings.GetApplicationSettingsStringForKey("OZ_SERVER_URL"));
+            Assert.Equal("fallback", ApplicationSettings.GetApplicationSettingsStringForKey("FB_APP_ID", "fallback"));
+            ApplicationSettings.SetApplicationSettingsStringForKey("FB_APP_ID", "psx-app");
+            Assert.Equal("psx-app", ApplicationSettings.GetApplicationSettingsStringForKey("FB_APP_ID", "fallback"));
+            ApplicationSettings.RemoveApplicationSettingsStringUsingKey("FB_APP_ID");
+            Assert.Null(ApplicationSettings.GetApplicationSettingsStringForKey("FB_APP_ID"));
 
             // A stored value that is not a string reads as null, not as the default.
             ApplicationData.Current.LocalSettings.Values["COUNT"] = 3;

@@ -6,6 +6,7 @@ using Windows.Storage;
 using PSExpressUtilityComponent;
 using Windows.Storage.Streams;
 using System.Dynamic;
+using FacebookComponent;
 
 
 namespace FBComponent
@@ -103,14 +104,14 @@ namespace FBComponent
                 DeleteAllCredentials();
                 Uri loginUrl = facebookClient.GetLoginUrl(new
                 {
-                    client_id = "YOUR_FACEBOOK_APP_ID",
-                    redirect_uri = "https://www.facebook.com/connect/login_success.html",
-                    scope = "public_profile,email,publish_actions",
+                    client_id = FBConstants.FACEBOOKAPPID,
+                    redirect_uri = FBConstants.LOGIN_REDIRECT,
+                    scope = FBConstants.PERMISSIONS,
                     display = "popup",
                     response_type = "token"
                 });
 
-                Uri callback = new Uri("https://www.facebook.com/connect/login_success.html");
+                Uri callback = new Uri(FBConstants.LOGIN_REDIRECT);
                
 
                 try
@@ -128,9 +129,8 @@ namespace FBComponent
                         string accessToken = facebookOAuthResult.AccessToken;
                         if (string.IsNullOrEmpty(accessToken))
                         {
-                            // Every failure path raises the event with null. A handler must be
-                            // attached, or this call throws.
-                            LoggedInHandlerEvent(null);
+                            // Every failure path raises the event with null.
+                            LoggedInHandlerEvent?.Invoke(null);
                         }
                         else
                         {
@@ -140,22 +140,22 @@ namespace FBComponent
                                 "FacebookInApp", accessToken);
 
                             facebookClient.AccessToken = accessToken;
-                            LoggedInHandlerEvent(accessToken);
+                            LoggedInHandlerEvent?.Invoke(accessToken);
                         }
 
                     }
                     else if (WebAuthenticationResult.ResponseStatus == WebAuthenticationStatus.UserCancel)
                     {
-                        LoggedInHandlerEvent(null);
+                        LoggedInHandlerEvent?.Invoke(null);
                     }
                     else
                     {
-                        LoggedInHandlerEvent(null);
+                        LoggedInHandlerEvent?.Invoke(null);
                     }
                 }
                 catch (Exception ex)
                 {
-                    LoggedInHandlerEvent(null);
+                    LoggedInHandlerEvent?.Invoke(null);
                 }
             }
             else
@@ -197,9 +197,9 @@ namespace FBComponent
         {
             var callbackUri = WebAuthenticationBroker.GetCurrentApplicationCallbackUri();
             var logoutEndUri = facebookClient.GetLogoutUrl(new { 
-                 client_id = "YOUR_FACEBOOK_APP_ID", 
-                 next = "https://www.facebook.com/logout.php", 
-                 scope = "public_profile,email,publish_actions",
+                 client_id = FBConstants.FACEBOOKAPPID, 
+                 next = FBConstants.LOGOUT_REDIRECT, 
+                 scope = FBConstants.PERMISSIONS,
                  display = "popup",
                  response_type = "token"
             });
@@ -226,7 +226,7 @@ namespace FBComponent
             catch (Exception ex)
             {
                 // A missing edited image is reported to listeners, and the method returns null.
-                FBShareCompletionHandlerEvent(shareID, "FILE_NOT_AVAILABLE");
+                FBShareCompletionHandlerEvent?.Invoke(shareID, "FILE_NOT_AVAILABLE");
             }          
 
             if (imageFile == null)
@@ -262,9 +262,9 @@ namespace FBComponent
                 DeleteAllCredentials();
             }
 
-            // Raised after every attempt, whether the post succeeded or not. Check the returned
-            // value (null on failure) to tell them apart.
-            FBShareCompletionHandlerEvent(shareID, "Image is uploaded");
+            // Raised after every attempt; the message (and the returned value, null on failure)
+            // tells a post from a failure.
+            FBShareCompletionHandlerEvent?.Invoke(shareID, ret != null ? "Image is uploaded" : "UPLOAD_FAILED");
             return ret;
         }
 
