@@ -192,7 +192,7 @@ namespace OzComponent
         /// Method to update the album count of a catalog in the Database.
         /// </summary>
         /// <param name="ozCatalogItem">Catalog information.</param>
-        public void UpdateAlbumCountForACatalogInDatabase(OzCatalog2 ozCatalogItem)
+        public void UpdateAlbumCountForACatalogInDatabase(OzCatalog ozCatalogItem)
         {
             JET_TABLEID tableTd = JET_TABLEID.Nil;
             JET_SESID sessionId = JET_SESID.Nil;
@@ -242,7 +242,7 @@ namespace OzComponent
         /// Method to update the thumbnail information of an album in the Database.
         /// </summary>
         /// <param name="albumItem">Album information.</param>
-        public void UpdateAlbumThumbInfoInDatabase(OzAlbum2 albumItem)
+        public void UpdateAlbumThumbInfoInDatabase(OzAlbum albumItem)
         {
             JET_TABLEID tableTd = JET_TABLEID.Nil;
             JET_SESID sessionId = JET_SESID.Nil;
@@ -300,7 +300,7 @@ namespace OzComponent
         /// Method to update the asset count of an album in the Database.
         /// </summary>
         /// <param name="albumItem">Album information.</param>
-        public void UpdateAlbumCountInDatabase(OzAlbum2 albumItem)
+        public void UpdateAlbumCountInDatabase(OzAlbum albumItem)
         {
             JET_TABLEID tableTd = JET_TABLEID.Nil;
             JET_SESID sessionId = JET_SESID.Nil;
@@ -419,7 +419,7 @@ namespace OzComponent
         /// Method to update the catalog anchor of a catalog item.
         /// </summary>
         /// <param name="catalogItem">Catalog item.</param>
-        public void UpdateCatalogAlbumUrlInDatabase(OzCatalog2 catalogItem)
+        public void UpdateCatalogAlbumUrlInDatabase(OzCatalog catalogItem)
         {
             JET_TABLEID tableTd = JET_TABLEID.Nil;
             JET_SESID sessionId = JET_SESID.Nil;
@@ -465,7 +465,7 @@ namespace OzComponent
         /// Method to update the next url of an album item in database.
         /// </summary>
         /// <param name="albumItem">Album item info.</param>
-        public void UpdateAlbumNextUrlInDatabase(OzAlbum2 albumItem)
+        public void UpdateAlbumNextUrlInDatabase(OzAlbum albumItem)
         {
             JET_TABLEID tableTd = JET_TABLEID.Nil;
             JET_SESID sessionId = JET_SESID.Nil;
@@ -517,11 +517,11 @@ namespace OzComponent
         /// <param name="catalogId">Catalog ID.</param>
         /// <param name="albumId">Album id.</param>
         /// <param name="pageNo">Page number.</param>
-        public IDictionary<string, OzAsset2> GetAssetsInAlbum(string catalogId, string albumId, int pageNo)
+        public IDictionary<string, OzAsset> GetAssetsInAlbum(string catalogId, string albumId, int pageNo)
         {
             // The result is null only if the open or the first calls throw before this dictionary
             // is made. After that, a failure partway returns the rows collected so far.
-            IDictionary<string, OzAsset2> retVal = null;
+            IDictionary<string, OzAsset> retVal = null;
             JET_TABLEID tableIterator = JET_TABLEID.Nil;
             // The two index cursors opened below are never closed in finally. They are released
             // only when the session ends.
@@ -533,7 +533,7 @@ namespace OzComponent
                 this.OpenTableDatabaseAndSession(out sessionId, "revel_assets", out tableIterator, OpenTableGrbit.ReadOnly);
                 Api.JetBeginTransaction(sessionId);
                 IDictionary<string, JET_COLUMNID> columnInfo = Api.GetColumnDictionary(sessionId, tableIterator);
-                retVal = new Dictionary<string, OzAsset2>();
+                retVal = new Dictionary<string, OzAsset>();
 
                 // Intersect the catalog id and album id indexes.
                 Api.JetOpenTable(
@@ -584,7 +584,7 @@ namespace OzComponent
                         // Without that, index / 90 never passes pageNo and every later row lands
                         // on this page.
                         index++;
-                        OzAsset2 asset = new OzAsset2();
+                        OzAsset asset = new OzAsset();
                         string assetId = Api.RetrieveColumnAsString(sessionId, tableIterator, columnInfo["asset_id"]);
                         string createdTime = Api.RetrieveColumnAsString(sessionId, tableIterator, columnInfo["created_time"]);
                         string updatedTime = Api.RetrieveColumnAsString(sessionId, tableIterator, columnInfo["updated_time"]);
@@ -643,7 +643,7 @@ namespace OzComponent
         /// <param name="catalogId">Catalog id.</param>
         /// <param name="albumId">Album id.</param>
         /// <param name="assetsInfo">Assets information.</param>
-        public bool AddAssetListToDatabase(string catalogId, string albumId, IDictionary<string, OzAsset2> assetsInfo)
+        public bool AddAssetListToDatabase(string catalogId, string albumId, IDictionary<string, OzAsset> assetsInfo)
         {
             bool retVal = false;
             JET_TABLEID tableTd = JET_TABLEID.Nil;
@@ -708,9 +708,9 @@ namespace OzComponent
         /// </summary>
         /// <param name="catalogId">Catalog id.</param>
         /// <returns>List containing all the albums.</returns>
-        public IDictionary<string, OzAlbum2> GetAllAlbumsInCatalog(string catalogId)
+        public IDictionary<string, OzAlbum> GetAllAlbumsInCatalog(string catalogId)
         {
-            IDictionary<string, OzAlbum2> retVal = null;
+            IDictionary<string, OzAlbum> retVal = null;
             JET_TABLEID tableTd = JET_TABLEID.Nil;
             JET_SESID sessionId = JET_SESID.Nil;
             try
@@ -732,13 +732,13 @@ namespace OzComponent
                         // The dictionary is created only after both the seek and the range
                         // succeed. A catalog with no albums, or any failure, therefore yields null
                         // rather than an empty dictionary.
-                        retVal = new Dictionary<string, OzAlbum2>();
+                        retVal = new Dictionary<string, OzAlbum>();
                         do
                         {
                             string retrievedCatalogId = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["catalog_id"]);
                             if (retrievedCatalogId.Equals(catalogId))
                             {
-                                OzAlbum2 albumItem = new OzAlbum2();
+                                OzAlbum albumItem = new OzAlbum();
                                 string albumId = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["album_id"]);
                                 string albumThumbId = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["album_thumb_id"]);
                                 string albumThumbPath = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["album_thumb_path"]);
@@ -792,11 +792,11 @@ namespace OzComponent
         /// <param name="catalogId">Catalog id.</param>
         /// <param name="pageNo">Page number.</param>
         /// <returns>List containing all the alubms.</returns>
-        public IDictionary<string, OzAlbum2> GetAllAlbumsInCatalog(string catalogId, int pageNo)
+        public IDictionary<string, OzAlbum> GetAllAlbumsInCatalog(string catalogId, int pageNo)
         {
             // A page number beyond the last album gives an empty, non-null dictionary. No matching
             // catalog gives null.
-            IDictionary<string, OzAlbum2> retVal = null;
+            IDictionary<string, OzAlbum> retVal = null;
             JET_TABLEID tableTd = JET_TABLEID.Nil;
             JET_SESID sessionId = JET_SESID.Nil;
             try
@@ -815,7 +815,7 @@ namespace OzComponent
                     if (Api.TrySetIndexRange(sessionId, tableTd, SetIndexRangeGrbit.RangeInclusive))
                     {
                         IDictionary<string, JET_COLUMNID> columnInfo = Api.GetColumnDictionary(sessionId, tableTd);
-                        retVal = new Dictionary<string, OzAlbum2>();
+                        retVal = new Dictionary<string, OzAlbum>();
                         int index = 0;
                         do
                         {
@@ -829,7 +829,7 @@ namespace OzComponent
                                 if ((index/90) == pageNo)
                                 {
                                     index++;
-                                    OzAlbum2 albumItem = new OzAlbum2();
+                                    OzAlbum albumItem = new OzAlbum();
                                     string albumId = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["album_id"]);
                                     string albumThumbId = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["album_thumb_id"]);
                                     string albumThumbPath = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["album_thumb_path"]);
@@ -893,7 +893,7 @@ namespace OzComponent
         /// </summary>
         /// <param name="catalogId">Catalog id.</param>
         /// <param name="albumsInfo">Albums information.</param>
-        public void AddAlbumListToDatabase(string catalogId, IDictionary<string, OzAlbum2> albumsInfo)
+        public void AddAlbumListToDatabase(string catalogId, IDictionary<string, OzAlbum> albumsInfo)
         {
             JET_TABLEID tableTd = JET_TABLEID.Nil;
             JET_SESID sessionId = JET_SESID.Nil;
@@ -945,9 +945,9 @@ namespace OzComponent
         /// Method to get all the catalogs.
         /// </summary>
         /// <returns>List containing all the catalogs.</returns>
-        public IDictionary<string, OzCatalog2> GetAllCatalogs()
+        public IDictionary<string, OzCatalog> GetAllCatalogs()
         {
-            IDictionary<string, OzCatalog2> retVal = null;
+            IDictionary<string, OzCatalog> retVal = null;
             JET_TABLEID tableTd = JET_TABLEID.Nil;
             JET_SESID sessionId = JET_SESID.Nil;
             try
@@ -955,13 +955,13 @@ namespace OzComponent
                 this.OpenTableDatabaseAndSession(out sessionId, "revel_catalogs", out tableTd, OpenTableGrbit.ReadOnly);
                 Api.JetBeginTransaction(sessionId);
                 IDictionary<string, JET_COLUMNID> columnInfo = Api.GetColumnDictionary(sessionId, tableTd);
-                retVal = new Dictionary<string, OzCatalog2>();
+                retVal = new Dictionary<string, OzCatalog>();
                 // No MoveFirst is called before the loop. It relies on a freshly opened table
                 // sitting on its first record, and on an empty table the first read throws, which
                 // leaves retVal as an empty dictionary.
                 do
                 {
-                    OzCatalog2 catalogItem = new OzCatalog2();
+                    OzCatalog catalogItem = new OzCatalog();
                     string retrievedCatalogId = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["catalog_id"]);
                     string retrievedCatalogName = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["catalog_name"]);
                     string retrievedCreatedTime = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["created_time"]);
@@ -1015,7 +1015,7 @@ namespace OzComponent
         /// Method to add a list to the Database.
         /// </summary>
         /// <param name="catalogsInfo">Catalogs information.</param>
-        public void AddCatalogListToDatabase(IDictionary<string, OzCatalog2> catalogsInfo)
+        public void AddCatalogListToDatabase(IDictionary<string, OzCatalog> catalogsInfo)
         {
             JET_TABLEID tableTd = JET_TABLEID.Nil;
             JET_SESID sessionId = JET_SESID.Nil;

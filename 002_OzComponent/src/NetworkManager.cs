@@ -8,6 +8,8 @@ using System.Text;
 using System.Threading.Tasks;
 using Windows.ApplicationModel;
 using Windows.Foundation;
+using Windows.Storage.Streams;
+using System.IO;
 
 namespace OzComponent
 {
@@ -192,7 +194,9 @@ namespace OzComponent
                             backupFailedObject.Add("callBack", callBack);
                             backupFailedObject.Add("stateInfo", stateInfo);
 
-                            OzConnection2.GetInstance().RefreshAccessToken(backupFailedObject);
+                            OzConnection.GetInstance().RefreshAccessToken(backupFailedObject);
+                            // The call is replayed with the new token, so it is not tried again here.
+                            break;
 
                         }
                         else if (response.StatusCode == HttpStatusCode.PreconditionFailed)
@@ -235,6 +239,28 @@ namespace OzComponent
                     RemoveFromTheCurrentActiveCalls(url);
                 }
             } while (backupIndex > 0);
+        }
+
+        /// <summary>
+        /// Uploads one rendition of a revision (a PUT to a new rendition id) from the encoded
+        /// image in imageStream, labelled by renditionType ("144px", "1024px" or "2x"), and tells
+        /// callBack whether the service stored it.
+        /// </summary>
+        public Task SaveToAssetRevisionRendition(Action<bool, object> callBack, string catalogId, string assetId, string revisionId, string renditionType, string fileName, string accessToken, string mimeType, byte[] pixelData, string fileOption, int width, int height, InMemoryRandomAccessStream imageStream)
+        {
+            string url = OzConnection.GetInstance().APIBaseURL + "/catalogs/" + catalogId + "/assets/" + assetId + "/revisions/" + revisionId + "/renditions/" + Guid.NewGuid().ToString("N");
+            Dictionary<string, object> stateInfo = new Dictionary<string, object>();
+            stateInfo.Add("accessToken", accessToken);
+            stateInfo.Add("uploadStep", renditionType.Equals("144px") ? "2" : renditionType.Equals("1024px") ? "3" : "4");
+
+            TaskCompletionSource<bool> uploaded = new TaskCompletionSource<bool>();
+            SendPutRequest(url, new StreamContent(imageStream.AsStreamForRead()), (response, state) =>
+            {
+                bool result = response != null && response.IsSuccessStatusCode;
+                callBack(result, this);
+                uploaded.TrySetResult(result);
+            }, stateInfo);
+            return uploaded.Task;
         }
 
         /// <summary>

@@ -5,5 +5,13 @@ namespace OzComponent
     /// </summary>
     [Windows.Foundation.Metadata.VersionAttribute(16777216u)]
     [Windows.Foundation.Metadata.ActivatableAttribute(16777216u)]
-    internal sealed class OzAccount : IOzAccountClass { }
+    public sealed class OzAccount
+    {
+        public string AccountId { get; set; }
+        public string FullName { get; set; }
+        public string FirstName { get; set; }
+        public string Email { get; set; }
+        public double CurrentUploadCount { get; set; }
+        public double MaxUploadLimit { get; set; }
+    }
 }

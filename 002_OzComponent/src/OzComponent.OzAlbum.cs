@@ -1,5 +1,4 @@
 using WFM = global::Windows.Foundation.Metadata;
-#pragma warning disable 169            // Disable "never used" warnings
 
 namespace OzComponent
 {
@@ -9,8 +8,17 @@ namespace OzComponent
     /// </summary>
     [global::Windows.Foundation.Metadata.VersionAttribute(16777216U)]
     [global::Windows.Foundation.Metadata.ActivatableAttribute(16777216U)]
-    public sealed class OzAlbum : global::OzComponent.IOzAlbumClass
+    public sealed class OzAlbum
     {
-        public extern OzAlbum();
+        public string AlbumId { get; set; }
+        public string AlbumName { get; set; }
+        public string CatalogId { get; set; }
+        public string CreatedTime { get; set; }
+        public string UpdatedTime { get; set; }
+        public string NextUrl { get; set; }
+        public string ThumbAssetId { get; set; }
+        public string ThumbAssetOzPath { get; set; }
+        public string Type { get; set; }
+        public int CountOfAssets { get; set; }
     }
 }

@@ -1,5 +1,4 @@
 using WFM = global::Windows.Foundation.Metadata;
-#pragma warning disable 169            // Disable "never used" warnings
 
 namespace OzComponent
 {
@@ -9,8 +8,15 @@ namespace OzComponent
     /// </summary>
     [global::Windows.Foundation.Metadata.VersionAttribute(16777216U)]
     [global::Windows.Foundation.Metadata.ActivatableAttribute(16777216U)]
-    public sealed class OzAsset : global::OzComponent.IOzAssetClass
+    public sealed class OzAsset
     {
-        public extern OzAsset();
+        public string AssetId { get; set; }
+        public string SubType { get; set; }
+        public string CreatedTime { get; set; }
+        public string UpdatedTime { get; set; }
+        public string Link144Rendition { get; set; }
+        public string Link2XRendition { get; set; }
+        public int Height { get; set; }
+        public int Width { get; set; }
     }
 }

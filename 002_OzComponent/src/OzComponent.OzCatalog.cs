@@ -1,5 +1,4 @@
 using WFM = global::Windows.Foundation.Metadata;
-#pragma warning disable 169            // Disable "never used" warnings
 
 namespace OzComponent
 {
@@ -9,8 +8,15 @@ namespace OzComponent
     /// </summary>
     [global::Windows.Foundation.Metadata.VersionAttribute(16777216U)]
     [global::Windows.Foundation.Metadata.ActivatableAttribute(16777216U)]
-    public sealed class OzCatalog : global::OzComponent.IOzCatalogClass
+    public sealed class OzCatalog
     {
-        public extern OzCatalog();
+        public string CatalogId { get; set; }
+        public string CatalogName { get; set; }
+        public string CreatedTime { get; set; }
+        public string UpdatedTime { get; set; }
+        public string AssetUrl { get; set; }
+        public string AlbumUrl { get; set; }
+        public string SubType { get; set; }
+        public int AlbumCount { get; set; }
     }
 }

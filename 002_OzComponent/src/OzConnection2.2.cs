@@ -11,7 +11,7 @@ using System.Net.Http;
 
 namespace OzComponent
 {
-    internal sealed partial class OzConnection2 : IOzConnectionClass
+    public sealed partial class OzConnection : IOzConnectionClass
     {
         #region Class Methods
         private void UpdateDBAssetAfterUpload(HttpResponseMessage response, IDictionary<string,object> stateInfo)
@@ -37,8 +37,8 @@ namespace OzComponent
                     if (tempLoadAssetInfoEvent != null)
                         tempLoadAssetInfoEvent(
                             (String)stateInfo["assetId"],
-                            (String)null,
-                            (String)null,
+                            (JsonObject)null,
+                            (JsonObject)null,
                             (String)stateInfo["imageFilePath"]
                             );
                     return;
@@ -590,6 +590,7 @@ namespace OzComponent
                 CurrentAccountInfo.Email        = jsonResponse.GetObject().GetNamedString(OzConstants.ACCOUNT_INFO_EMAIL);
                 CurrentAccountInfo.CurrentUploadCount = 0;
                 CurrentAccountInfo.MaxUploadLimit = 0;
+                mUserId = CurrentAccountInfo.AccountId;
 
                 // The tokens and account details are stored under the email address. A missing
                 // field throws before any of this runs, and then listeners receive null.
@@ -692,7 +693,7 @@ namespace OzComponent
         /// <summary>
         /// The page number is passed on so listeners can tell which page of albums has arrived.
         /// </summary>
-        private void NotifyLoadAlbumsInCatalogCompletion(IDictionary<string, OzAlbum2> albumDictionary, int pageNo)
+        private void NotifyLoadAlbumsInCatalogCompletion(IDictionary<string, OzAlbum> albumDictionary, int pageNo)
         {
             LoadAlbumListHandler tempLoadAlbumsEvent = EventRegistrationTokenTable<LoadAlbumListHandler>.GetOrCreateEventRegistrationTokenTable(ref loadAlbumListTokenTable).InvocationList;
             if (tempLoadAlbumsEvent != null)

@@ -3,15 +3,17 @@ using PSExpressUtilityComponent;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices.WindowsRuntime;
 using System.Threading.Tasks;
 using Windows.Data.Json;
+using Windows.Storage;
 namespace OzComponent
 {
-	internal sealed partial class OzConnection2 : IOzConnectionClass
+	public sealed partial class OzConnection : IOzConnectionClass
 	{
 		private void HandleLoadAssetInformationOzResponse(HttpResponseMessage response, IDictionary<string, object> stateInfo)
 		{
@@ -108,7 +110,7 @@ namespace OzComponent
 		/// </summary>
 		private void HandleLoadAlbumInformationOzResponse(HttpResponseMessage response, IDictionary<string, object> stateInfo)
 		{
-			OzAlbum2 albumItemInfo = stateInfo["albumItem"] as OzAlbum2;
+			OzAlbum albumItemInfo = stateInfo["albumItem"] as OzAlbum;
 			string content = null;
 			bool hasResponse = response != null;
 			if (hasResponse)
@@ -134,7 +136,7 @@ namespace OzComponent
 				{
 					JsonValue jsonValue = JsonValue.Parse(content.Substring(13));
 					JsonArray assetArray = jsonValue.GetObject().GetNamedArray(OzConstants.ASSET_INFO_ASSET_GROUP);
-					Dictionary<string, OzAsset2> dictionary = new Dictionary<string, OzAsset2>();
+					Dictionary<string, OzAsset> dictionary = new Dictionary<string, OzAsset>();
 					this.ParseForAssetInformation(assetArray, dictionary);
 					// An empty album keeps its previous thumbnail fields, but it is still written
 					// to the database and reported to listeners.
@@ -168,7 +170,7 @@ namespace OzComponent
 			double errorCode = -1.0;
 			JsonObject errorObject = null;
 			bool hasError = this.checkForOzError(content, out errorMessage, out errorCode, out errorObject);
-			OzAlbum2 albumItemInfo = stateInfo["albumItem"] as OzAlbum2;
+			OzAlbum albumItemInfo = stateInfo["albumItem"] as OzAlbum;
 			bool isFailed = hasError || content == null;
 			if (isFailed)
 			{
@@ -177,7 +179,7 @@ namespace OzComponent
 				{
 					// A failed count is reported as 0 assets, and the stored album count is left
 					// as it was.
-					EventRegistrationTokenTable<LoadAssetCountInAlbumHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAssetCountInAlbumRegistrations).InvocationList((string)stateInfo["catalogId"], ((OzAlbum2)stateInfo["albumItem"]).AlbumId, 0);
+					EventRegistrationTokenTable<LoadAssetCountInAlbumHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAssetCountInAlbumRegistrations).InvocationList((string)stateInfo["catalogId"], ((OzAlbum)stateInfo["albumItem"]).AlbumId, 0);
 				}
 			}
 			else
@@ -188,7 +190,7 @@ namespace OzComponent
 				bool hasCountHandlers = EventRegistrationTokenTable<LoadAssetCountInAlbumHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAssetCountInAlbumRegistrations).InvocationList != null;
 				if (hasCountHandlers)
 				{
-					EventRegistrationTokenTable<LoadAssetCountInAlbumHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAssetCountInAlbumRegistrations).InvocationList((string)stateInfo["catalogId"], ((OzAlbum2)stateInfo["albumItem"]).AlbumId, albumItemInfo.CountOfAssets);
+					EventRegistrationTokenTable<LoadAssetCountInAlbumHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAssetCountInAlbumRegistrations).InvocationList((string)stateInfo["catalogId"], ((OzAlbum)stateInfo["albumItem"]).AlbumId, albumItemInfo.CountOfAssets);
 				}
 			}
 		}
@@ -207,8 +209,8 @@ namespace OzComponent
 			bool hasError = this.checkForOzError(responseText, out errorMessage, out errorCode, out errorJsonObject);
 			// The catalog list is read from the database off the calling thread. An empty or null
 			// result leaves the catalog unset, which the success path reports below.
-			IDictionary<string, OzCatalog2> catalogDictionary = await Task.Run<IDictionary<string, OzCatalog2>>(new Func<IDictionary<string, OzCatalog2>>(OzConnection2.GetCatalogDictionary1));
-			OzCatalog2 catalog = null;
+			IDictionary<string, OzCatalog> catalogDictionary = await Task.Run<IDictionary<string, OzCatalog>>(new Func<IDictionary<string, OzCatalog>>(OzConnection.GetCatalogDictionary1));
+			OzCatalog catalog = null;
 			bool hasCatalogs = catalogDictionary != null && catalogDictionary.Count > 0;
 			if (hasCatalogs)
 			{
@@ -257,21 +259,99 @@ namespace OzComponent
 		}
 
 		[DebuggerStepThrough]
-		private void HandleLoadAssetsInAlbumOzResponse(HttpResponseMessage response, IDictionary<string, object> stateInfo)
+		/// <summary>
+		/// Parses one page of an album's assets, stores it with the album's link to the next page
+		/// and hands it to the listeners; a failed page reaches them empty.
+		/// </summary>
+		private async void HandleLoadAssetsInAlbumOzResponse(HttpResponseMessage response, IDictionary<string, object> stateInfo)
 		{
-			// Starts AssetListLoader as an async void operation. State -1 marks it as not yet
-			// started, and Start runs it on this thread until its first await.
-			OzConnection2.AssetListLoader stateMachine = default(OzConnection2.AssetListLoader);
-			stateMachine.Owner = this;
-			stateMachine.response = response;
-			stateMachine.stateInfo = stateInfo;
-			stateMachine.Builder = AsyncVoidMethodBuilder.Create();
-			stateMachine.State = -1;
-			AsyncVoidMethodBuilder builder = stateMachine.Builder;
-			builder.Start<OzConnection2.AssetListLoader>(ref stateMachine);
+			OzAlbum albumItem = stateInfo["albumItem"] as OzAlbum;
+			Dictionary<string, OzAsset> assets = new Dictionary<string, OzAsset>();
+			JsonObject page = await this.ReadOzPage(response);
+			if (page != null)
+			{
+				this.ParseForAssetInformation(page.GetNamedArray(OzConstants.ASSET_INFO_ASSET_GROUP), assets);
+				albumItem.NextUrl = this.NextPageUrl(page);
+				await Task.Run(() =>
+				{
+					DBManager.GetInstance().AddAssetListToDatabase(stateInfo["catalogId"] as string, stateInfo["albumId"] as string, assets);
+					DBManager.GetInstance().UpdateAlbumNextUrlInDatabase(albumItem);
+				});
+			}
+			this.NotifyLoadAlbumsInCatalogCompletion(assets, (int)stateInfo["pageNo"]);
 		}
 
-		private void NotifyLoadAlbumsInCatalogCompletion(IDictionary<string, OzAsset2> assetDictionary, int pageNo)
+		/// <summary>
+		/// Parses one page of a catalog's albums, stores it with the catalog's link to the next
+		/// page and hands it to the listeners; a failed page reaches them empty. The first page
+		/// starts with the catalog's default album, which holds all its assets and which the
+		/// stored album count (one more than the server's) counts.
+		/// </summary>
+		private async void HandleLoadAlbumsInCatalogOzResponse(HttpResponseMessage response, IDictionary<string, object> stateInfo)
+		{
+			string catalogId = stateInfo["catalogId"] as string;
+			int pageNo = (int)stateInfo["pageNo"];
+			Dictionary<string, OzAlbum> albums = new Dictionary<string, OzAlbum>();
+			JsonObject page = await this.ReadOzPage(response);
+			IDictionary<string, OzCatalog> catalogs = await Task.Run(() => DBManager.GetInstance().GetAllCatalogs());
+			if (page != null && catalogs != null && catalogs.ContainsKey(catalogId))
+			{
+				OzCatalog catalog = catalogs[catalogId];
+				if (pageNo == 0)
+				{
+					albums.Add(catalogId + "default", new OzAlbum { AlbumId = catalogId + "default", AlbumName = catalog.CatalogName, CatalogId = catalogId, CreatedTime = catalog.CreatedTime, UpdatedTime = catalog.UpdatedTime, NextUrl = catalog.AssetUrl });
+				}
+				foreach (IJsonValue albumValue in page.GetNamedArray(OzConstants.ALBUM_INFO_ALBUM_GROUP))
+				{
+					JsonObject album = albumValue.GetObject();
+					OzAlbum albumItem = new OzAlbum();
+					albumItem.AlbumId = album.GetNamedString(OzConstants.ALBUM_INFO_ALBUM_ID);
+					albumItem.AlbumName = album.GetNamedString(OzConstants.ALBUM_INFO_ALBUM_NAME);
+					albumItem.CatalogId = catalogId;
+					albumItem.CreatedTime = album.GetNamedString(OzConstants.ALBUM_INFO_ALBUM_CREATED_TIME);
+					albumItem.UpdatedTime = album.GetNamedString(OzConstants.ALBUM_INFO_ALBUM_UPDATED_TIME);
+					albumItem.NextUrl = mAPIRootURL + album.GetNamedObject(OzConstants.ALBUM_INFO_ALBUM_LINKS).GetNamedObject("/rels/assets").GetNamedString(OzConstants.ASSET_INFO_ASSET_LINKS_HREF);
+					albums[albumItem.AlbumId] = albumItem;
+				}
+				catalog.AlbumUrl = this.NextPageUrl(page) ?? catalog.AlbumUrl;
+				await Task.Run(() =>
+				{
+					DBManager.GetInstance().AddAlbumListToDatabase(catalogId, albums);
+					DBManager.GetInstance().UpdateCatalogAlbumUrlInDatabase(catalog);
+				});
+			}
+			this.NotifyLoadAlbumsInCatalogCompletion(albums, pageNo);
+		}
+
+		/// <summary>
+		/// The page's JSON, or null for no response or an Oz error.
+		/// </summary>
+		private async Task<JsonObject> ReadOzPage(HttpResponseMessage response)
+		{
+			string content = response == null ? null : await response.Content.ReadAsStringAsync();
+			string errorMessage = null;
+			double errorCode = -1.0;
+			JsonObject errorObject = null;
+			if (content == null || this.checkForOzError(content, out errorMessage, out errorCode, out errorObject))
+			{
+				return null;
+			}
+			return JsonValue.Parse(content.Substring(13)).GetObject();
+		}
+
+		/// <summary>
+		/// The absolute URL of the page after this one, null on the last page.
+		/// </summary>
+		private string NextPageUrl(JsonObject page)
+		{
+			if (!page.ContainsKey(OzConstants.ALBUM_INFO_ALBUM_LINKS) || !page.GetNamedObject(OzConstants.ALBUM_INFO_ALBUM_LINKS).ContainsKey("next"))
+			{
+				return null;
+			}
+			return mAPIRootURL + page.GetNamedObject(OzConstants.ALBUM_INFO_ALBUM_LINKS).GetNamedObject("next").GetNamedString(OzConstants.ASSET_INFO_ASSET_LINKS_HREF);
+		}
+
+		private void NotifyLoadAlbumsInCatalogCompletion(IDictionary<string, OzAsset> assetDictionary, int pageNo)
 		{
 			bool hasAssetListHandlers = EventRegistrationTokenTable<LoadAssetListHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAssetListRegistrations).InvocationList != null;
 			if (hasAssetListHandlers)
@@ -281,17 +361,23 @@ namespace OzComponent
 		}
 
 		[DebuggerStepThrough]
-		private void HandleLoadAssetOzResponse(HttpResponseMessage response, IDictionary<string, object> stateInfo)
+		/// <summary>
+		/// Saves a downloaded rendition in the temporary folder as "assetId_rendition" and hands
+		/// its path to the listeners, or null when the download failed.
+		/// </summary>
+		private async void HandleLoadAssetOzResponse(HttpResponseMessage response, IDictionary<string, object> stateInfo)
 		{
-			// Same start-up pattern as above, this time for AssetFileSaver.
-			OzConnection2.AssetFileSaver stateMachine = default(OzConnection2.AssetFileSaver);
-			stateMachine.Owner = this;
-			stateMachine.response = response;
-			stateMachine.stateInfo = stateInfo;
-			stateMachine.Builder = AsyncVoidMethodBuilder.Create();
-			stateMachine.State = -1;
-			AsyncVoidMethodBuilder builder = stateMachine.Builder;
-			builder.Start<OzConnection2.AssetFileSaver>(ref stateMachine);
+			string imageFilePath = null;
+			if (response != null && response.IsSuccessStatusCode)
+			{
+				StorageFile imageFile = await ApplicationData.Current.TemporaryFolder.CreateFileAsync(stateInfo["fileName"] as string, CreationCollisionOption.ReplaceExisting);
+				using (Stream imageStream = await imageFile.OpenStreamForWriteAsync())
+				{
+					await response.Content.CopyToAsync(imageStream);
+				}
+				imageFilePath = imageFile.Path;
+			}
+			this.NotifyLoadAssetCompletion(stateInfo["assetId"] as string, imageFilePath);
 		}
 
 		private void NotifyLoadAssetCompletion(string assetId, string imageFilePath)
@@ -480,16 +566,16 @@ namespace OzComponent
 		}
 
 		/// <summary>
-		/// Adds one OzAsset2 per array entry to assetInfo. When ids repeat, the first occurrence
+		/// Adds one OzAsset per array entry to assetInfo. When ids repeat, the first occurrence
 		/// wins and later ones are parsed but discarded. Every entry must have id, subtype, time,
 		/// payload and links fields, or the named lookups throw.
 		/// </summary>
-		private void ParseForAssetInformation(JsonArray assetsObject, IDictionary<string, OzAsset2> assetInfo)
+		private void ParseForAssetInformation(JsonArray assetsObject, IDictionary<string, OzAsset> assetInfo)
 		{
 			foreach (IJsonValue jsonValue in assetsObject)
 			{
 				JsonValue assetValue = (JsonValue)jsonValue;
-				OzAsset2 ozAssetInfo = new OzAsset2();
+				OzAsset ozAssetInfo = new OzAsset();
 				string assetId = assetValue.GetObject().GetNamedString(OzConstants.ASSET_INFO_ASSET_ID);
 				ozAssetInfo.AssetId = assetId;
 				ozAssetInfo.SubType = assetValue.GetObject().GetNamedString(OzConstants.ASSET_INFO_ASSET_SUBTYPE);
@@ -599,32 +685,32 @@ namespace OzComponent
 			return result;
 		}
 
-		private static IDictionary<string, OzCatalog2> GetCatalogDictionary1()
+		private static IDictionary<string, OzCatalog> GetCatalogDictionary1()
 		{
 			return DBManager.GetInstance().GetAllCatalogs();
 		}
 
-		private static IDictionary<string, OzCatalog2> GetCatalogDictionary2()
+		private static IDictionary<string, OzCatalog> GetCatalogDictionary2()
 		{
 			return DBManager.GetInstance().GetAllCatalogs();
 		}
 
-		private static IDictionary<string, OzCatalog2> GetCatalogDictionary3()
+		private static IDictionary<string, OzCatalog> GetCatalogDictionary3()
 		{
 			return DBManager.GetInstance().GetAllCatalogs();
 		}
 
-		private static IDictionary<string, OzCatalog2> GetCatalogDictionary4()
+		private static IDictionary<string, OzCatalog> GetCatalogDictionary4()
 		{
 			return DBManager.GetInstance().GetAllCatalogs();
 		}
 
-		private static IDictionary<string, OzCatalog2> GetCatalogDictionary5()
+		private static IDictionary<string, OzCatalog> GetCatalogDictionary5()
 		{
 			return DBManager.GetInstance().GetAllCatalogs();
 		}
 
-		private static IDictionary<string, OzCatalog2> GetCatalogDictionary6()
+		private static IDictionary<string, OzCatalog> GetCatalogDictionary6()
 		{
 			return DBManager.GetInstance().GetAllCatalogs();
 		}

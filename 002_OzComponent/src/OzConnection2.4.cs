@@ -2,6 +2,7 @@ using PSExpressUtilityComponent;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Runtime.InteropServices.WindowsRuntime;
 using System.Threading.Tasks;
 using Windows.Security.Authentication.Web;
 using Windows.Storage;
@@ -11,7 +12,7 @@ namespace OzComponent
 {
     #region Public Interface
 
-    public sealed partial class OzConnection2
+    public sealed partial class OzConnection
     {
  
         #region Private Methods
@@ -22,9 +23,9 @@ namespace OzComponent
         public async void LoadAlbumsCountInCatalog(string catalogId)
         {
             //1. Load catalog from local DB first
-            IDictionary<string, OzCatalog2> catalogDictionary = await Task.Run(() => { return DBManager.GetInstance().GetAllCatalogs(); });
+            IDictionary<string, OzCatalog> catalogDictionary = await Task.Run(() => { return DBManager.GetInstance().GetAllCatalogs(); });
 
-            OzCatalog2 catalogItem = null;
+            OzCatalog catalogItem = null;
 
             if (catalogDictionary != null && catalogDictionary.Count > 0 && catalogDictionary.ContainsKey(catalogId))
             {
@@ -32,9 +33,10 @@ namespace OzComponent
             }
 
             //2. if catalog Album count has been saved in DB
-            if (catalogItem != null && catalogItem.AlbumCount > 0 && LoadAlbumCountInCatalogCompleted != null)
+            LoadAlbumCountInCatalogHandler albumCountEvent = EventRegistrationTokenTable<LoadAlbumCountInCatalogHandler>.GetOrCreateEventRegistrationTokenTable(ref loadAlbumCountTokens).InvocationList;
+            if (catalogItem != null && catalogItem.AlbumCount > 0 && albumCountEvent != null)
             {
-                LoadAlbumCountInCatalogCompleted(catalogItem.CatalogId, catalogItem.AlbumCount);
+                albumCountEvent(catalogItem.CatalogId, catalogItem.AlbumCount);
             }
             else
             {
@@ -51,9 +53,9 @@ namespace OzComponent
         public async void LoadAlbumsInCatalog(string catalogId, int pageNo)
         {
             //1. Load catalog from local DB first
-            IDictionary<string, OzCatalog2> catalogDictionary = await Task.Run(() => { return DBManager.GetInstance().GetAllCatalogs(); });
+            IDictionary<string, OzCatalog> catalogDictionary = await Task.Run(() => { return DBManager.GetInstance().GetAllCatalogs(); });
 
-            OzCatalog2 ozCatalog = null;
+            OzCatalog ozCatalog = null;
             if (catalogDictionary != null && catalogDictionary.Count > 0 && catalogDictionary.ContainsKey(catalogId))
             {
                 ozCatalog = catalogDictionary[catalogId];
@@ -64,7 +66,7 @@ namespace OzComponent
             {
                 DebugHelper.SendDebugNotification("Failed Call: LoadAlbumsInCatalog Catalog Dictionary is empty");
 
-                this.NotifyLoadAlbumsInCatalogCompletion(new Dictionary<string, OzAlbum2>(), pageNo);
+                this.NotifyLoadAlbumsInCatalogCompletion(new Dictionary<string, OzAlbum>(), pageNo);
                 return;
             }
 
@@ -84,11 +86,11 @@ namespace OzComponent
             // network.
             if (pageNo > totalPage)
             {
-                this.NotifyLoadAlbumsInCatalogCompletion(new Dictionary<string, OzAlbum2>(), pageNo);
+                this.NotifyLoadAlbumsInCatalogCompletion(new Dictionary<string, OzAlbum>(), pageNo);
                 return;
             }
 
-            IDictionary<string, OzAlbum2> ozAlbumsDictionary = await Task.Run(() => { return DBManager.GetInstance().GetAllAlbumsInCatalog(catalogId, pageNo); });
+            IDictionary<string, OzAlbum> ozAlbumsDictionary = await Task.Run(() => { return DBManager.GetInstance().GetAllAlbumsInCatalog(catalogId, pageNo); });
 
             // A cached page is only trusted when it has exactly the expected number of items. A
             // partial page is fetched again from the server.
@@ -124,8 +126,8 @@ namespace OzComponent
 
         public async void LoadAssetsInAlbum(string catalogId, string albumId, int pageNo)
         {
-            IDictionary<string, OzAlbum2> albumDictionary = await Task.Run(() => { return DBManager.GetInstance().GetAllAlbumsInCatalog(catalogId); });
-            OzAlbum2 ozAlbum = albumDictionary[albumId];
+            IDictionary<string, OzAlbum> albumDictionary = await Task.Run(() => { return DBManager.GetInstance().GetAllAlbumsInCatalog(catalogId); });
+            OzAlbum ozAlbum = albumDictionary[albumId];
 
             // Assets use the same paging of 90 per page as albums, based on the album's stored
             // asset count.
@@ -140,11 +142,11 @@ namespace OzComponent
 
             if (pageNo > totalPage)
             {
-                this.NotifyLoadAlbumsInCatalogCompletion(new Dictionary<string, OzAsset2>(), pageNo);
+                this.NotifyLoadAlbumsInCatalogCompletion(new Dictionary<string, OzAsset>(), pageNo);
                 return;
             }
             
-            IDictionary<string, OzAsset2> assetDictionary = await Task.Run(() => { return DBManager.GetInstance().GetAssetsInAlbum(catalogId, albumId, pageNo); });
+            IDictionary<string, OzAsset> assetDictionary = await Task.Run(() => { return DBManager.GetInstance().GetAssetsInAlbum(catalogId, albumId, pageNo); });
 
             if (assetDictionary != null && assetDictionary.Count > 0 && assetDictionary.Count == lastPageSize)
             {
@@ -179,7 +181,7 @@ namespace OzComponent
         private async void LoadCatalogListFromLocalDB()
         {
             //1. Load catalog list from local DB first
-            IDictionary<string, OzCatalog2> catalogDictionary = await Task.Run(() => { return DBManager.GetInstance().GetAllCatalogs(); });
+            IDictionary<string, OzCatalog> catalogDictionary = await Task.Run(() => { return DBManager.GetInstance().GetAllCatalogs(); });
 
             //If the catalog doesn't exist in device db, it needs to load from server
             if (catalogDictionary == null || catalogDictionary.Count == 0)
@@ -187,12 +189,25 @@ namespace OzComponent
                 var requestParameters = new Dictionary<string, object>();
                 requestParameters.Add("accessToken", mAccessToken);
                 string apiUrl = this.mAPIBaseURL + "/catalogs?role=any";
-                NetworkManager.GetInstance().SendGetRequest(apiUrl, HandleGetCatalogListOzResponse, requestParameters);
+                NetworkManager.GetInstance().SendGetRequest(apiUrl, handleGetCatalogListResponse, requestParameters);
             }
             else
             {
                 this.CatalogInfo = catalogDictionary;
                 this.NotifyGetCatalogListCompletion();
+            }
+        }
+
+        /// <summary>
+        /// Tells the login listeners how the sign-in ended: the user's full name, or null or
+        /// empty when it failed.
+        /// </summary>
+        private void LoggedIn(string fullName)
+        {
+            LoggedInHandler loggedInEvent = EventRegistrationTokenTable<LoggedInHandler>.GetOrCreateEventRegistrationTokenTable(ref loggedInTokenTable).InvocationList;
+            if (loggedInEvent != null)
+            {
+                loggedInEvent(fullName);
             }
         }
 

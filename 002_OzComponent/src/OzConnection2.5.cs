@@ -23,15 +23,14 @@ namespace OzComponent {
 
     #region "GetCatalogImageFromRevelOzResponse_Handler"
 
-    partial class OzConnection2
+    partial class OzConnection
     {
 
         /// <summary>
-        /// Handles a response by uploading the "Original" file for the share to the revision's
-        /// master URL. It passes its own handler and uploadStep "5" as the state for the next
-        /// response. The response argument is not read; only stateInfo drives the next request.
+        /// Uploads the "Original" file for the share to the revision's master URL, with uploadStep
+        /// "5"; its response goes to HandleUploadMasterImageToRevelOzResponse.
         /// </summary>
-        private async void HandleUploadMasterImageToRevelOzResponse(System.Net.Http.HttpResponseMessage response, System.Collections.Generic.IDictionary<string, object> stateInfo)
+        private async void UploadImageToRevelUploadMasterFile(System.Collections.Generic.IDictionary<string, object> stateInfo)
         {
             string catalog_id = (string)stateInfo["catalog_id"];
             string assetId = (string)stateInfo["assetId"];
@@ -47,9 +46,7 @@ namespace OzComponent {
             userData.Add("revisionId", revisionId);
             userData.Add("shareProperties", stateInfo["shareProperties"]);
             userData.Add("shareId", stateInfo["shareId"] as string);
-            // The asset id is stored under "asset_id" here, while the other steps use "assetId".
-            // The "assetId" lookup at the top of this method needs that key, so when this handler
-            // receives its own response that lookup cannot succeed.
+            // The asset id is stored under "asset_id" here, where the next step reads it.
             userData.Add("uploadStep", "5");
 
             System.IO.Stream stream = null;
@@ -84,10 +81,10 @@ namespace OzComponent {
 
 
         /// <summary>
-        /// Uploads the "144h_Original" file as a new rendition under a freshly generated id. It
-        /// passes this same handler with uploadStep "2" as the state for the response.
+        /// Uploads the "144h_Original" file as a new rendition under a freshly generated id, with
+        /// uploadStep "2"; its response goes to HandleUpload144HImageToRevelOzResponse.
         /// </summary>
-        private async void HandleUpload144HImageToRevelOzResponse(System.Net.Http.HttpResponseMessage response, System.Collections.Generic.IDictionary<string, object> stateInfo)
+        private async void UploadImageToRevelUpload144Thumb(System.Collections.Generic.IDictionary<string, object> stateInfo)
         {
             string catalog_id = (string)stateInfo["catalog_id"];
             string assetId = (string)stateInfo["assetId"];
@@ -145,7 +142,7 @@ namespace OzComponent {
         /// Uploads the "1440_Original" file as a new rendition with uploadStep "3". Where its
         /// response goes depends on "updateImage".
         /// </summary>
-        private async void HandleUpload1024ImageToRevelOzResponse(System.Net.Http.HttpResponseMessage response, System.Collections.Generic.IDictionary<string, object> stateInfo)
+        private async void UploadImageToRevelUpload1024Thumb(System.Collections.Generic.IDictionary<string, object> stateInfo)
         {
             string catalog_id = (string)stateInfo["catalog_id"];
             string assetId = (string)stateInfo["assetId"];
@@ -200,9 +197,9 @@ namespace OzComponent {
         /// <summary>
         /// Uploads the "thumbnail2x_Original" file as a new rendition with uploadStep "4".
         /// "updateImage" is not copied forward from here, so its branch does not reach later steps
-        /// through this handler.
+        /// through this step.
         /// </summary>
-        private async void HandleUpload2xthumbnailImageToRevelOzResponse(System.Net.Http.HttpResponseMessage response, System.Collections.Generic.IDictionary<string, object> stateInfo)
+        private async void UploadImageToRevelUpload2xThumb(System.Collections.Generic.IDictionary<string, object> stateInfo)
         {
             string catalog_id = (string)stateInfo["catalog_id"];
             string assetId = (string)stateInfo["assetId"];
@@ -252,7 +249,7 @@ namespace OzComponent {
     #endregion
 
     #region "Handle_Get_Catalog_List_Response"
-    internal sealed partial class OzConnection2
+    public sealed partial class OzConnection
     {
 
         /// <summary>
@@ -262,7 +259,7 @@ namespace OzComponent {
         private async void handleGetCatalogListResponse(System.Net.Http.HttpResponseMessage response, System.Collections.Generic.Dictionary<string, object> userData)
         {
 
-             IDictionary<String, OzCatalog2> catalogList = null;
+             IDictionary<String, OzCatalog> catalogList = null;
 
              string jsonResponse = null;
              string errorCode = null;
@@ -298,7 +295,7 @@ namespace OzComponent {
              {
                  
                  
-                 catalogList = new Dictionary<String, OzCatalog2>();
+                 catalogList = new Dictionary<String, OzCatalog>();
                   // The first 13 characters of the body are dropped before parsing, so the
                   // response is expected to carry a fixed 13-character prefix ahead of the JSON. A
                   // shorter body throws here, and a body without the prefix fails to parse.
@@ -310,7 +307,7 @@ namespace OzComponent {
                  foreach (JsonValue var in catalogs)
                  {
                   
-                  OzCatalog2 cfr = new OzCatalog2();
+                  OzCatalog cfr = new OzCatalog();
                   var objectValue = var.GetObject();
 
                   string catalog_id = objectValue.GetNamedString(OzConstants.CATALOG_INFO_CATALOG_ID);
@@ -341,7 +338,7 @@ namespace OzComponent {
                  DBManager.GetInstance().AddCatalogListToDatabase(catalogList);
                   // CatalogInfo is set from what the database returns, not from the parsed list.
                   // Catalogs already stored locally can therefore appear in the result too.
-                  catalogList = await System.Threading.Tasks.Task.Run<IDictionary<String, OzCatalog2>>(() => DBManager.GetInstance().GetAllCatalogs());
+                  catalogList = await System.Threading.Tasks.Task.Run<IDictionary<String, OzCatalog>>(() => DBManager.GetInstance().GetAllCatalogs());
                  
               
                  this.CatalogInfo = catalogList;

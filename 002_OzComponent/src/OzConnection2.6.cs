@@ -15,7 +15,7 @@ namespace OzComponent
     /// </summary>
     [Windows.Foundation.Metadata.VersionAttribute(16777216u)]
     [Windows.Foundation.Metadata.StaticAttribute(typeof(IOzConnectionStatic), 16777216u)]
-    internal sealed partial class OzConnection2 : IOzConnectionClass
+    public sealed partial class OzConnection : IOzConnectionClass
     {
         private async void GoogleLogout()
         {

@@ -13,14 +13,13 @@ using Windows.UI;
 using Windows.Foundation;
 using System.Runtime.InteropServices.WindowsRuntime;
 using Windows.Security.Authentication.Web;
-using Windows.Security.Authentication.OnlineId;
 using Windows.Security.Credentials;
 using Windows.Storage.Streams;
 
 
 namespace OzComponent
 {
-    internal sealed partial class OzConnection2
+    public sealed partial class OzConnection
     {
 
         /// <summary>
@@ -58,7 +57,7 @@ namespace OzComponent
                 {
                     // LoggedOut listeners are raised before the local state is cleared, so they
                     // can still read the account fields.
-                    EventRegistrationTokenTable<LoggedOutHandler>.GetOrCreateEventRegistrationTokenTable(ref loggedOutHandlerTokens).InvocationList(null);
+                    EventRegistrationTokenTable<LoggedOutHandler>.GetOrCreateEventRegistrationTokenTable(ref loggedOutHandlerTokens).InvocationList(mUserId);
                 }
 
                 //Eventhough OZ server is down. Signout from the App
@@ -110,9 +109,9 @@ namespace OzComponent
         /// <summary>
         /// Fire-and-forget: async void, so Logout cannot observe its completion or exceptions.
         /// </summary>
-        private async void SignOutFromGoogle()
+        private void SignOutFromGoogle()
         {
-            await OAuth2WebAuth.SignOut(OzConstants.GOOGLE_SCOPE, null, null, null);
+            GoogleLogout();
         }
 
         private async void SignOutFromFacebook()
@@ -157,9 +156,12 @@ namespace OzComponent
             {
                 //Ignore refresh token request
 
-                //Send a nil response to indicate failure
-                Action<HttpResponseMessage, Dictionary<string, object>> callBackHandler = failedCallData["callBack"] as Action<HttpResponseMessage, Dictionary<string, object>>;
-                callBackHandler(null, failedCallData["stateInfo"] as Dictionary<string, object>);
+                //Send a nil response to indicate failure, when there is a call waiting for it
+                if (failedCallData != null)
+                {
+                    Action<HttpResponseMessage, Dictionary<string, object>> callBackHandler = failedCallData["callBack"] as Action<HttpResponseMessage, Dictionary<string, object>>;
+                    callBackHandler(null, failedCallData["stateInfo"] as Dictionary<string, object>);
+                }
 
                 return;
             }
@@ -307,7 +309,7 @@ namespace OzComponent
             if (assetId == null)
             {
                 //Create the asset
-                CreateNewAssetOnOz(shareId, stateInfo);
+                UploadImageToRevelCreateNewAsset(shareId, stateInfo);
             }
             else
             {
@@ -872,9 +874,8 @@ namespace OzComponent
             IDictionary<string, string> shareProperties = stateInfo["shareProperties"] as IDictionary<string, string>;
             string assetId = shareProperties["OZ_ASSET_ID"];
             string catalogId = shareProperties["CATALOG_ID"];
-            // Uses REVISION_ID from shareProperties, not the revisionId generated in
-            // CreateNewAssetRevisionUploadJSON.
-            string revisionId = shareProperties["REVISION_ID"];
+            // The revision is the one CreateNewAssetRevisionUploadJSON generated.
+            string revisionId = stateInfo["revisionId"] as string;
             string fileName = stateInfo["fileName"] as string;
             // The 144, 1024 and 2x renditions must already be present in stateInfo as pixel data,
             // size and stream; a missing key throws.
@@ -921,7 +922,7 @@ namespace OzComponent
             IDictionary<string, string> shareProperties = stateInfo["shareProperties"] as IDictionary<string, string>;
             string assetId = shareProperties["OZ_ASSET_ID"];
             string catalogId = shareProperties["CATALOG_ID"];
-            string revisionId = shareProperties["REVISION_ID"];
+            string revisionId = stateInfo["revisionId"] as string;
             string fileName = stateInfo["fileName"] as string;
             byte[] pixelData = stateInfo["pixelData_1024"] as byte[];
             int imageWidth = (int)stateInfo["width_1024"];
@@ -963,7 +964,7 @@ namespace OzComponent
             IDictionary<string, string> shareProperties = stateInfo["shareProperties"] as IDictionary<string, string>;
             string assetId = shareProperties["OZ_ASSET_ID"];
             string catalogId = shareProperties["CATALOG_ID"];
-            string revisionId = shareProperties["REVISION_ID"];
+            string revisionId = stateInfo["revisionId"] as string;
             string fileName = stateInfo["fileName"] as string;
             byte[] pixelData = stateInfo["pixelData_2xthumb"] as byte[];
             int imageWidth = (int)stateInfo["width_2xthumb"];

@@ -13,69 +13,137 @@ using System.Collections.Concurrent;
 
 namespace OzComponent
 {
-    public delegate void LoggedInHandler(object sender, LoggedInEventArgs loggedInEventArgs);
-
-    public delegate void ValidateAndRefreshCurrentAccessTokenHandler(object sender, ValidateAndRefreshCurrentAccessTokenEventArgs validateAndRefreshCurrentAccessTokenEventArgs);
-
-    public delegate void CatalogCreatedHandler(object sender, CatalogCreatedEventArgs catalogCreatedEventArgs);
-
-    public delegate void LoggedOutHandler(object sender, LoggedOutEventArgs loggedOutEventArgs);
-
-    public delegate void LoadCatalogListHandler(object sender, LoadCatalogListEventArgs loadCatalogListEventArgs);
-
-    public delegate void LoadAssetListHandler(object sender, LoadAssetListEventArgs loadAssetListEventArgs);
-
-    public delegate void LoadAlbumListHandler(object sender, LoadAlbumListEventArgs loadAlbumListEventArgs);
-
-    public delegate void LoadAlbumCountInCatalogHandler(object sender, LoadAlbumCountInCatalogEventArgs loadAlbumCountEventArgs);
-
-    public delegate void LoadAssetCountInAlbumHandler(object sender, LoadAssetCountInAlbumEventArgs loadAssetCountEventArgs);
-
-    public delegate void LoadAssetHandler(object sender, LoadAssetEventArgs loadAssetEventArgs);
-
-    public delegate void LoadLoggedInUserInfoHandler(object sender, LoadLoggedInUserInfoEventArgs loadLoggedInUserInfoEventArgs);
-
-    public delegate void LoadAssetInfoHandler(object sender, LoadAssetInfoEventArgs loadAssetInfoEventArgs);
-
-    public delegate void LoadAlbumInfoHandler(object sender, LoadAlbumInfoEventArgs loadAlbumInfoEventArgs);
-
-    public delegate void ShareCompletionHandler(object sender, ShareCompletionEventArgs shareCompletionEventArgs);
-
-    public delegate void LogOutHandler(object sender, LogOutEventArgs logOutEventArgs);
-
-    internal sealed partial class OzConnection2 : IOzConnectionClass
+    public sealed partial class OzConnection : IOzConnectionClass
     {
-        public event LoggedInHandler LoggedInHandlerEvent;
+        private EventRegistrationTokenTable<LoggedInHandler> loggedInTokenTable;
+        public event LoggedInHandler LoggedInHandlerEvent
+        {
+            add { EventRegistrationTokenTable<LoggedInHandler>.GetOrCreateEventRegistrationTokenTable(ref loggedInTokenTable).AddEventHandler(value); }
+            remove { EventRegistrationTokenTable<LoggedInHandler>.GetOrCreateEventRegistrationTokenTable(ref loggedInTokenTable).RemoveEventHandler(value); }
+        }
 
-        public event ValidateAndRefreshCurrentAccessTokenHandler ValidateAndRefreshCurrentAccessTokenHandlerEvent;
+        private EventRegistrationTokenTable<ValidateAndRefreshCurrentAccessTokenHandler> validateAccessTokenRegistrations;
+        public event ValidateAndRefreshCurrentAccessTokenHandler ValidateAndRefreshCurrentAccessTokenHandlerEvent
+        {
+            add { EventRegistrationTokenTable<ValidateAndRefreshCurrentAccessTokenHandler>.GetOrCreateEventRegistrationTokenTable(ref validateAccessTokenRegistrations).AddEventHandler(value); }
+            remove { EventRegistrationTokenTable<ValidateAndRefreshCurrentAccessTokenHandler>.GetOrCreateEventRegistrationTokenTable(ref validateAccessTokenRegistrations).RemoveEventHandler(value); }
+        }
 
-        public event CatalogCreatedHandler CatalogCreatedHandlerEvent;
+        private EventRegistrationTokenTable<CatalogCreatedHandler> catalogCreatedTokenTable;
+        public event CatalogCreatedHandler CatalogCreatedHandlerEvent
+        {
+            add { EventRegistrationTokenTable<CatalogCreatedHandler>.GetOrCreateEventRegistrationTokenTable(ref catalogCreatedTokenTable).AddEventHandler(value); }
+            remove { EventRegistrationTokenTable<CatalogCreatedHandler>.GetOrCreateEventRegistrationTokenTable(ref catalogCreatedTokenTable).RemoveEventHandler(value); }
+        }
 
-        public event LoggedOutHandler LoggedOutHandlerEvent;
+        private EventRegistrationTokenTable<LoggedOutHandler> loggedOutHandlerTokens;
+        public event LoggedOutHandler LoggedOutHandlerEvent
+        {
+            add { EventRegistrationTokenTable<LoggedOutHandler>.GetOrCreateEventRegistrationTokenTable(ref loggedOutHandlerTokens).AddEventHandler(value); }
+            remove { EventRegistrationTokenTable<LoggedOutHandler>.GetOrCreateEventRegistrationTokenTable(ref loggedOutHandlerTokens).RemoveEventHandler(value); }
+        }
 
-        public event LoadCatalogListHandler LoadCatalogListHandlerEvent;
+        private EventRegistrationTokenTable<LoadCatalogListHandler> loadCatalogListTokenTable;
+        public event LoadCatalogListHandler LoadCatalogListHandlerEvent
+        {
+            add { EventRegistrationTokenTable<LoadCatalogListHandler>.GetOrCreateEventRegistrationTokenTable(ref loadCatalogListTokenTable).AddEventHandler(value); }
+            remove { EventRegistrationTokenTable<LoadCatalogListHandler>.GetOrCreateEventRegistrationTokenTable(ref loadCatalogListTokenTable).RemoveEventHandler(value); }
+        }
 
-        public event LoadAssetListHandler LoadAssetListHandlerEvent;
+        private EventRegistrationTokenTable<LoadAssetListHandler> loadAssetListRegistrations;
+        public event LoadAssetListHandler LoadAssetListHandlerEvent
+        {
+            add { EventRegistrationTokenTable<LoadAssetListHandler>.GetOrCreateEventRegistrationTokenTable(ref loadAssetListRegistrations).AddEventHandler(value); }
+            remove { EventRegistrationTokenTable<LoadAssetListHandler>.GetOrCreateEventRegistrationTokenTable(ref loadAssetListRegistrations).RemoveEventHandler(value); }
+        }
 
-        public event LoadAlbumListHandler LoadAlbumListHandlerEvent;
+        private EventRegistrationTokenTable<LoadAlbumListHandler> loadAlbumListTokenTable;
+        public event LoadAlbumListHandler LoadAlbumListHandlerEvent
+        {
+            add { EventRegistrationTokenTable<LoadAlbumListHandler>.GetOrCreateEventRegistrationTokenTable(ref loadAlbumListTokenTable).AddEventHandler(value); }
+            remove { EventRegistrationTokenTable<LoadAlbumListHandler>.GetOrCreateEventRegistrationTokenTable(ref loadAlbumListTokenTable).RemoveEventHandler(value); }
+        }
 
-        public event LoadAlbumCountInCatalogHandler LoadAlbumCountHandlerEvent;
+        private EventRegistrationTokenTable<LoadAlbumCountInCatalogHandler> loadAlbumCountTokens;
+        public event LoadAlbumCountInCatalogHandler LoadAlbumCountHandlerEvent
+        {
+            add { EventRegistrationTokenTable<LoadAlbumCountInCatalogHandler>.GetOrCreateEventRegistrationTokenTable(ref loadAlbumCountTokens).AddEventHandler(value); }
+            remove { EventRegistrationTokenTable<LoadAlbumCountInCatalogHandler>.GetOrCreateEventRegistrationTokenTable(ref loadAlbumCountTokens).RemoveEventHandler(value); }
+        }
 
-        public event LoadAssetCountInAlbumHandler LoadAssetCountInAlbumHandlerEvent;
+        private EventRegistrationTokenTable<LoadAssetCountInAlbumHandler> loadAssetCountInAlbumRegistrations;
+        public event LoadAssetCountInAlbumHandler LoadAssetCountInAlbumHandlerEvent
+        {
+            add { EventRegistrationTokenTable<LoadAssetCountInAlbumHandler>.GetOrCreateEventRegistrationTokenTable(ref loadAssetCountInAlbumRegistrations).AddEventHandler(value); }
+            remove { EventRegistrationTokenTable<LoadAssetCountInAlbumHandler>.GetOrCreateEventRegistrationTokenTable(ref loadAssetCountInAlbumRegistrations).RemoveEventHandler(value); }
+        }
 
-        public event LoadAssetHandler LoadAssetHandlerEvent;
+        private EventRegistrationTokenTable<LoadAssetHandler> loadAssetRegistrations;
+        public event LoadAssetHandler LoadAssetHandlerEvent
+        {
+            add { EventRegistrationTokenTable<LoadAssetHandler>.GetOrCreateEventRegistrationTokenTable(ref loadAssetRegistrations).AddEventHandler(value); }
+            remove { EventRegistrationTokenTable<LoadAssetHandler>.GetOrCreateEventRegistrationTokenTable(ref loadAssetRegistrations).RemoveEventHandler(value); }
+        }
 
-        public event LoadLoggedInUserInfoHandler LoadLoggedInUserInfoHandlerEvent;
+        private EventRegistrationTokenTable<LoadLoggedInUserInfoHandler> loadLoggedInUserInfoTokenTable;
+        public event LoadLoggedInUserInfoHandler LoadLoggedInUserInfoHandlerEvent
+        {
+            add { EventRegistrationTokenTable<LoadLoggedInUserInfoHandler>.GetOrCreateEventRegistrationTokenTable(ref loadLoggedInUserInfoTokenTable).AddEventHandler(value); }
+            remove { EventRegistrationTokenTable<LoadLoggedInUserInfoHandler>.GetOrCreateEventRegistrationTokenTable(ref loadLoggedInUserInfoTokenTable).RemoveEventHandler(value); }
+        }
 
-        public event LoadAssetInfoHandler LoadAssetInfoHandlerEvent;
+        private EventRegistrationTokenTable<LoadAssetInfoHandler> loadAssetInfoRegistrations;
+        public event LoadAssetInfoHandler LoadAssetInfoHandlerEvent
+        {
+            add { EventRegistrationTokenTable<LoadAssetInfoHandler>.GetOrCreateEventRegistrationTokenTable(ref loadAssetInfoRegistrations).AddEventHandler(value); }
+            remove { EventRegistrationTokenTable<LoadAssetInfoHandler>.GetOrCreateEventRegistrationTokenTable(ref loadAssetInfoRegistrations).RemoveEventHandler(value); }
+        }
 
-        public event LoadAlbumInfoHandler LoadAlbumInfoHandlerEvent;
+        private EventRegistrationTokenTable<LoadAlbumInfoHandler> loadAlbumInfoRegistrations;
+        public event LoadAlbumInfoHandler LoadAlbumInfoHandlerEvent
+        {
+            add { EventRegistrationTokenTable<LoadAlbumInfoHandler>.GetOrCreateEventRegistrationTokenTable(ref loadAlbumInfoRegistrations).AddEventHandler(value); }
+            remove { EventRegistrationTokenTable<LoadAlbumInfoHandler>.GetOrCreateEventRegistrationTokenTable(ref loadAlbumInfoRegistrations).RemoveEventHandler(value); }
+        }
 
-        public event ShareCompletionHandler ShareCompletionHandlerEvent;
+        private EventRegistrationTokenTable<ShareCompletionHandler> shareCompletionHandlerTokens;
+        public event ShareCompletionHandler ShareCompletionHandlerEvent
+        {
+            add { EventRegistrationTokenTable<ShareCompletionHandler>.GetOrCreateEventRegistrationTokenTable(ref shareCompletionHandlerTokens).AddEventHandler(value); }
+            remove { EventRegistrationTokenTable<ShareCompletionHandler>.GetOrCreateEventRegistrationTokenTable(ref shareCompletionHandlerTokens).RemoveEventHandler(value); }
+        }
 
-        public event LogOutHandler LogOutHandlerEvent;
+        private EventRegistrationTokenTable<LogOutHandler> logOutHandlerTokens;
+        public event LogOutHandler LogOutHandlerEvent
+        {
+            add { EventRegistrationTokenTable<LogOutHandler>.GetOrCreateEventRegistrationTokenTable(ref logOutHandlerTokens).AddEventHandler(value); }
+            remove { EventRegistrationTokenTable<LogOutHandler>.GetOrCreateEventRegistrationTokenTable(ref logOutHandlerTokens).RemoveEventHandler(value); }
+        }
 
-        static OzConnection2 instance = null;
+        /// <summary>
+        /// The signed-in account, null until its details are known.
+        /// </summary>
+        public OzAccount CurrentAccountInfo { get; private set; }
+
+        /// <summary>
+        /// The catalogs of the last catalog list, by id.
+        /// </summary>
+        public IDictionary<string, OzCatalog> CatalogInfo { get; private set; }
+
+        /// <summary>
+        /// The catalog the user works in.
+        /// </summary>
+        public OzCatalog CurrentCatalog { get; set; }
+
+        /// <summary>
+        /// The root of the Oz API calls, with its version.
+        /// </summary>
+        internal String APIBaseURL
+        {
+            get { return mAPIBaseURL; }
+        }
+
+        static OzConnection instance = null;
         String ozClientId;
         String ozClientSecret;
         String mAccessToken;
@@ -91,7 +159,7 @@ namespace OzComponent
         /// Restores the session from the secure store. Missing entries come back null, and
         /// IsLoggedIn depends only on the access token being non-null.
         /// </summary>
-        OzConnection2()
+        OzConnection()
         {
             mAccessToken = ApplicationUtils.GetSecurePasswordForUserName(OzConstants.OZ_PASSWORD_STORE_RESOURCE_NAME, null);
             mRefreshToken = ApplicationUtils.GetSecurePasswordForUserName(OzConstants.OZ_REFRESH_STORE_RESOURCE_NAME, null);
@@ -119,7 +187,7 @@ namespace OzComponent
         /// The finalizer closes the shared database when this singleton is collected, and it runs
         /// on the finalizer thread.
         /// </summary>
-        ~OzConnection2()
+        ~OzConnection()
         {
             DBManager.GetInstance().CloseDatabase();
         }
@@ -128,11 +196,11 @@ namespace OzComponent
         /// Lazy singleton with no locking; two threads calling this at the same time for the first
         /// time can each construct an instance.
         /// </summary>
-        public static OzConnection2 GetInstance()
+        public static OzConnection GetInstance()
         {
             if (instance == null)
             {
-                instance = new OzConnection2();
+                instance = new OzConnection();
             }
 
             return instance;
@@ -265,243 +333,10 @@ namespace OzComponent
             NetworkManager.GetInstance().SendPutRequest(path, payload, HandleCreateCatalogOzResponse, httpCallbackParam);
         }
 
-        public async void GetCatalogList()
+        public void GetCatalogList()
         {
-            ImageDownloader.GetInstance().ClearPreviousDownloadOperations();
-
-            // isLoaded decides below whether catalog details are refreshed from the server even
-            // when the database already holds catalogs.
-            Boolean isLoaded = DBManager.GetInstance().LoadCatalogAndAlbumInfosFromDB();
-            ConcurrentDictionary<int, CatalogInfo> filteredCatalogListResponse = DBManager.GetInstance().GetCatalogInfos();
-            ConcurrentDictionary<int, AlbumInfo> filteredAlbumListResponse = DBManager.GetInstance().GetAlbumInfos();
-            // A non-null catalog collection counts as cached even if it is empty, so an empty
-            // collection skips the /home request entirely.
-            if (filteredCatalogListResponse != null)
-            {
-                // The catalog-list event is raised with null even on the cached path; listeners
-                // are expected to read the catalogs from the database rather than from the event.
-                await DispatchQueue.DispatchAsyncBlock(() =>
-                 {
-                     NotifyLoadCatalogListCompletion(null);
-                 });
-                if(filteredAlbumListResponse != null)
-                {
-                    foreach (KeyValuePair<int, AlbumInfo> albumInfo in filteredAlbumListResponse)
-                    {
-                        // The album link is made absolute by prefixing GetOzHome() to the stored
-                        // relative href.
-                        OzAlbum2 albumItem = new OzAlbum2(albumInfo.Value.Name, albumInfo.Value.Type, albumInfo.Value.Id, albumInfo.Value.CatalogId, albumInfo.Value.ParentId, GetOzHome() + albumInfo.Value.Href);
-                        albumItem.CatalogId = albumInfo.Value.CatalogId;
-
-                        await DispatchQueue.DispatchAsyncBlock(() =>
-                         {
-                             NotifyLoadAlbumInformationCompletion(albumItem, null);
-                         });
-
-                        // Only these two album types get a count request; any other type is
-                        // announced but never counted.
-                        if (albumItem.Type == "albumAssets")
-                        {
-                            LoadAlbumCountInformation(albumItem, albumInfo.Value.CatalogId);
-                        }
-                        else if (albumItem.Type == "catalogAssets")
-                        {
-                            LoadCatalogAssetCountInformation(albumItem, albumInfo.Value.CatalogId);
-                        }
-                    }
-                }
-
-                // When the cached catalogs were not fully loaded, albums, album counts and catalog
-                // details are fetched for every catalog, the same work done after a fresh /home
-                // response.
-                if (!isLoaded)
-                {
-                    Dictionary<string, object> catalogHttpCallbackParam = new Dictionary<string, object>();
-                    catalogHttpCallbackParam.Add("accessToken" as string, mAccessToken);
-
-                    foreach (KeyValuePair<int, CatalogInfo> catalogItem in filteredCatalogListResponse)
-                    {
-                        String baseURL = catalogItem.Value.Href;
-
-                        LoadAlbumsInCatalog(catalogItem.Value.Id, 1);
-
-                        LoadAlbumsCountInCatalog(catalogItem.Value.Id);
-
-                        NetworkManager.GetInstance().SendGetRequest(baseURL, HandleCatalogInfoOzResponse, catalogHttpCallbackParam);
-                    }
-                }
-            }
-            else
-            {
-                Dictionary<string, object> catalogListHttpCallbackParam = new Dictionary<string, object>();
-                catalogListHttpCallbackParam.Add("accessToken" as string, mAccessToken);
-
-                String catalogListBaseURL = mAPIBaseURL + "/home";
-                HttpResponseMessage catalogListResponse = await GetResourceAsync(catalogListBaseURL);
-
-                if (catalogListResponse == null)
-                {
-                    await DispatchQueue.DispatchAsyncBlock(() =>
-                     {
-                         NotifyLoadCatalogListCompletion(null);
-                     });
-                }
-                else
-                {
-                    // Reading .Result blocks the current thread until the body arrives; the
-                    // request itself was already awaited, so only the content read blocks.
-                    String catalogListResponseString = catalogListResponse.Content.ReadAsStringAsync().Result;
-                    HandleCatalogListOzResponse(catalogListResponseString);
-
-                    // The catalog list is read back from the database, so
-                    // HandleCatalogListOzResponse must have stored the parsed catalogs before this
-                    // line runs.
-                    filteredCatalogListResponse = DBManager.GetInstance().GetCatalogInfos();
-                    if (filteredCatalogListResponse != null)
-                    {
-                        Dictionary<string, object> httpCallbackParam = new Dictionary<string, object>();
-                        httpCallbackParam.Add("accessToken" as string, mAccessToken);
-
-                        foreach (KeyValuePair<int, CatalogInfo> catalogItem in filteredCatalogListResponse)
-                        {
-                            String baseURL = catalogItem.Value.Href;
-
-                            LoadAlbumsInCatalog(catalogItem.Value.Id, 1);
-
-                            LoadAlbumsCountInCatalog(catalogItem.Value.Id);
-
-                            NetworkManager.GetInstance().SendGetRequest(baseURL, HandleCatalogInfoOzResponse, httpCallbackParam);
-                        }
-                    }
-                }
-            }
-        }
-
-        public async void LoadAlbumsInCatalog(String catalogId, Int32 pageNo)
-        {
-            // The cache is consulted first; the network is used only when the database yields no
-            // albums for this catalog and page. The returned flag is not used here, only the
-            // collection count decides.
-            Boolean isLoaded = DBManager.GetInstance().LoadAlbumInfosFromDB(catalogId, pageNo);
-            ConcurrentDictionary<int, AlbumInfo> filteredAlbumListResponse = DBManager.GetInstance().GetAlbumInfos();
-            // A null or empty album collection both count as a cache miss and send the request to
-            // the server.
-            if (filteredAlbumListResponse != null && filteredAlbumListResponse.Count > 0)
-            {
-                foreach (KeyValuePair<int, AlbumInfo> albumInfo in filteredAlbumListResponse)
-                {
-                    OzAlbum2 albumItem = new OzAlbum2(albumInfo.Value.Name, albumInfo.Value.Type, albumInfo.Value.Id, albumInfo.Value.CatalogId, albumInfo.Value.ParentId, GetOzHome() + albumInfo.Value.Href);
-                    albumItem.CatalogId = albumInfo.Value.CatalogId;
-
-                    await DispatchQueue.DispatchAsyncBlock(() =>
-                    {
-                        NotifyLoadAlbumInformationCompletion(albumItem, null);
-                    });
-
-                    if (albumItem.Type == "albumAssets")
-                    {
-                        LoadAlbumCountInformation(albumItem, albumInfo.Value.CatalogId);
-                    }
-                    else if (albumItem.Type == "catalogAssets")
-                    {
-                        LoadCatalogAssetCountInformation(albumItem, albumInfo.Value.CatalogId);
-                    }
-                }
-            }
-            else
-            {
-                Dictionary<string, object> albumListHttpCallbackParam = new Dictionary<string, object>();
-                albumListHttpCallbackParam.Add("accessToken" as string, mAccessToken);
-
-                // The first page carries no page parameter; later pages append "&page=N" after the
-                // existing query, for example "...?subtype=jpeg&limit=1&page=2".
-                String albumListBaseURL = mAPIBaseURL + "/catalogs/" + catalogId + "?subtype=jpeg&limit=1";
-
-                if (pageNo > 1)
-                {
-                    albumListBaseURL += "&page=" + pageNo;
-                }
-
-                HttpResponseMessage albumListResponse = await GetResourceAsync(albumListBaseURL);
-
-                if (albumListResponse == null)
-                {
-                    await DispatchQueue.DispatchAsyncBlock(() =>
-                    {
-                       NotifyLoadAlbumInformationCompletion(null, catalogId);
-                    });
-                }
-                else
-                {
-                    String albumListResponseString = albumListResponse.Content.ReadAsStringAsync().Result;
-                    HandleAlbumListOzResponse(albumListResponseString, catalogId, pageNo);
-
-                    // Album infos are re-read from the database after the response is handled, so
-                    // the handler has to persist the page before this point.
-                    filteredAlbumListResponse = DBManager.GetInstance().GetAlbumInfos();
-                    if (filteredAlbumListResponse != null)
-                    {
-                        Boolean reachedLimit = false;
-                        foreach (KeyValuePair<int, AlbumInfo> albumInfo in filteredAlbumListResponse)
-                        {
-                            OzAlbum2 albumItem = new OzAlbum2(albumInfo.Value.Name, albumInfo.Value.Type, albumInfo.Value.Id, albumInfo.Value.CatalogId, albumInfo.Value.ParentId, GetOzHome() + albumInfo.Value.Href);
-                            albumItem.CatalogId = albumInfo.Value.CatalogId;
-
-                            await DispatchQueue.DispatchAsyncBlock(() =>
-                             {
-                                 NotifyLoadAlbumInformationCompletion(albumItem, null);
-                             });
-
-                            if (albumItem.Type == "albumAssets")
-                            {
-                                LoadAlbumCountInformation(albumItem, albumInfo.Value.CatalogId);
-                            }
-                            else if (albumItem.Type == "catalogAssets")
-                            {
-                                LoadCatalogAssetCountInformation(albumItem, albumInfo.Value.CatalogId);
-                            }
-                        }
-
-                        // Asks for another page only when this page filled the pagination limit
-                        // exactly; a short page, including an empty one, ends the recursion. The
-                        // page number goes up by one each time, so pages 1, 2, 3 are requested in
-                        // turn until one comes back short.
-                        if (filteredAlbumListResponse.Count == PaginationLimits.catalogLimit)
-                        {
-                            reachedLimit = true;
-                        }
-
-                        if (reachedLimit)
-                        {
-                            // The recursive call is not awaited, so each next page is fetched
-                            // concurrently with whatever the caller does after this method
-                            // returns.
-                            LoadAlbumsInCatalog(catalogId, ++pageNo);
-                        }
-                    }
-                }
-            }
-        }
-
-        public async void LoadAlbumsCountInCatalog(String catalogId)
-        {
-            Dictionary<string, object> albumListHttpCallbackParam = new Dictionary<string, object>();
-            albumListHttpCallbackParam.Add("accessToken" as string, mAccessToken);
-
-            String albumListBaseURL = mAPIBaseURL + "/catalogs/" + catalogId + "/albums/count";
-            HttpResponseMessage albumListResponse = await GetResourceAsync(albumListBaseURL);
-            if (albumListResponse == null)
-            {
-                await DispatchQueue.DispatchAsyncBlock(() =>
-                   {
-                       NotifyLoadAlbumCountInCatalogCompletion(null, catalogId, null, false);
-                   });
-            }
-            else
-            {
-                String albumListResponseString = albumListResponse.Content.ReadAsStringAsync().Result;
-                HandleAlbumCountListOzResponse(albumListResponseString, catalogId);
-            }
+            ImageDownloader.GetInstance().clearPendingTasks();
+            LoadCatalogListFromLocalDB();
         }
 
         /// <summary>
@@ -551,7 +386,7 @@ namespace OzComponent
             NetworkManager.GetInstance().SendGetRequest(path, HandleLoadAssetInformationOzResponse, httpCallbackParam);
         }
 
-        public void LoadAlbumInformation(OzAlbum2 albumItem, String catalogId)
+        public void LoadAlbumInformation(OzAlbum albumItem, String catalogId)
         {
             Dictionary<string, object> httpCallbackParam = new Dictionary<string, object>();
             httpCallbackParam.Add("albumItem" as string, albumItem);
@@ -564,7 +399,7 @@ namespace OzComponent
             NetworkManager.GetInstance().SendGetRequest(path, HandleLoadAlbumInformationOzResponse, httpCallbackParam);
         }
 
-        public void LoadAlbumCountInformation(OzAlbum2 albumItem, String catalogId)
+        public void LoadAlbumCountInformation(OzAlbum albumItem, String catalogId)
         {
             Dictionary<string, object> httpCallbackParam = new Dictionary<string, object>();
             httpCallbackParam.Add("albumItem" as string, albumItem);
@@ -579,7 +414,7 @@ namespace OzComponent
         /// Catalog-wide asset counts go to the same handler as per-album counts; the handler tells
         /// them apart only by the albumItem it is passed.
         /// </summary>
-        public void LoadCatalogAssetCountInformation(OzAlbum2 albumItem, String catalogId)
+        public void LoadCatalogAssetCountInformation(OzAlbum albumItem, String catalogId)
         {
             Dictionary<string, object> httpCallbackParam = new Dictionary<string, object>();
             httpCallbackParam.Add("albumItem" as string, albumItem);
@@ -588,71 +423,6 @@ namespace OzComponent
 
             string path = mAPIBaseURL + "/catalogs/" + catalogId + "/assets/count";
             NetworkManager.GetInstance().SendGetRequest(path, HandleLoadAlbumCountInformationOzResponse, httpCallbackParam);
-        }
-
-        public async void LoadAssetsInAlbum(String catalogId, String albumId, Int32 pageNo)
-        {
-            Boolean isLoaded = DBManager.GetInstance().LoadAssetInfosFromDB(catalogId, albumId, pageNo);
-            ConcurrentDictionary<int, AssetInfo> filteredAssets = DBManager.GetInstance().GetAssetInfos();
-            // A cache hit raises the list event with null and the real page number, then refreshes
-            // each asset's details from the server.
-            if (filteredAssets != null && filteredAssets.Count > 0)
-            {
-                await DispatchQueue.DispatchAsyncBlock(() =>
-                 {
-                     NotifyLoadAssetListCompletion(null, albumId, pageNo, -1, -1);
-                 });
-                if (filteredAssets.Count > 0)
-                {
-                    foreach (KeyValuePair<int, AssetInfo> albumInfo in filteredAssets)
-                    {
-                        LoadAssetInformation(catalogId, albumInfo.Value.Id);
-                    }
-                }
-            }
-            else
-            {
-                Dictionary<string, object> assetListHttpCallbackParam = new Dictionary<string, object>();
-                assetListHttpCallbackParam.Add("accessToken" as string, mAccessToken);
-
-                String assetListBaseURL = mAPIBaseURL + "/catalogs/" + catalogId + "/albums/" + albumId + "/assets";
-
-                // Page 1 is requested without a query string; from page 2 on, "?page=N" is
-                // appended because this URL has no other query parameters.
-                if (pageNo > 1)
-                {
-                    assetListBaseURL += "?page=" + pageNo;
-                }
-
-                HttpResponseMessage assetListResponse = await GetResourceAsync(assetListBaseURL);
-
-                if (assetListResponse == null)
-                {
-                    await DispatchQueue.DispatchAsyncBlock(() =>
-                     {
-                         // On a failed request the page number is reported as -1, unlike the
-                         // cached path, which reports the requested page.
-                         NotifyLoadAssetListCompletion(null, albumId, -1, -1, -1);
-                     });
-                }
-                else
-                {
-                    String assetListResponseString = assetListResponse.Content.ReadAsStringAsync().Result;
-                    HandleAssetListOzResponse(assetListResponseString, catalogId, albumId, pageNo);
-
-                    // Asset infos are taken from the database after the handler has stored the
-                    // page; each one then gets a detail request whose response goes to
-                    // UpdateDBAssetAfterUpload.
-                    filteredAssets = DBManager.GetInstance().GetAssetInfos();
-                    if (filteredAssets != null && filteredAssets.Count > 0)
-                    {
-                        foreach (KeyValuePair<int, AssetInfo> albumInfo in filteredAssets)
-                        {
-                            LoadAssetInformation(catalogId, albumInfo.Value.Id);
-                        }
-                    }
-                }
-            }
         }
 
         /// <summary>
@@ -676,52 +446,21 @@ namespace OzComponent
         }
 
         /// <summary>
-        /// Only the exact result "SUCCESS" continues to service login. Any other non-empty text is
-        /// passed to listeners as the failure reason, and a null or empty result is reported as
-        /// failure with no reason.
+        /// Signs in through the sign-in server with the scope the sign-in page chose; the outcome
+        /// arrives through LoggedInHandlerEvent.
         /// </summary>
-        public async void Login(String scope)
+        public void Login(String scope)
         {
-            String loginResult = await FacebookLogin();
-            if (loginResult != null && !loginResult.Equals(""))
-            {
-                if (loginResult.Equals("SUCCESS"))
-                {
-                    await LoginWithFacebook(scope);
-                }
-                else
-                {
-                    NotifyLoginCompletion(false, loginResult, false);
-                }
-            }
-            else
-            {
-                NotifyLoginCompletion(false, null, false);
-            }
+            AuthorizeUser(scope);
         }
 
         /// <summary>
-        /// Sign-up first performs a logout and continues only on "SUCCESS"; failures are reported
-        /// through the login event with the sign-up flag set to true.
+        /// Creates an account on the sign-in server and signs in with it; the outcome arrives
+        /// through LoggedInHandlerEvent.
         /// </summary>
-        public async void SignUp()
+        public void SignUp()
         {
-            String loginResult = await FacebookLogout();
-            if (loginResult != null && !loginResult.Equals(""))
-            {
-                if (loginResult.Equals("SUCCESS"))
-                {
-                    await SignupWithFacebook();
-                }
-                else
-                {
-                    NotifyLoginCompletion(false, loginResult, true);
-                }
-            }
-            else
-            {
-                NotifyLoginCompletion(false, null, true);
-            }
+            CreateAccountAndLogin();
         }
     }
 }

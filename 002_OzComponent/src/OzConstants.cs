@@ -38,6 +38,11 @@ namespace OzComponent
         /// Sent as the scheme of the Authorization header, in the form "Bearer &lt;token&gt;".
         /// </summary>
         public static String HTTP_HEADER_AUTHORIZATOIN_BEARER = "Bearer";
+        public static String IMAGE_MIME_TYPE_JPG_DESC = "image/jpeg";
+        /// <summary>
+        /// The vault resource (and user) under which the social network's token is kept.
+        /// </summary>
+        public static String FACEBOOK_ACCESSTOKEN_RESOURCE = "FacebookInApp";
         public static String AUTHENTICATION_ACCESS_TOKEN = "access_token";
         public static String AUTHENTICATION_REFRESH_TOKEN = "refresh_token";
 

@@ -15,6 +15,28 @@ namespace Windows.ApplicationModel
         public static Package Current { get { return current.Value; } }
 
         public StorageFolder InstalledLocation { get; } = StorageFolder.GetFolderFromPathAsync(AppContext.BaseDirectory).AsTask().Result;
+
+        /// <summary>The identity the package's AppxManifest.xml declares.</summary>
+        public PackageId Id { get; } = new PackageId(Version.Parse((string)XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AppxManifest.xml"))
+            .Descendants().First(e => e.Name.LocalName == "Identity").Attribute("Version")));
+    }
+
+    public sealed class PackageId
+    {
+        internal PackageId(Version version)
+        {
+            Version = new PackageVersion { Major = (ushort)version.Major, Minor = (ushort)version.Minor, Build = (ushort)version.Build, Revision = (ushort)version.Revision };
+        }
+
+        public PackageVersion Version { get; private set; }
+    }
+
+    public struct PackageVersion
+    {
+        public ushort Major;
+        public ushort Minor;
+        public ushort Build;
+        public ushort Revision;
     }
 }
 

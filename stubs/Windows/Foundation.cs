@@ -2,6 +2,7 @@
 // into tasks and back.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Windows.Foundation;
@@ -58,6 +59,46 @@ namespace Windows.Foundation
     }
 }
 
+namespace Windows.Foundation.Metadata
+{
+    // Windows Runtime metadata the component's declarations carry; nothing reads them here.
+    [AttributeUsage(AttributeTargets.All)]
+    public sealed class GuidAttribute : Attribute
+    {
+        public GuidAttribute(uint a, ushort b, ushort c, byte d, byte e, byte f, byte g, byte h, byte i, byte j, byte k) { }
+    }
+
+    [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
+    public sealed class VersionAttribute : Attribute
+    {
+        public VersionAttribute(uint version) { }
+    }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class ActivatableAttribute : Attribute
+    {
+        public ActivatableAttribute(uint version) { }
+    }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class StaticAttribute : Attribute
+    {
+        public StaticAttribute(Type type, uint version) { }
+    }
+
+    [AttributeUsage(AttributeTargets.Interface)]
+    public sealed class ExclusiveToAttribute : Attribute
+    {
+        public ExclusiveToAttribute(Type typeName) { }
+    }
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class OverloadAttribute : Attribute
+    {
+        public OverloadAttribute(string method) { }
+    }
+}
+
 namespace Windows.Foundation.Collections
 {
     public interface IPropertySet : IDictionary<string, object>
@@ -78,6 +119,49 @@ namespace System
 
 namespace System.Runtime.InteropServices.WindowsRuntime
 {
+    public struct EventRegistrationToken
+    {
+        internal long Value;
+    }
+
+    /// <summary>The handlers of one Windows Runtime event, each under the token it was added with.</summary>
+    public sealed class EventRegistrationTokenTable<T> where T : class
+    {
+        private readonly Dictionary<long, T> handlers = new Dictionary<long, T>();
+        private long nextToken;
+
+        public static EventRegistrationTokenTable<T> GetOrCreateEventRegistrationTokenTable(ref EventRegistrationTokenTable<T> refEventTable)
+        {
+            System.Threading.Interlocked.CompareExchange(ref refEventTable, new EventRegistrationTokenTable<T>(), null);
+            return refEventTable;
+        }
+
+        /// <summary>All handlers as one delegate, null when there are none.</summary>
+        public T InvocationList
+        {
+            get { lock (handlers) return (T)(object)Delegate.Combine(handlers.Values.Cast<Delegate>().ToArray()); }
+        }
+
+        public EventRegistrationToken AddEventHandler(T handler)
+        {
+            lock (handlers)
+            {
+                var token = new EventRegistrationToken { Value = ++nextToken };
+                if (handler != null) handlers[token.Value] = handler;
+                return token;
+            }
+        }
+
+        public void RemoveEventHandler(T handler)
+        {
+            lock (handlers)
+            {
+                foreach (var pair in handlers.Where(p => p.Value.Equals(handler)).Take(1).ToList())
+                    handlers.Remove(pair.Key);
+            }
+        }
+    }
+
     [AttributeUsage(AttributeTargets.Parameter)]
     public sealed class ReadOnlyArrayAttribute : Attribute
     {

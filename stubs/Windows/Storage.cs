@@ -11,6 +11,7 @@ using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Windows.Foundation;
 using Windows.Foundation.Collections;
+using Windows.Storage;
 using Windows.Storage.FileProperties;
 using Windows.Storage.Search;
 using Windows.Storage.Streams;
@@ -402,6 +403,22 @@ namespace Windows.Storage.Streams
         public void Dispose() { stream.Dispose(); }
     }
 
+    public sealed class InMemoryRandomAccessStream : IRandomAccessStream
+    {
+        private readonly MemoryStream stream = new MemoryStream();
+
+        public ulong Size { get { return (ulong)stream.Length; } }
+
+        public IInputStream GetInputStreamAt(ulong position)
+        {
+            return new StreamInput(new MemoryStream(stream.ToArray()) { Position = (long)position });
+        }
+
+        internal MemoryStream Stream { get { return stream; } }
+
+        public void Dispose() { stream.Dispose(); }
+    }
+
     public sealed partial class DataReader : IDisposable
     {
         private IInputStream input;
@@ -444,5 +461,34 @@ namespace Windows.Storage.Streams
         }
 
         public void Dispose() { input?.Dispose(); }
+    }
+}
+
+namespace System.IO
+{
+    public static class WindowsRuntimeStorageExtensions
+    {
+        public static Task<Stream> OpenStreamForReadAsync(this StorageFile file)
+        {
+            return Task.Run(() => (Stream)File.OpenRead(file.Path));
+        }
+
+        public static Task<Stream> OpenStreamForWriteAsync(this StorageFile file)
+        {
+            return Task.Run(() => (Stream)File.Open(file.Path, FileMode.OpenOrCreate, FileAccess.Write));
+        }
+    }
+
+    public static class WindowsRuntimeStreamExtensions
+    {
+        public static Stream AsStreamForRead(this IRandomAccessStream stream)
+        {
+            return stream is InMemoryRandomAccessStream memory ? new MemoryStream(memory.Stream.ToArray()) : ((StreamInput)stream.GetInputStreamAt(0)).Stream;
+        }
+
+        public static Stream AsStreamForWrite(this IRandomAccessStream stream)
+        {
+            return ((InMemoryRandomAccessStream)stream).Stream;
+        }
     }
 }

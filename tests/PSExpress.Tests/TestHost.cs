@@ -29,7 +29,7 @@ namespace PSExpress.Tests
         /// <summary>The stand-in services, started once on a free port, with the settings pointing the app at them.</summary>
         private static readonly Lazy<string> services = new Lazy<string>(() =>
         {
-            WebApplication app = StandInServices.Start(0);
+            WebApplication app = StandInServices.Start(0, SeedImages());
             string host = "localhost:" + new Uri(app.Urls.First()).Port;
             foreach (string key in new[] { "TRACKING_SERVER_URL", "MBOX_SERVER_URL", "GRAPH_SERVER_URL", "OZ_SERVER_URL", "IMS_SERVER_URL" })
                 ApplicationData.Current.LocalSettings.Values[key] = host;
@@ -37,6 +37,22 @@ namespace PSExpress.Tests
         });
 
         internal static string Services { get { return services.Value; } }
+
+        /// <summary>A 1x1 grey JPEG, the picture every seeded asset and test upload carries.</summary>
+        internal static readonly byte[] Picture = Convert.FromBase64String("/9j/4AAQSkZJRgABAQAAAQABAAD/2wBDABALDA4MChAODQ4SERATGCgaGBYWGDEjJR0oOjM9PDkzODdASFxOQERXRTc4UG1RV19iZ2hnPk1xeXBkeFxlZ2P/wAALCAABAAEBAREA/8QAFAABAAAAAAAAAAAAAAAAAAAAAP/EABQQAQAAAAAAAAAAAAAAAAAAAAD/2gAIAQEAAD8AP//Z");
+
+        /// <summary>The Oz service's seed: 95 albums, more than a page, the first with 95 assets and the others with one.</summary>
+        private static string SeedImages()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "psexpress-seed-" + Guid.NewGuid().ToString("N"));
+            for (int album = 0; album < 95; album++)
+            {
+                string folder = Directory.CreateDirectory(Path.Combine(root, "Album " + album.ToString("D3"))).FullName;
+                for (int asset = 0; asset < (album == 0 ? 95 : 1); asset++)
+                    File.WriteAllBytes(Path.Combine(folder, "photo" + asset.ToString("D3") + ".jpg"), Picture);
+            }
+            return root;
+        }
 
         internal static JsonElement[] Get(string path)
         {

@@ -1,9 +1,0 @@
-namespace OzComponent
-{
-    /// <summary>
-    /// OzAlbum class implementation.
-    /// </summary>
-    [Windows.Foundation.Metadata.VersionAttribute(16777216u)]
-    [Windows.Foundation.Metadata.ActivatableAttribute(16777216u)]
-    internal sealed class OzAlbum2 : IOzAlbumClass { }
-}
