@@ -22,15 +22,14 @@ using System.Diagnostics;
 using Windows.UI.Xaml.Input;
 using Windows.UI.ViewManagement;
 
-using Windows.ApplicationModel.Resources.Core;
 using Windows.Security.Cryptography;
 using Windows.Security.Cryptography.Core;
 
 using PSExpress.Pages.SharePagesCollection;
+using OzComponent;
 
 using Windows.UI.Notifications;
 
-using Windows.ApplicationModel.DataTransfer;
 
 namespace PSExpress
 {
@@ -80,6 +79,8 @@ namespace PSExpress
             // just ensure that the window is active
             if (rootFrame == null)
             {
+                // The Oz client's local database is opened for the app's run.
+                OzConnection.GetInstance().AcquireResources();
                 // Create a Frame to act as the navigation context and navigate to the first page
                 rootFrame = new Windows.UI.Xaml.Controls.Frame();
 
@@ -121,6 +122,7 @@ namespace PSExpress
                 if (!rootFrame.Navigate(typeof(MainPage), args.Arguments))
                 {
                     var messageDialog = new MessageDialog("Failed to create initial page");
+                    await messageDialog.ShowAsync();
                 }
             }
 
@@ -292,6 +294,8 @@ namespace PSExpress
             if (rootFrame == null)
             {
                 TrackingHelper.ConfigureAppMeasurement();
+                // The Oz client's local database is opened for the app's run.
+                OzConnection.GetInstance().AcquireResources();
                 // Create a Frame to act as the navigation context and navigate to the first page
                 rootFrame = new Windows.UI.Xaml.Controls.Frame();
 
@@ -360,6 +364,7 @@ namespace PSExpress
                 if (!rootFrame.Navigate(typeof(MainPage), newFile))
                 {
                     var messageDialog = new MessageDialog("Failed to create initial page");
+                    await messageDialog.ShowAsync();
                 }
                 isNavigationSuccess = false;
             }
@@ -367,6 +372,7 @@ namespace PSExpress
             if (isNavigationSuccess && !this.openEditScreenWithParams(newFile))
             {
                 var messageDialog = new MessageDialog("Failed to create initial page");
+                await messageDialog.ShowAsync();
             }
 
 
@@ -409,12 +415,14 @@ namespace PSExpress
             // Only PSXShare tasks are persisted here, so these are what
             // InitiatePendingTaskExecution can pick up again on launch or resume.
             bool result = await TaskQueueManager.GetInstance().SaveQueueAsync(TaskType.PSXShare);
+            await OzConnection.GetInstance().ReleaseResources();
             deferral.Complete();
         }
 
         private async void OnResuming(object sender, object e)
         {
             DebugHelper.SendDebugNotification("OnResuming");
+            OzConnection.GetInstance().AcquireResources();
             // Restarts queued tasks, because they may have stopped while the app was suspended.
             TaskQueueManager.GetInstance().InitiatePendingTaskExecution();
             TrackingHelper.StartSession();

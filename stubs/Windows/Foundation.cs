@@ -16,6 +16,10 @@ namespace Windows.Foundation
         public double Y { get; set; }
         public double Width { get; set; }
         public double Height { get; set; }
+        public double Left { get { return X; } }
+        public double Top { get { return Y; } }
+        public double Right { get { return X + Width; } }
+        public double Bottom { get { return Y + Height; } }
     }
 
     public interface IAsyncAction

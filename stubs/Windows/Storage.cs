@@ -492,3 +492,19 @@ namespace System.IO
         }
     }
 }
+
+namespace Windows.Storage
+{
+    public static partial class FileIO
+    {
+        public static IAsyncOperation<string> ReadTextAsync(StorageFile file)
+        {
+            return Operation.Run(() => File.ReadAllText(file.Path));
+        }
+
+        public static IAsyncAction WriteTextAsync(StorageFile file, string contents)
+        {
+            return Operation.Run(() => File.WriteAllText(file.Path, contents));
+        }
+    }
+}

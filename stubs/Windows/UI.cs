@@ -54,7 +54,7 @@ namespace Windows.UI.Core
 
 namespace Windows.UI.Xaml
 {
-    public sealed class Window
+    public sealed partial class Window
     {
         /// <summary>Null until the app's start creates its window.</summary>
         public static Window Current { get; internal set; }

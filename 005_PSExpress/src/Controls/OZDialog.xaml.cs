@@ -1,6 +1,6 @@
 using OzComponent;
 using PSExpress.Pages;
-using PSExpress.Pages.EditPage;
+using static PSExpress.Pages.EditPage;
 using PSExpress.Pages.ExsitingPage.UICode;
 using PSExpress.Pages.SharePagesCollection;
 using PSExpressUtilityComponent;
@@ -19,7 +19,6 @@ using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Controls.Primitives;
 using Windows.UI.Xaml.Data;
-using Windows.UI.Xaml.Documents;
 using Windows.UI.Xaml.Input;
 using Windows.UI.Xaml.Media;
 using Windows.UI.Xaml.Navigation;
@@ -164,7 +163,7 @@ namespace PSExpress.Controls
                         {
                             // Catalogs of subtype "tornado" or "grouppix" are hidden. A catalog
                             // with no subtype is listed.
-                            if (item.Value == null || item.Value.SubType == null || (!item.Value.SubType.Equals("tornado") && !item.Value.SubType.Equals("grouppix")))
+                            if (item.Value != null && (item.Value.SubType == null || (!item.Value.SubType.Equals("tornado") && !item.Value.SubType.Equals("grouppix"))))
                             {
                                 ComboBoxItem cmBoxItem = new ComboBoxItem();
                                 cmBoxItem.Content = item.Value.CatalogName;
@@ -365,9 +364,9 @@ namespace PSExpress.Controls
             else
             {
                 this.OzConnecting.Visibility = Windows.UI.Xaml.Visibility.Collapsed;
-                this.ShareButton.Visibility = Windows.UI.Xaml.Visibility.Collapsed;
-                this.OzAlbumComboBox.Visibility = Windows.UI.Xaml.Visibility.Collapsed;
-                this.OzCatalogComboBox.Visibility = Windows.UI.Xaml.Visibility.Collapsed;
+                this.ShareButton.Visibility = Windows.UI.Xaml.Visibility.Visible;
+                this.OzAlbumComboBox.Visibility = Windows.UI.Xaml.Visibility.Visible;
+                this.OzCatalogComboBox.Visibility = Windows.UI.Xaml.Visibility.Visible;
                 this.UpgradeButton.Visibility = Windows.UI.Xaml.Visibility.Collapsed;
 
             }

@@ -60,10 +60,10 @@ namespace PSExpress.Pages
                 ozNameTextBlock.Text = ApplicationUtils.GetStringFromResourcesForKey("LOGGED_IN_AS") + " : " + fullName;
                 ozLogoutButton.Visibility = Visibility.Visible;
                 ozCheckStatusProgressRing.IsActive = false;
+                // Unsubscribes once a name is shown; after asking for a refresh it stays
+                // subscribed for the refreshed result.
+                OzConnection.GetInstance().LoadLoggedInUserInfoHandlerEvent -= LoadLoggedInUserInfoHandler;
             }
-            // Unsubscribes on every call, including after asking for a refresh, so each
-            // subscription handles one result.
-            OzConnection.GetInstance().LoadLoggedInUserInfoHandlerEvent -= LoadLoggedInUserInfoHandler;
         }
 
         void MySettingsBackClicked(object sender, RoutedEventArgs e)

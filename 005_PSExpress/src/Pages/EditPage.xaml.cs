@@ -1,3 +1,8 @@
+using System;
+using System.Collections.Generic;
+using PSExpress.Common;
+using PSExpress.Source;
+using Windows.Storage;
 using Windows.UI.Xaml.Media;
 
 namespace PSExpress.Pages
@@ -24,5 +29,39 @@ namespace PSExpress.Pages
         FixedSize,
         AspectRatioFixed,
         None
+    }
+
+    /// <summary>
+    /// The editor: it opens the image its navigation parameter names, or a new one handed to it.
+    /// </summary>
+    public sealed partial class EditPage : LayoutAwarePage
+    {
+        /// <summary>
+        /// Called back with the outcome of an in-app purchase of the product.
+        /// </summary>
+        public delegate void InAppCaller(InAppError error, object sender, string productId);
+
+        public enum InAppError
+        {
+            InAppError_OK,
+            InAppError_Failed,
+            InAppError_Cancelled
+        }
+
+        private StorageFile imageFile;
+
+        protected override void LoadState(Object navigationParameter, Dictionary<String, Object> pageState)
+        {
+            EditPageInitializationParameter parameter = navigationParameter as EditPageInitializationParameter;
+            if (parameter != null && parameter.ImageFile != null)
+            {
+                this.OpenNewImageWithIn(parameter.ImageFile);
+            }
+        }
+
+        public void OpenNewImageWithIn(StorageFile newFile)
+        {
+            this.imageFile = newFile;
+        }
     }
 }

@@ -14,7 +14,6 @@ using Windows.Storage;
 using PSExpress.Pages;
 using PSExpress.Source;
 using Windows.Media.Capture;
-using Windows.UI.Xaml.Media.Animation;
 using Windows.UI;
 using Windows.Foundation.Collections;
 using Windows.Foundation.Metadata;
@@ -30,11 +29,7 @@ using Windows.Storage;
 using Windows.UI.Notifications;
 using PSExpress.Controls;
 
-using Windows.ApplicationModel.Resources.Core;
-using Windows.Media.Effects;
 using Windows.Storage.Streams;
-using PSExpress.ViewModels;
-using PSXEditor.Render;
 using VALMETRA.Measurement;
 
 namespace PSExpress.Pages
@@ -58,6 +53,26 @@ namespace PSExpress.Pages
         public MainPage()
         {
             this.InitializeComponent();
+        }
+
+        /// <summary>
+        /// A file the app was opened with comes as the navigation parameter; the editor opens it
+        /// once this page is shown.
+        /// </summary>
+        protected override void OnNavigatedTo(NavigationEventArgs e)
+        {
+            newFile = e.Parameter as StorageFile;
+            if (newFile != null)
+            {
+                mTimer.Tick += OpenEditPageTimer;
+                mTimer.Interval = TimeSpan.FromMilliseconds(100);
+                mTimer.Start();
+            }
+        }
+
+        private void FlipView_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // The carousel's page marks (PageSelectRectangles) hold no elements to follow the page.
         }
 
         private void OpenEditPageTimer(object sender, object e)

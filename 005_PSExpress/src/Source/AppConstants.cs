@@ -1,7 +1,6 @@
 using System;
 using Windows.Storage;
 using Windows.UI.Xaml.Media;
-using FacebookComponent.Model;
 using Windows.ApplicationModel.Resources;
 
 namespace PSExpress.Source

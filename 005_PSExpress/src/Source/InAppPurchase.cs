@@ -6,7 +6,7 @@ using Windows.Storage.Streams;
 using OzComponent;
 
 using PSExpress.Pages;
-using PSExpress.Pages.EditPage;
+using static PSExpress.Pages.EditPage;
 
 namespace PSExpress.Source
 {

@@ -1,9 +1,5 @@
 namespace PSExpress.Source
 {
-    public delegate void OzAlbumSourceErrorHandler();
-    public delegate void RecievingMoreData();
-    public delegate void LoadingMoreData();
-
     /// <summary>
     /// Where an album source reads its photos from.
     /// </summary>
