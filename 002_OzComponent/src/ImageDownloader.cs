@@ -86,7 +86,7 @@ namespace OzComponent
             }
         }
 
-        private void CheckForPendingTask()
+        internal void CheckForPendingTask()
         {
             lock (syncObject)
             {

@@ -235,8 +235,10 @@ namespace OzComponent
                 }
                 finally
                 {
-                    httpClientLists.Remove(httpClient);
+                    lock (httpClientLists) httpClientLists.Remove(httpClient);
                     RemoveFromTheCurrentActiveCalls(url);
+                    // A freed call lets image downloads that waited for room start.
+                    ImageDownloader.GetInstance().CheckForPendingTask();
                 }
             } while (backupIndex > 0);
         }
@@ -317,7 +319,7 @@ namespace OzComponent
             {
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(OzConstants.HTTP_HEADER_AUTHORIZATOIN_BEARER, accessToken);
             }
-            httpClientLists.Add(httpClient);
+            lock (httpClientLists) httpClientLists.Add(httpClient);
             return httpClient;
         }
 
@@ -327,16 +329,23 @@ namespace OzComponent
         /// </summary>
         private bool IsThisURLBeingChecked(string url)
         {
-            bool isBeingChecked = currentActiveCalls.Contains(url);
-            if (!isBeingChecked) { currentActiveCalls.Add(url); }
-            return isBeingChecked;
+            // Calls start and end on many threads at once, so the list is changed under its lock.
+            lock (currentActiveCalls)
+            {
+                bool isBeingChecked = currentActiveCalls.Contains(url);
+                if (!isBeingChecked) { currentActiveCalls.Add(url); }
+                return isBeingChecked;
+            }
         }
 
         private void RemoveFromTheCurrentActiveCalls(string url)
         {
-            if (currentActiveCalls != null && currentActiveCalls.Count > 0 && currentActiveCalls.Contains(url))
+            lock (currentActiveCalls)
             {
-                currentActiveCalls.Remove(url);
+                if (currentActiveCalls != null && currentActiveCalls.Count > 0 && currentActiveCalls.Contains(url))
+                {
+                    currentActiveCalls.Remove(url);
+                }
             }
         }
     }

@@ -316,6 +316,10 @@ namespace Windows.UI.Xaml.Controls
     {
     }
 
+    public sealed class ColumnDefinition : DependencyObject
+    {
+    }
+
     public sealed class TextBlock : FrameworkElement
     {
         public string Text { get; set; }
@@ -375,11 +379,21 @@ namespace Windows.UI.Xaml.Controls
 
         public IList<object> Items { get; } = new List<object>();
 
-        /// <summary>Items come from the source when one is set.</summary>
+        /// <summary>Items come from the source when one is set; a grid view asks a list that loads
+        /// more for its first items at once, and for more when scrolled to its end.</summary>
         public object ItemsSource
         {
             get { return itemsSource; }
-            set { itemsSource = value; }
+            set
+            {
+                itemsSource = value;
+                if (this is ListViewBase) LoadMoreItems();
+            }
+        }
+
+        internal void LoadMoreItems()
+        {
+            if (itemsSource is Windows.UI.Xaml.Data.ISupportIncrementalLoading loading && loading.HasMoreItems) loading.LoadMoreItemsAsync(90);
         }
 
         internal IList<object> Shown { get { return itemsSource is global::System.Collections.IEnumerable source ? source.Cast<object>().ToList() : Items; } }

@@ -19,7 +19,7 @@ namespace PSExpress.Tests
         internal AppProcess(string dataFolder = null, string file = null, string imsHost = null)
         {
             DataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "psexpress-app-" + Guid.NewGuid().ToString("N"));
-            string host = new Uri(TestHost.Services).Authority;
+            string host = new Uri(TestHost.AppServices).Authority;
             var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
             start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "PSExpress.dll"));
             foreach (string key in new[] { "OZ_SERVER_URL", "TRACKING_SERVER_URL", "GRAPH_SERVER_URL", "MBOX_SERVER_URL" })
@@ -55,6 +55,11 @@ namespace PSExpress.Tests
         /// <summary>Asks for what is shown until it holds the text; returns that showing.</summary>
         internal string Shows(string text)
         {
+            return Shows(shown => shown.Contains(text), text);
+        }
+
+        internal string Shows(Func<string, bool> seen, string what)
+        {
             string shown = null;
             var clock = Stopwatch.StartNew();
             while (clock.Elapsed < TimeSpan.FromSeconds(20))
@@ -63,9 +68,9 @@ namespace PSExpress.Tests
                 Send("show");
                 Thread.Sleep(300);
                 shown = Output.Substring(from);
-                if (shown.Contains(text)) return shown;
+                if (seen(shown)) return shown;
             }
-            Assert.Fail("the app did not show \"" + text + "\":\n" + shown);
+            Assert.Fail("the app did not show " + what + ":\n" + shown);
             return shown;
         }
 

@@ -120,7 +120,7 @@ namespace PSExpress.Tests
             }
 
             // What a suspension left: a queued share to the Oz service and the share's images.
-            JsonElement catalog = JsonSerializer.Deserialize<JsonElement>(new HttpClient().GetStringAsync(TestHost.Services + "/oz-state").Result)[0];
+            JsonElement catalog = JsonSerializer.Deserialize<JsonElement>(new HttpClient().GetStringAsync(TestHost.AppServices + "/oz-state").Result)[0];
             JsonElement album = catalog.GetProperty("albums")[3];
             int assetsBefore = album.GetProperty("assets").GetArrayLength();
             string shareId = Guid.NewGuid().ToString("N") + "_";
@@ -137,7 +137,7 @@ namespace PSExpress.Tests
 
             using (var app = new AppProcess(data))
             {
-                Assert.True(TestHost.Eventually(() => JsonSerializer.Deserialize<JsonElement>(new HttpClient().GetStringAsync(TestHost.Services + "/oz-state").Result)[0]
+                Assert.True(TestHost.Eventually(() => JsonSerializer.Deserialize<JsonElement>(new HttpClient().GetStringAsync(TestHost.AppServices + "/oz-state").Result)[0]
                     .GetProperty("albums")[3].GetProperty("assets").GetArrayLength() == assetsBefore + 1));
                 Assert.True(TestHost.Eventually(() => !File.Exists(Path.Combine(images, shareId + "Original.jpg"))));
                 app.Send("suspend");

@@ -11,9 +11,14 @@ namespace PSExpress.Tests
 {
     public class MeasurementTests
     {
+        /// <summary>The hits of this test run's visitor (the app runs of other tests are other visitors).</summary>
         private static JsonElement[] Hits(Func<string, bool> match)
         {
-            return TestHost.Get("/hits").Where(h => match(Uri.UnescapeDataString(h.GetProperty("query").GetString()))).ToArray();
+            object visitorId = ApplicationData.Current.LocalSettings.Values["VALMETRA_AppMeasurement_StoredDefaults_VisitorID"];
+            if (visitorId == null) return new JsonElement[0];
+            string visitor = "vid=" + visitorId + "&";
+            return TestHost.Get("/hits").Select(h => Uri.UnescapeDataString(h.GetProperty("query").GetString()).Contains(visitor) ? h : default(JsonElement))
+                .Where(h => h.ValueKind != JsonValueKind.Undefined && match(Uri.UnescapeDataString(h.GetProperty("query").GetString()))).ToArray();
         }
 
         private static JsonElement ArrivedHit(Func<string, bool> match)

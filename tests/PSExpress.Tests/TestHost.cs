@@ -38,6 +38,11 @@ namespace PSExpress.Tests
 
         internal static string Services { get { return services.Value; } }
 
+        /// <summary>Stand-in services of their own for the app's runs, which change what they hold.</summary>
+        private static readonly Lazy<string> appServices = new Lazy<string>(() => "https://localhost:" + new Uri(StandInServices.Start(0, SeedImages()).Urls.First()).Port);
+
+        internal static string AppServices { get { return appServices.Value; } }
+
         /// <summary>A 1x1 grey JPEG, the picture every seeded asset and test upload carries.</summary>
         internal static readonly byte[] Picture = Convert.FromBase64String("/9j/4AAQSkZJRgABAQAAAQABAAD/2wBDABALDA4MChAODQ4SERATGCgaGBYWGDEjJR0oOjM9PDkzODdASFxOQERXRTc4UG1RV19iZ2hnPk1xeXBkeFxlZ2P/wAALCAABAAEBAREA/8QAFAABAAAAAAAAAAAAAAAAAAAAAP/EABQQAQAAAAAAAAAAAAAAAAAAAAD/2gAIAQEAAD8AP//Z");
 

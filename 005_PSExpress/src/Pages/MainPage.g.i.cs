@@ -13,6 +13,7 @@ namespace PSExpress.Pages
         private global::Windows.UI.Xaml.Controls.TextBlock AboutPage;
         private global::PSExpress.Controls.MainTileView picturesTile;
         private global::PSExpress.Controls.MainTileView cameraTile;
+        private global::PSExpress.Controls.MainTileView revelTile;
         private global::Windows.UI.Xaml.Controls.TextBlock AboutGettingStarted;
         private global::Windows.UI.Xaml.Controls.Grid HelpCarouselFlipView;
         private global::Windows.UI.Xaml.Controls.StackPanel PageSelectRectangles;
@@ -44,6 +45,7 @@ namespace PSExpress.Pages
             AboutPage = (global::Windows.UI.Xaml.Controls.TextBlock)this.FindName("AboutPage");
             picturesTile = (global::PSExpress.Controls.MainTileView)this.FindName("picturesTile");
             cameraTile = (global::PSExpress.Controls.MainTileView)this.FindName("cameraTile");
+            revelTile = (global::PSExpress.Controls.MainTileView)this.FindName("revelTile");
             AboutGettingStarted = (global::Windows.UI.Xaml.Controls.TextBlock)this.FindName("AboutGettingStarted");
             HelpCarouselFlipView = (global::Windows.UI.Xaml.Controls.Grid)this.FindName("HelpCarouselFlipView");
             PageSelectRectangles = (global::Windows.UI.Xaml.Controls.StackPanel)this.FindName("PageSelectRectangles");

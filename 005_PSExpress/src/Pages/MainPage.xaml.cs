@@ -177,7 +177,11 @@ namespace PSExpress.Pages
             // test passes.
             if (ApplicationUtils.IsNetworkConnected(true) && ApplicationUtils.EnsureUnsnapped())
             {
-                InitializeWebView();
+                // The albums are browsed once signed in; until then the tile asks for sign-in.
+                if (OzConnection.GetInstance().IsLoggedIn())
+                    Frame.Navigate(typeof(RevelAlbumsPage), null);
+                else
+                    InitializeWebView();
             }
         }
 

@@ -183,7 +183,7 @@ namespace PSExpress.Pages
                 // LoadAssetInfoHandler removes it on its first call, so each click adds exactly
                 // one handler.
                 ozComponent.LoadAssetInfoHandlerEvent += LoadAssetInfoHandler;
-                OzConnection.GetInstance().LoadAssetInformation(OzConnection.GetInstance().CurrentCatalog.CatalogId, item.AssetInfo.AssetId, "");
+                OzConnection.GetInstance().LoadAssetInformation(selectedAlbum.CatalogId, item.AssetInfo.AssetId, "");
             }
         }
         private void NavigateToEditPage(string assetId, string imageFilePath, string ozFileType)

@@ -112,12 +112,11 @@ namespace PSExpress.Source
                     foreach (String name in albumsInfo.Keys)
                     {
                         OzComponent.OzAlbum element = albumsInfo[name];
-                        RevelAlbum elementToInsert = new RevelAlbum(element, this.mCatalogId,null);
-
-                        // Skips an album the collection already holds by RevelAlbum equality, so
-                        // overlapping pages don't add it twice.
-                        if (!this.Contains(elementToInsert))
+                        // Skips an album the collection already holds, so overlapping pages don't
+                        // add it twice.
+                        if (!this.Any(album => album.OzAlbum.AlbumId == element.AlbumId))
                         {
+                            RevelAlbum elementToInsert = new RevelAlbum(element, this.mCatalogId,null);
                             this.Add(elementToInsert);
                         }
                     }

@@ -105,9 +105,8 @@ namespace PSExpress.Source
                     {
                         OzComponent.OzAsset element = assetsInfo[name];
                         
-                        // A RevelAsset is built only to test membership; it is added only if
-                        // Contains finds no equal asset.
-                        if (!this.Contains(new RevelAsset(element)))
+                        // An asset the collection already holds is not added again.
+                        if (!this.Any(asset => (asset as RevelAsset).AssetInfo.AssetId == element.AssetId))
                         {
                             this.Add(new RevelAsset(element));
                         }

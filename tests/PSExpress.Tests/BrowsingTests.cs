@@ -1,0 +1,95 @@
+using System;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace PSExpress.Tests
+{
+    public class BrowsingTests
+    {
+        private static int Items(string shown, string grid, string kind)
+        {
+            string line = shown.Split('\n').First(l => l.Contains(grid + ": GridView"));
+            return Regex.Matches(line, kind + "\\(").Count;
+        }
+
+        /// <summary>Signed in, on the albums page of the seeded catalog (95 albums and its default one).</summary>
+        private static AppProcess AlbumsPage()
+        {
+            var app = new AppProcess();
+            app.Send("tap SkipButton");
+            app.Send("tap revelTile");
+            app.Shows("LoginOptions_WebView: WebView Visible");
+            app.Send("notify LoginOptions_WebView AdobeID");
+            app.Shows("OZDialog: OZDialog Collapsed");
+            app.Shows(shown => { app.Send("tap revelTile"); return shown.Contains("page: RevelAlbumsPage"); }, "the albums page");
+            return app;
+        }
+
+        [Fact]
+        public void AlbumsAreListedWithCountsAndThumbnailsAndPagedFurther()
+        {
+            using (AppProcess app = AlbumsPage())
+            {
+                string shown = app.Shows(s => s.Contains("page: RevelAlbumsPage") && Items(s, "revelAlbumsGridView", "RevelAlbum") == 91, "the first page of albums");
+                Assert.Matches("RevelAlbum\\(AlbumName=PSX's Library, [^)]*AlbumCount=", shown);
+                app.Shows(s => Regex.IsMatch(s, "AlbumName=Album 000, [^)]*AlbumCount=95, [^)]*BackgroundImage=file:[^)]*_2xThumbnail.jpg"), "Album 000 with its count and thumbnail");
+                app.Send("scroll revelAlbumsGridView");
+                app.Shows(s => Items(s, "revelAlbumsGridView", "RevelAlbum") == 96, "all albums");
+            }
+        }
+
+        [Fact]
+        public void AnAlbumsAssetsAreListedWithThumbnailsAndPagedFurther()
+        {
+            using (AppProcess app = AlbumsPage())
+            {
+                app.Shows(s => Regex.IsMatch(s, "AlbumName=Album 000, [^)]*AlbumCount=95"), "Album 000 with its count");
+                app.Send("item revelAlbumsGridView 1");
+                app.Shows(s => s.Contains("page: RevelAssetsPage") && s.Contains("pageTitle: TextBlock Visible \"Album 000\"") && Items(s, "revelAssetsGridView", "RevelAsset") == 90, "the first page of assets");
+                app.Shows(s => Regex.Matches(s, "ozImage=file:[^,]*_2xThumbnail.jpg").Count == 90, "their thumbnails");
+                app.Send("scroll revelAssetsGridView");
+                app.Shows(s => Items(s, "revelAssetsGridView", "RevelAsset") == 95, "all assets");
+                app.Send("tap backButton");
+                app.Shows("page: RevelAlbumsPage");
+                app.Send("tap backButton");
+                app.Shows("page: MainPage");
+            }
+        }
+
+        [Fact]
+        public void AnAssetOpensInTheEditorFromItsDownloadedMaster()
+        {
+            using (AppProcess app = AlbumsPage())
+            {
+                app.Shows(s => Regex.IsMatch(s, "AlbumName=Album 001, [^)]*AlbumCount=1"), "Album 001 with its count");
+                app.Send("item revelAlbumsGridView 2");
+                app.Shows(s => Items(s, "revelAssetsGridView", "RevelAsset") == 1, "the album's asset");
+                app.Send("item revelAssetsGridView 0");
+                app.Shows("page: EditPage");
+                Assert.Single(System.IO.Directory.GetFiles(System.IO.Path.Combine(app.DataFolder, "TempState"), "*_master.jpg"));
+            }
+        }
+
+        [Fact]
+        public void SigningOutFromTheAlbumsOrAssetsPageGoesBackToTheStartPage()
+        {
+            using (AppProcess app = AlbumsPage())
+            {
+                app.Shows("signOutButton: Button Visible");
+                app.Send("tap signOutButton");
+                app.Shows("page: MainPage");
+                app.Send("tap revelTile");
+                app.Shows("LoginOptions_WebView: WebView Visible");
+            }
+            using (AppProcess app = AlbumsPage())
+            {
+                app.Shows(s => Regex.IsMatch(s, "AlbumName=Album 001, [^)]*AlbumCount=1"), "Album 001 with its count");
+                app.Send("item revelAlbumsGridView 2");
+                app.Shows("page: RevelAssetsPage");
+                app.Send("tap signOutButton");
+                app.Shows("page: MainPage");
+            }
+        }
+    }
+}
