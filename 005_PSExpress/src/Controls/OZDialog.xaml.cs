@@ -89,6 +89,11 @@ namespace PSExpress.Controls
                     OzConnection.GetInstance().Login(ssoSource);                
 
             }
+            else if (shareProperties.ContainsKey("SHARE_ID"))
+            {
+                // Already signed in, a share goes on to pick its catalog and album.
+                ListCatalogs();
+            }
             else
             {
                 // If already logged in, no handlers are attached and only the callback runs.
@@ -108,11 +113,17 @@ namespace PSExpress.Controls
             OzConnection.GetInstance().LoggedInHandlerEvent -= LoggedInEventHandler;
             UIChangeWhileConnecting(false);
 
-            // A null name means the login failed. The dialog closes in both cases.
+            // A null name means the login failed and the dialog closes; signed in, a share goes on
+            // to pick its catalog and album, and a sign-in closes the dialog.
             if (fullName == null)
             {
                 MessageDialog msgbox = new MessageDialog("There was an error connecting to your Adobe ID account. Please try again.");
                 await msgbox.ShowAsync();
+            }
+            else if (shareProperties.ContainsKey("SHARE_ID"))
+            {
+                ListCatalogs();
+                return;
             }
 
             CancelButton_Click(OzConnection.GetInstance(), new RoutedEventArgs());
@@ -198,8 +209,13 @@ namespace PSExpress.Controls
         {
             OzConnection.GetInstance().CatalogCreatedHandlerEvent -= OZDialog_CatalogCreatedHandlerEvent;
 
-            // Re-attaches the list handler, since LoadCatalogListHandler detaches itself on every
-            // call.
+            ListCatalogs();
+        }
+
+        private void ListCatalogs()
+        {
+            // Attached for each listing, since LoadCatalogListHandler detaches itself on every call.
+            UIChangeWhileConnecting(true);
             OzConnection.GetInstance().LoadCatalogListHandlerEvent += LoadCatalogListHandler;
             OzConnection.GetInstance().GetCatalogList();
         }

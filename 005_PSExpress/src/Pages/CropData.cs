@@ -727,24 +727,24 @@ namespace PSExpress.Pages
 			if (cropBoxConstraint == CropBoxManipulationConstraint.AspectRatioFixed)
 			{
 				if (1 - (int)inAlongYAxis == (int)CropSides.Top)
-					y_coordinate[1 - (int)inAlongYAxis] = (x_coordinate[1] - x_coordinate[0]) / original_ratio + y_coordinate[0];
+					y_coordinate[(int)inAlongYAxis] = (x_coordinate[1] - x_coordinate[0]) / original_ratio + y_coordinate[0];
 				else
-					y_coordinate[1 - (int)inAlongYAxis] = y_coordinate[1] - (x_coordinate[1] - x_coordinate[0]) / original_ratio;
+					y_coordinate[(int)inAlongYAxis] = y_coordinate[1] - (x_coordinate[1] - x_coordinate[0]) / original_ratio;
 			}
 			if (cropBoxConstraint != CropBoxManipulationConstraint.AspectRatioFixed)
 			{
 				MoveSpecificCropHandlePerpendicularToLine(ref x_coordinate[(int)inAlongXAxis], ref y_coordinate[1 - (int)inAlongYAxis], imagePoints[(set[whichSet] + 1) % 4], imagePoints[(set[whichSet]) % 4]);
 
-				//Take opposite x and opposite y shifted by width away from TOP-LEFT. 
-				if ((int)CropSides.Left + (int)CropSides.Right - (int)inAlongXAxis == (int)CropSides.Left)
-					x_coordinate[1 - ((int)CropSides.Left + (int)CropSides.Right - (int)inAlongXAxis)] = shiftx + x_coordinate[0];
+				//Take the other x and y shifted by width and height away from the corner just clamped.
+				if ((int)inAlongXAxis == (int)CropSides.Left)
+					x_coordinate[1 - (int)inAlongXAxis] = shiftx + x_coordinate[0];
 				else
-					x_coordinate[1 - ((int)CropSides.Left + (int)CropSides.Right - (int)inAlongXAxis)] = x_coordinate[1] - shiftx;
+					x_coordinate[1 - (int)inAlongXAxis] = x_coordinate[1] - shiftx;
 
-				if ((int)inAlongYAxis == (int)CropSides.Top)
-					y_coordinate[1 - (int)inAlongYAxis] = shifty + y_coordinate[0];
+				if (1 - (int)inAlongYAxis == (int)CropSides.Top)
+					y_coordinate[(int)inAlongYAxis] = shifty + y_coordinate[0];
 				else
-					y_coordinate[1 - (int)inAlongYAxis] = y_coordinate[1] - shifty;
+					y_coordinate[(int)inAlongYAxis] = y_coordinate[1] - shifty;
 			}
 
 			cropRect.Y = y_coordinate[0];
