@@ -16,11 +16,17 @@ namespace PSExpress.Tests
         private readonly Process process;
         private readonly StringBuilder output = new StringBuilder();
 
-        internal AppProcess(string dataFolder = null, string file = null, string imsHost = null)
+        /// <param name="offline">Runs the app in a network namespace of its own, which has no network.</param>
+        internal AppProcess(string dataFolder = null, string file = null, string imsHost = null, bool offline = false)
         {
             DataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "psexpress-app-" + Guid.NewGuid().ToString("N"));
             string host = new Uri(TestHost.AppServices).Authority;
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
+            var start = new ProcessStartInfo(offline ? "unshare" : "dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
+            if (offline)
+            {
+                start.ArgumentList.Add("-n");
+                start.ArgumentList.Add("dotnet");
+            }
             start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "PSExpress.dll"));
             foreach (string key in new[] { "OZ_SERVER_URL", "TRACKING_SERVER_URL", "GRAPH_SERVER_URL", "MBOX_SERVER_URL" })
             {

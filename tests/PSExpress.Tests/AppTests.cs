@@ -62,6 +62,16 @@ namespace PSExpress.Tests
         }
 
         [Fact]
+        public void WithoutANetworkTheAccountPageShowsTheOfflineNotice()
+        {
+            using (var app = new AppProcess(offline: true))
+            {
+                app.Send("settings Adobe ID");
+                app.Expect("dialog: Connection error: No network connection is available. Check your connection and try again.");
+            }
+        }
+
+        [Fact]
         public void SignUpCreatesTheAccountAndSignsIn()
         {
             using (var app = new AppProcess())
