@@ -9,8 +9,9 @@ namespace PSExpress.Tests
     {
         private static int Items(string shown, string grid, string kind)
         {
-            string line = shown.Split('\n').First(l => l.Contains(grid + ": GridView"));
-            return Regex.Matches(line, kind + "\\(").Count;
+            // A showing read while it is still printed may not hold the grid's line yet.
+            string line = shown.Split('\n').FirstOrDefault(l => l.Contains(grid + ": GridView"));
+            return line == null ? 0 : Regex.Matches(line, kind + "\\(").Count;
         }
 
         /// <summary>Signed in, on the albums page of the seeded catalog (95 albums and its default one).</summary>
