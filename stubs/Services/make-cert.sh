@@ -2,7 +2,7 @@
 # Stand-in servers' loopback certificate: made once with openssl for localhost and 127.0.0.1, kept in
 # $PSEXPRESS_CERT_DIR (default ~/.psexpress-cert), and trusted on this machine (needs root).
 set -euo pipefail
-dir=${PSEXPRESS_CERT_DIR:-$HOME/.psexpress-cert}
+dir=${PSEXPRESS_CERT_DIR:-${HOME:-$(getent passwd "$(id -u)" | cut -d: -f6)}/.psexpress-cert}
 mkdir -p "$dir"
 if [ ! -f "$dir/loopback.crt" ]; then
   openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=localhost" \
