@@ -483,7 +483,7 @@ namespace System.IO
     {
         public static Stream AsStreamForRead(this IRandomAccessStream stream)
         {
-            return stream is InMemoryRandomAccessStream memory ? new MemoryStream(memory.Stream.ToArray()) : ((StreamInput)stream.GetInputStreamAt(0)).Stream;
+            return ((StreamInput)stream.GetInputStreamAt(0)).Stream;
         }
 
         public static Stream AsStreamForWrite(this IRandomAccessStream stream)
