@@ -11,10 +11,6 @@ namespace VALMETRA.Measurement
     public delegate void MboxContentConsumerDelegate(string content);
     internal delegate void VALMETRA_MediaPlayerMonitorHandler(VALMETRA_MediaPlayerMonitor monitor);
     /// <summary>
-    /// Interface form of MboxContentConsumerDelegate for callers that pass an object rather than a
-    /// delegate.
-    /// </summary>
-    /// <summary>
     /// What an mbox factory offers: mboxes that load content, events, and its cookies.
     /// </summary>
     internal interface IADMS_MboxFactoryClass
@@ -25,6 +21,10 @@ namespace VALMETRA.Measurement
         void UseFirstPartyCookieOnly(string mboxSession, string mboxPC);
     }
 
+    /// <summary>
+    /// Interface form of MboxContentConsumerDelegate for callers that pass an object rather than a
+    /// delegate.
+    /// </summary>
     public interface IMboxContentConsumerDelegate
     {
         void Consume(string content);

@@ -74,14 +74,14 @@ namespace VALMETRA.Measurement
 
             HttpRequestMessage theRequest = request;
 
-            // The queue is loaded from disk lazily, on the first hit queued after construction.
-            if (_queuedMessages == null)
-            {
-                LoadFromDisk ();
-            }
-				
 			lock (_padlock)
 			{
+	            // The queue is loaded from disk lazily, on the first hit queued after construction.
+	            if (_queuedMessages == null)
+	            {
+	                LoadFromDisk ();
+	            }
+
 				try {
 					_queuedMessages.Add (theRequest);
 					// Oldest hits are dropped first; with offlineLimit 100, adding the 101st hit
@@ -125,9 +125,15 @@ namespace VALMETRA.Measurement
             if (userRequested)
                 _offlineForced = false;
 
-			if (!_bgTaskRunning && !_offlineForced)
+			bool start;
+			lock (_padlock)
 			{
-				_bgTaskRunning = true;
+				// Checked and set under the lock, so two callers never start two send loops.
+				start = !_bgTaskRunning && !_offlineForced;
+				_bgTaskRunning |= start;
+			}
+			if (start)
+			{
 				lock (_padlock)
 					_backgroundTask = Task.Run (async () =>
 						{

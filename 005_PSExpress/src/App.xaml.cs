@@ -172,12 +172,30 @@ namespace PSExpress
                 args.Request.ApplicationCommands.Add(cmd);
             }
 
-            // The Adobe ID, Share, About and Feedback entries are always listed. Only Getting
+            // The Adobe ID, Debug, Share, About and Feedback entries are always listed. Only Getting
             // Started depends on the current page.
             cmd = new SettingsCommand("AdobeID", "Adobe ID", AdobeSettingOpen);
             args.Request.ApplicationCommands.Add(cmd);
 
-           
+            cmd = new SettingsCommand("Debug", "Debug", (x) =>
+            {
+                settingsPopup = new Popup();
+                settingsPopup.Closed += OnMySettingsClosed;
+                Window.Current.Activated += OnWindowActivated;
+                settingsPopup.IsLightDismissEnabled = true;
+                settingsPopup.Width = this.settingsWidth;
+                settingsPopup.Height = this.settingsHeight;
+
+                DebugSettingsPage floatingSettingsPage = new DebugSettingsPage();
+                floatingSettingsPage.Width = this.settingsWidth;
+                floatingSettingsPage.Height = this.settingsHeight;
+
+                settingsPopup.Child = floatingSettingsPage;
+                settingsPopup.SetValue(Canvas.LeftProperty, windowBounds.Width - settingsWidth);
+                settingsPopup.SetValue(Canvas.TopProperty, 0);
+                settingsPopup.IsOpen = true;
+            });
+            args.Request.ApplicationCommands.Add(cmd);
 
             cmd = new SettingsCommand("Share", ApplicationUtils.GetStringFromResourcesForKey("SHAREING_OPTIONS_LABEL_COPY"), ShareOpen);
             args.Request.ApplicationCommands.Add(cmd);

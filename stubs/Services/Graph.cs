@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -13,9 +14,21 @@ namespace PSExpress.Services
 {
     public static class Graph
     {
+        private static readonly ConditionalWeakTable<WebApplication, HashSet<string>> issued = new ConditionalWeakTable<WebApplication, HashSet<string>>();
+
+        /// <summary>A fresh token that this program's Graph accepts: its login dialog's, or the one IMS's
+        /// token exchange hands out.</summary>
+        public static string Issue(WebApplication app)
+        {
+            HashSet<string> tokens = issued.GetValue(app, _ => new HashSet<string>());
+            string token = Guid.NewGuid().ToString("N");
+            lock (tokens) tokens.Add(token);
+            return token;
+        }
+
         public static void Map(WebApplication app)
         {
-            var tokens = new HashSet<string>();
+            HashSet<string> tokens = issued.GetValue(app, _ => new HashSet<string>());
             var photos = new List<object>();
             var user = new { id = "100000000000001", name = "Graph User" };
             Func<string, bool> valid = token => { lock (tokens) return token != null && tokens.Contains(token); };
@@ -26,9 +39,7 @@ namespace PSExpress.Services
                 string redirect = request.Query["redirect_uri"];
                 if (string.IsNullOrEmpty(request.Query["client_id"]) || string.IsNullOrEmpty(redirect) || request.Query["response_type"] != "token")
                     return Results.BadRequest("client_id, redirect_uri and response_type=token are needed");
-                string token = Guid.NewGuid().ToString("N");
-                lock (tokens) tokens.Add(token);
-                return Results.Redirect(redirect + "#access_token=" + token + "&expires_in=5183999");
+                return Results.Redirect(redirect + "#access_token=" + Issue(app) + "&expires_in=5183999");
             });
             app.MapGet("/{version}/me", (HttpRequest request) =>
                 valid(request.Query["access_token"]) ? Results.Json(user) : oauthError);

@@ -130,13 +130,13 @@ namespace PSExpress.Services
                 return Json(new { signed_out = true });
             });
 
-            // Facebook sign-in: gives a Facebook token for a valid IMS access token.
+            // The social network sign-in: gives a token that the Graph stand-in accepts for a valid IMS access token.
             app.MapPost("/ims/exchange/access_token", async (HttpRequest request) =>
             {
                 if (!request.HasFormContentType) return Error("invalid_request", "form body expected");
                 IFormCollection form = await request.ReadFormAsync();
                 if (store.UserOf(form["access_token"]) == null) return Error("invalid_token", "unknown access token");
-                return Json(new { facebook_token = "fb-" + Fresh() });
+                return Json(new { facebook_token = Graph.Issue(app) });
             });
 
             // For tests: what is issued, and a way to expire every access token (refresh tokens stay), so the

@@ -41,7 +41,7 @@ namespace Windows.Security.Credentials
             return global::System.IO.File.Exists(File) ? JsonSerializer.Deserialize<List<string[]>>(global::System.IO.File.ReadAllText(File)) : new List<string[]>();
         }
 
-        private static void Write(List<string[]> entries) { global::System.IO.File.WriteAllText(File, JsonSerializer.Serialize(entries)); }
+        private static void Write(List<string[]> entries) { Windows.Storage.SettingsFile.WriteWhole(File, JsonSerializer.Serialize(entries)); }
 
         public void Add(PasswordCredential credential)
         {

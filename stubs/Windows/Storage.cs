@@ -109,11 +109,20 @@ namespace Windows.Storage
             ApplicationDataContainer root = null;
             root = new ApplicationDataContainer("", () =>
             {
-                lock (Lock) File.WriteAllText(file, root.ToJson().ToJsonString());
+                lock (Lock) WriteWhole(file, root.ToJson().ToJsonString());
             });
             if (File.Exists(file))
                 root.FromJson(JsonNode.Parse(File.ReadAllText(file)).AsObject());
             return root;
+        }
+
+        /// <summary>Writes a file whole through a file beside it, which then takes its place: a reader, or the
+        /// next start after the process ended mid-write, finds the old contents or the new, never a part.</summary>
+        internal static void WriteWhole(string file, string contents)
+        {
+            string part = file + "." + Guid.NewGuid().ToString("N") + ".part";
+            File.WriteAllText(part, contents);
+            File.Move(part, file, true);
         }
     }
 
@@ -504,7 +513,7 @@ namespace Windows.Storage
 
         public static IAsyncAction WriteTextAsync(StorageFile file, string contents)
         {
-            return Operation.Run(() => File.WriteAllText(file.Path, contents));
+            return Operation.Run(() => SettingsFile.WriteWhole(file.Path, contents));
         }
     }
 }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text.Json;
+using System.Threading;
 using PSExpress.Pages.SharePagesCollection;
 using Xunit;
 
@@ -11,12 +12,12 @@ namespace PSExpress.Tests
 {
     public class AppTests
     {
-        private static void SignIn(AppProcess app)
+        private static void SignIn(AppProcess app, string choice = "AdobeID")
         {
             app.Send("tap SkipButton");
             app.Send("tap AdobeIDSignInButton");
             app.Shows("LoginOptions_WebView: WebView Visible");
-            app.Send("notify LoginOptions_WebView AdobeID");
+            app.Send("notify LoginOptions_WebView " + choice);
             app.Shows("OZDialog: OZDialog Collapsed");
         }
 
@@ -49,6 +50,17 @@ namespace PSExpress.Tests
         }
 
         [Fact]
+        public void SignInThroughTheSocialNetworkShowsItsNameInSharingOptions()
+        {
+            using (var app = new AppProcess())
+            {
+                SignIn(app, "facebook");
+                app.Send("settings Sharing options");
+                app.Shows("facebookNameTextBlock: TextBlock Visible \"Signed In as : Graph User\"");
+            }
+        }
+
+        [Fact]
         public void ASignInTheServerCannotAnswerIsReportedAndLeavesTheUserSignedOut()
         {
             using (var app = new AppProcess(imsHost: "localhost:1"))
@@ -69,6 +81,32 @@ namespace PSExpress.Tests
                 app.Send("settings Adobe ID");
                 app.Expect("dialog: Connection error: No network connection is available. Check your connection and try again.");
             }
+        }
+
+        [Fact]
+        public void LaunchHitsQueuedOfflineArriveOnceEachWhenTheNetworkIsBack()
+        {
+            string data;
+            using (var app = new AppProcess(offline: true))
+            {
+                data = app.DataFolder;
+                app.Shows("page: MainPage");
+                Thread.Sleep(2000);
+            }
+            string visitor = "vid=" + JsonDocument.Parse(File.ReadAllText(Path.Combine(data, "settings.json"))).RootElement
+                .GetProperty("values").GetProperty("VALMETRA_AppMeasurement_StoredDefaults_VisitorID").GetProperty("v").GetString() + "&";
+            Func<string[]> hits = () => JsonSerializer.Deserialize<JsonElement[]>(new HttpClient().GetStringAsync(TestHost.AppServices + "/hits").Result)
+                .Select(h => Uri.UnescapeDataString(h.GetProperty("query").GetString())).Where(q => q.Contains(visitor)).ToArray();
+            using (var app = new AppProcess(data))
+            {
+                Assert.True(TestHost.Eventually(() => hits().Count(q => q.Contains("pageName=Device Family")) == 2));
+                Thread.Sleep(2000);
+            }
+            // Two launches: Install once; the device family, the screen and the session hit each launch.
+            string[] arrived = hits();
+            Assert.Single(arrived, q => q.Contains(" Install&"));
+            Assert.Equal(7, arrived.Distinct().Count());
+            Assert.Equal(7, arrived.Length);
         }
 
         [Fact]
@@ -109,6 +147,20 @@ namespace PSExpress.Tests
         }
 
         [Fact]
+        public void TheDebugSettingsShowTheCountersAndStoreWhatIsTyped()
+        {
+            using (var app = new AppProcess())
+            {
+                app.Send("settings Debug");
+                app.Shows("appLaunchCountTextBox: TextBox Visible \"0\"");
+                app.Send("type appLaunchCountTextBox 42");
+                app.Send("tap resetAppLaunchCountButton");
+                app.Send("settings Debug");
+                app.Shows("appLaunchCountTextBox: TextBox Visible \"42\"");
+            }
+        }
+
+        [Fact]
         public void OpenWithOnAColdStartGoesToTheEditorWithTheFile()
         {
             string photo = Path.Combine(Path.GetTempPath(), "psexpress-open-" + Guid.NewGuid().ToString("N") + ".jpg");
@@ -116,6 +168,10 @@ namespace PSExpress.Tests
             using (var app = new AppProcess(file: photo))
             {
                 app.Shows("page: EditPage");
+                app.Send("tap backButton");
+                app.Shows("page: MainPage");
+                Thread.Sleep(1000);
+                app.Shows("page: MainPage");
             }
         }
     

@@ -36,6 +36,18 @@ namespace PSExpress.Tests
         }
 
         [Fact]
+        public void TheSettingsFileHoldsWholeSettingsWhileTheyAreWritten()
+        {
+            // What a next start reads when the process ends in the middle of a write.
+            string file = Path.Combine(Environment.GetEnvironmentVariable("PSEXPRESS_DATA"), "settings.json");
+            Task writer = Task.Run(() => { for (int i = 0; i < 300; i++) ApplicationSettings.SetApplicationSettingsStringForKey("LARGE", new string('x', 100000 + i)); });
+            while (!writer.IsCompleted)
+                if (File.Exists(file)) System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(file));
+            writer.Wait();
+            ApplicationSettings.RemoveApplicationSettingsStringUsingKey("LARGE");
+        }
+
+        [Fact]
         public void SecurePasswordsAreStoredFoundAndDeleted()
         {
             ApplicationUtils.StoreSecurePassword("OzService", "alice", "token-a");

@@ -62,7 +62,7 @@ namespace PSExpress.Pages
         protected override void OnNavigatedTo(NavigationEventArgs e)
         {
             newFile = e.Parameter as StorageFile;
-            if (newFile != null)
+            if (newFile != null && e.NavigationMode == NavigationMode.New)
             {
                 mTimer.Tick += OpenEditPageTimer;
                 mTimer.Interval = TimeSpan.FromMilliseconds(100);
