@@ -902,12 +902,16 @@ namespace OzComponent
                 this.OpenTableDatabaseAndSession(out sessionId, "revel_albums", out tableTd, OpenTableGrbit.Updatable);
                 Api.JetBeginTransaction(sessionId);
                 IDictionary<string, JET_COLUMNID> columnInfo = Api.GetColumnDictionary(sessionId, tableTd);
+                Api.JetSetCurrentIndex(sessionId, tableTd, "IX_ALBUM_ALBUM_ID");
                 foreach (string albumId in albumsInfo.Keys)
                 {
                     var albumItem = albumsInfo[albumId];
-                    // IX_ALBUM_ALBUM_ID is the primary index, so inserting an album id that is
-                    // already stored fails. The catch swallows that, and the whole batch is rolled
-                    // back when the session ends.
+                    // An album already stored keeps its row and its place.
+                    Api.MakeKey(sessionId, tableTd, albumItem.AlbumId, Encoding.Unicode, MakeKeyGrbit.NewKey);
+                    if (Api.TrySeek(sessionId, tableTd, SeekGrbit.SeekEQ))
+                    {
+                        continue;
+                    }
                     Api.JetPrepareUpdate(sessionId, tableTd, JET_prep.Insert);
                     Api.SetColumn(sessionId, tableTd, columnInfo["album_id"], albumItem.AlbumId, Encoding.Unicode);
                     Api.SetColumn(sessionId, tableTd, columnInfo["album_thumb_id"], albumItem.ThumbAssetId, Encoding.Unicode);
@@ -1464,13 +1468,14 @@ namespace OzComponent
                 100);
 
             indexKeyDescription = "+album_id\0\0";
-            // As the primary index, this one enforces unique album ids and sets the order in which
-            // album rows are stored.
+            // Not the primary index: album rows keep the order they were stored in, the service's,
+            // and IX_ALBUM_CATALOG_ID pages them in that order. AddAlbumListToDatabase keeps album
+            // ids unique.
             Api.JetCreateIndex(
                 sessionId,
                 tableTd,
                 "IX_ALBUM_ALBUM_ID",
-                CreateIndexGrbit.IndexPrimary,
+                CreateIndexGrbit.IndexDisallowNull,
                 indexKeyDescription,
                 indexKeyDescription.Length,
                 100);

@@ -282,22 +282,23 @@ namespace OzComponent
 		}
 
 		/// <summary>
-		/// Parses one page of a catalog's albums, stores it with the catalog's link to the next
-		/// page and hands it to the listeners; a failed page reaches them empty. The first page
-		/// starts with the catalog's default album, which holds all its assets and which the
-		/// stored album count (one more than the server's) counts.
+		/// Parses a page of a catalog's albums, stores it after the albums stored before with the
+		/// catalog's link to the next page, and hands the listeners the asked page as now stored;
+		/// a failed page reaches them empty. The catalog's default album, which holds all its
+		/// assets and which the stored album count (one more than the server's) counts, is stored
+		/// first.
 		/// </summary>
 		private async void HandleLoadAlbumsInCatalogOzResponse(HttpResponseMessage response, IDictionary<string, object> stateInfo)
 		{
 			string catalogId = stateInfo["catalogId"] as string;
 			int pageNo = (int)stateInfo["pageNo"];
-			Dictionary<string, OzAlbum> albums = new Dictionary<string, OzAlbum>();
+			IDictionary<string, OzAlbum> albums = new Dictionary<string, OzAlbum>();
 			JsonObject page = await this.ReadOzPage(response);
 			IDictionary<string, OzCatalog> catalogs = await Task.Run(() => DBManager.GetInstance().GetAllCatalogs());
 			if (page != null && catalogs != null && catalogs.ContainsKey(catalogId))
 			{
 				OzCatalog catalog = catalogs[catalogId];
-				if (pageNo == 0)
+				if (await Task.Run(() => DBManager.GetInstance().GetAllAlbumsInCatalog(catalogId)) == null)
 				{
 					albums.Add(catalogId + "default", new OzAlbum { AlbumId = catalogId + "default", AlbumName = catalog.CatalogName, CatalogId = catalogId, CreatedTime = catalog.CreatedTime, UpdatedTime = catalog.UpdatedTime, NextUrl = catalog.AssetUrl });
 				}
@@ -318,6 +319,7 @@ namespace OzComponent
 				{
 					DBManager.GetInstance().AddAlbumListToDatabase(catalogId, albums);
 					DBManager.GetInstance().UpdateCatalogAlbumUrlInDatabase(catalog);
+					albums = DBManager.GetInstance().GetAllAlbumsInCatalog(catalogId, pageNo);
 				});
 			}
 			this.NotifyLoadAlbumsInCatalogCompletion(albums, pageNo);

@@ -93,7 +93,7 @@ namespace OzComponent
             IDictionary<string, OzAlbum> ozAlbumsDictionary = await Task.Run(() => { return DBManager.GetInstance().GetAllAlbumsInCatalog(catalogId, pageNo); });
 
             // A cached page is only trusted when it has exactly the expected number of items. A
-            // partial page is fetched again from the server.
+            // partial page is completed from the server's next page, at the catalog's AlbumUrl.
             if (ozAlbumsDictionary != null && ozAlbumsDictionary.Count > 0 && ozAlbumsDictionary.Count == lastPageSize)
             {
                 //2.1 If Album Dictionay had Albums, return back

@@ -27,16 +27,27 @@ namespace PSExpress.Tests
             return app;
         }
 
+        private static string[] Albums(string shown)
+        {
+            string line = shown.Split('\n').First(l => l.Contains("revelAlbumsGridView: GridView"));
+            return Regex.Matches(line, "AlbumName=([^,]*),").Select(m => m.Groups[1].Value).ToArray();
+        }
+
         [Fact]
-        public void AlbumsAreListedWithCountsAndThumbnailsAndPagedFurther()
+        public void AlbumsAreListedWithCountsAndThumbnailsAndPagedFurtherInTheSameOrderOnEachVisit()
         {
             using (AppProcess app = AlbumsPage())
             {
-                string shown = app.Shows(s => s.Contains("page: RevelAlbumsPage") && Items(s, "revelAlbumsGridView", "RevelAlbum") == 91, "the first page of albums");
+                string shown = app.Shows(s => s.Contains("page: RevelAlbumsPage") && Items(s, "revelAlbumsGridView", "RevelAlbum") >= 90, "the first page of albums");
                 Assert.Matches("RevelAlbum\\(AlbumName=PSX's Library, [^)]*AlbumCount=", shown);
                 app.Shows(s => Regex.IsMatch(s, "AlbumName=Album 000, [^)]*AlbumCount=95, [^)]*BackgroundImage=file:[^)]*_2xThumbnail.jpg"), "Album 000 with its count and thumbnail");
+                app.Send("tap backButton");
+                app.Shows("page: MainPage");
+                app.Send("tap revelTile");
+                Assert.Equal(Albums(shown), Albums(app.Shows(s => s.Contains("page: RevelAlbumsPage") && Items(s, "revelAlbumsGridView", "RevelAlbum") >= 90, "the first page again")));
                 app.Send("scroll revelAlbumsGridView");
-                app.Shows(s => Items(s, "revelAlbumsGridView", "RevelAlbum") == 96, "all albums");
+                string[] all = Albums(app.Shows(s => Items(s, "revelAlbumsGridView", "RevelAlbum") > 90, "the next page"));
+                Assert.Equal(new[] { "PSX's Library" }.Concat(Enumerable.Range(0, 95).Select(n => "Album " + n.ToString("D3"))), all);
             }
         }
 

@@ -231,10 +231,10 @@ namespace PSExpress.Tests
             string catalogId = BrowsableCatalog();
             IDictionary<string, OzAlbum> first = AlbumPage(catalogId, 0);
             IDictionary<string, OzAlbum> second = AlbumPage(catalogId, 1);
-            Assert.Equal(91, first.Count);
+            Assert.Equal(90, first.Count);
             Assert.Equal(catalogId + "default", first.Keys.First());
             Assert.Equal("Album 000", first.Values.ElementAt(1).AlbumName);
-            Assert.Equal(new[] { "Album 090", "Album 091", "Album 092", "Album 093", "Album 094" }, second.Values.Select(a => a.AlbumName));
+            Assert.Equal(new[] { "Album 089", "Album 090", "Album 091", "Album 092", "Album 093", "Album 094" }, second.Values.Select(a => a.AlbumName));
             Assert.Empty(AlbumPage(catalogId, 2));
         }
 
