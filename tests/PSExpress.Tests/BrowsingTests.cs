@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -48,6 +49,28 @@ namespace PSExpress.Tests
                 app.Send("scroll revelAlbumsGridView");
                 string[] all = Albums(app.Shows(s => Items(s, "revelAlbumsGridView", "RevelAlbum") > 90, "the next page"));
                 Assert.Equal(new[] { "PSX's Library" }.Concat(Enumerable.Range(0, 95).Select(n => "Album " + n.ToString("D3"))), all);
+            }
+        }
+
+        [Fact]
+        public void TheShareDialogOffersEveryAlbumEachTimeItOpens()
+        {
+            string photo = Path.Combine(Path.GetTempPath(), "psexpress-share-" + Guid.NewGuid().ToString("N") + ".jpg");
+            File.WriteAllBytes(photo, TestHost.Picture);
+            using (var app = new AppProcess())
+            {
+                app.Send("tap picturesTile");
+                app.Send(photo);
+                app.Shows("ImageText: TextBlock Visible \"" + Path.GetFileName(photo));
+                for (int open = 0; open < 2; open++)
+                {
+                    app.Send("tap ShareToOzButton");
+                    string albums = app.Shows(s => s.Contains("OZDialog: OZDialog Visible") && s.Contains("OzAlbumComboBox: ComboBox Visible items=["), "the dialog's albums")
+                        .Split('\n').First(l => l.Contains("OzAlbumComboBox:"));
+                    Assert.Equal(96, albums.Split(new[] { " | " }, StringSplitOptions.None).Distinct().Count());
+                    app.Send("tap CancelButton");
+                    app.Shows("OZDialog: OZDialog Collapsed");
+                }
             }
         }
 

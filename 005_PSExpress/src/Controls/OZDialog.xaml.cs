@@ -29,6 +29,7 @@ namespace PSExpress.Controls
     {
         private IDictionary<string, string> shareProperties;
         private UICaller mUICaller;
+        private int albumCount;
 
         public OZDialog()
         {
@@ -270,10 +271,10 @@ namespace PSExpress.Controls
                 if (cmBox != null)
                 {
 
-                    // Attached on each catalog selection; LoadAlbumsListHandler detaches it again.
-                    // Only page 0 is requested.
-                    OzConnection.GetInstance().LoadAlbumListHandlerEvent += LoadAlbumsListHandler;
-                    OzConnection.GetInstance().LoadAlbumsInCatalog(cmBox.Tag as String, 0);
+                    // The album count comes first, as on the albums page: LoadAlbumsListHandler
+                    // asks for pages until that many albums are listed.
+                    OzConnection.GetInstance().LoadAlbumCountHandlerEvent += LoadAlbumCountHandler;
+                    OzConnection.GetInstance().LoadAlbumsCountInCatalog(cmBox.Tag as String);
                 }
             }
             else
@@ -284,11 +285,23 @@ namespace PSExpress.Controls
 
         }
 
+        private void LoadAlbumCountHandler(string catalogId, int albumCountInCatalog)
+        {
+            OzConnection.GetInstance().LoadAlbumCountHandlerEvent -= LoadAlbumCountHandler;
+            albumCount = albumCountInCatalog;
+            // Attached for each page; LoadAlbumsListHandler detaches it again.
+            OzConnection.GetInstance().LoadAlbumListHandlerEvent += LoadAlbumsListHandler;
+            OzConnection.GetInstance().LoadAlbumsInCatalog(catalogId, 0);
+        }
+
         private async void LoadAlbumsListHandler(IDictionary</*albumId*/string, OzAlbum> albumsInfo, int pageNo)
         {
 
             OzConnection.GetInstance().LoadAlbumListHandlerEvent -= LoadAlbumsListHandler;
-            OzAlbumComboBox.Items.Clear();
+            if (pageNo == 0)
+            {
+                OzAlbumComboBox.Items.Clear();
+            }
             if (albumsInfo != null)
             {
                
@@ -300,6 +313,12 @@ namespace PSExpress.Controls
                         cmBoxItem.Content = item.Value.AlbumName;
                         cmBoxItem.Tag = item.Value.AlbumId;
                         OzAlbumComboBox.Items.Add(cmBoxItem);
+                    }
+                    if (OzAlbumComboBox.Items.Count < albumCount)
+                    {
+                        OzConnection.GetInstance().LoadAlbumListHandlerEvent += LoadAlbumsListHandler;
+                        OzConnection.GetInstance().LoadAlbumsInCatalog((OzCatalogComboBox.SelectedItem as ComboBoxItem).Tag as String, pageNo + 1);
+                        return;
                     }
                     // The connecting state ends only when at least one album was listed.
                     OzAlbumComboBox.SelectedIndex = 0;
