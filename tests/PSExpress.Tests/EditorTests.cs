@@ -144,6 +144,46 @@ namespace PSExpress.Tests
         }
 
         [Fact]
+        public void ACropDragPastAnEdgeStopsAtItWhateverTheConstraintAndTheHandle()
+        {
+            using (var app = Edit(Jpeg(640, 480)))
+            {
+                // A step is 64 pixels across (48 down with the aspect ratio fixed).
+                app.Send("tap CropDragOutButton");
+                app.Send("tap CropDragOutButton");
+                app.Shows("\"crop box 0,0 640x480\"");
+                app.Send("select CropConstraintComboBox 1");
+                app.Send("select CropHandleComboBox 0");
+                app.Send("tap CropDragInButton");
+                app.Send("tap CropDragOutButton");
+                app.Send("tap CropDragOutButton");
+                app.Shows("\"crop box 0,0 640x480\"");
+                app.Send("tap CropDragInButton");
+                app.Send("select CropConstraintComboBox 0");
+                app.Send("tap CropDragOutButton");
+                app.Shows("\"crop box 0,0 576x432\"");
+                app.Send("select CropConstraintComboBox 2");
+                app.Send("select CropHandleComboBox 1");
+                app.Send("tap CropDragOutButton");
+                app.Send("select CropConstraintComboBox 0");
+                app.Send("select CropHandleComboBox 0");
+                app.Send("tap CropDragInButton");
+                app.Send("tap ApplyCropButton");
+                app.Shows("\"photo.jpg 640x480, cropped to 640x432\"");
+                app.Shows("\"crop box 0,48 640x432\"");
+                // Steps of 64.5 pixels: a box ending on the edge is not rounded past it.
+                app.Send("open " + Jpeg(645, 465, "odd"));
+                app.Shows("\"odd.jpg 645x465, cropped to 645x465\"");
+                app.Send("select CropConstraintComboBox 2");
+                app.Send("tap CropDragInButton");
+                app.Send("tap CropDragInButton");
+                app.Send("tap CropDragInButton");
+                app.Send("tap ApplyCropButton");
+                app.Shows("\"odd.jpg 645x465, cropped to 451x271\"");
+            }
+        }
+
+        [Fact]
         public void ACorrectionStepsItsSliderOnTheEngine()
         {
             using (var app = Edit(Jpeg(4000, 3000)))

@@ -647,7 +647,7 @@ namespace PSExpress.Pages
 				set = new int[] { 3, 0, 2, 1 };
 			}
 			else if (inAlongYAxis == CropSides.Top)
-				set = new int[] { 0, 1, 3, 3 };
+				set = new int[] { 0, 0, 3, 1 };
 			else
 				set = new int[] { 3, 1, 2, 2 };
 
@@ -686,7 +686,8 @@ namespace PSExpress.Pages
 			// opposite corner on the same top or bottom row as the dragged handle.
 			whichSet = (int)CropSides.Left + (int)CropSides.Right - (int)inAlongXAxis;
 			whichSet = (int)inAlongYAxis * 2 + whichSet;
-			if (cropBoxConstraint != CropBoxManipulationConstraint.AspectRatioFixed)
+			// Without a straighten angle an aspect-fixed box is clamped here too; its ratio is restored below.
+			if (theta == 0 || cropBoxConstraint != CropBoxManipulationConstraint.AspectRatioFixed)
 			{
 				MoveSpecificCropHandle(FixingAxis.X_Axis, ref x_coordinate[(int)CropSides.Left + (int)CropSides.Right - (int)inAlongXAxis], ref y_coordinate[(int)inAlongYAxis], imagePoints[(set[whichSet] + 1) % 4], imagePoints[(set[whichSet]) % 4]);
 
@@ -703,7 +704,9 @@ namespace PSExpress.Pages
 			if (cropBoxConstraint != CropBoxManipulationConstraint.AspectRatioFixed)
 			{
 				MoveSpecificCropHandlePerpendicularToLine(ref x_coordinate[(int)CropSides.Left + (int)CropSides.Right - (int)inAlongXAxis], ref y_coordinate[(int)inAlongYAxis], imagePoints[(set[whichSet] + 1) % 4], imagePoints[(set[whichSet]) % 4]);
-
+			}
+			if (cropBoxConstraint == CropBoxManipulationConstraint.FixedSize)
+			{
 				//Take opposite x and opposite y shifted by width away from TOP-LEFT. 
 				if ((int)CropSides.Left + (int)CropSides.Right - (int)inAlongXAxis == (int)CropSides.Left)
 					x_coordinate[1 - ((int)CropSides.Left + (int)CropSides.Right - (int)inAlongXAxis)] = shiftx + x_coordinate[0];
@@ -719,7 +722,7 @@ namespace PSExpress.Pages
 			// Picks the vertically opposite corner, in the same column as the dragged handle but
 			// on the other row.
 			whichSet = (1 - (int)inAlongYAxis) * 2 + whichSet;
-			if (cropBoxConstraint != CropBoxManipulationConstraint.AspectRatioFixed)
+			if (theta == 0 || cropBoxConstraint != CropBoxManipulationConstraint.AspectRatioFixed)
 			{
 				MoveSpecificCropHandle(FixingAxis.Y_Axis, ref x_coordinate[(int)inAlongXAxis], ref y_coordinate[1 - (int)inAlongYAxis], imagePoints[(set[whichSet] + 1) % 4], imagePoints[(set[whichSet]) % 4]);
 
@@ -734,7 +737,9 @@ namespace PSExpress.Pages
 			if (cropBoxConstraint != CropBoxManipulationConstraint.AspectRatioFixed)
 			{
 				MoveSpecificCropHandlePerpendicularToLine(ref x_coordinate[(int)inAlongXAxis], ref y_coordinate[1 - (int)inAlongYAxis], imagePoints[(set[whichSet] + 1) % 4], imagePoints[(set[whichSet]) % 4]);
-
+			}
+			if (cropBoxConstraint == CropBoxManipulationConstraint.FixedSize)
+			{
 				//Take the other x and y shifted by width and height away from the corner just clamped.
 				if ((int)inAlongXAxis == (int)CropSides.Left)
 					x_coordinate[1 - (int)inAlongXAxis] = shiftx + x_coordinate[0];

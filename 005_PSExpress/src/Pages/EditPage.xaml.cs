@@ -183,7 +183,8 @@ namespace PSExpress.Pages
             double x = (screen.Width - shown.X * scale) / 2, y = (screen.Height - shown.Y * scale) / 2;
             // Adding 0 turns a rounded -0 into 0.
             Func<double, double> inPixels = length => Math.Round(length * pixels) + 0.0;
-            return new Rect(inPixels(left - x), inPixels(top - y), inPixels(right - left), inPixels(bottom - top));
+            // The sides are rounded, not the size, so a box within the image stays within it.
+            return new Rect(inPixels(left - x), inPixels(top - y), inPixels(right - x) - inPixels(left - x), inPixels(bottom - y) - inPixels(top - y));
         }
 
         private void CropDragIn_Click(object sender, RoutedEventArgs e)
@@ -225,6 +226,11 @@ namespace PSExpress.Pages
             else
             {
                 cropData.DeltaShiftCropHandles(top ? dy : 0, left ? dx : 0, top ? 0 : dy, left ? 0 : dx);
+            }
+            if (constraint == CropBoxManipulationConstraint.FixedSize && outward < 0)
+            {
+                // Dragged inward, a box of fixed size moves toward the opposite corner, whose sides bring it back.
+                handle = (HandleDragged)((int)HandleDragged.HandleTopLeft + (int)HandleDragged.HandleBottomRight - (int)handle);
             }
             cropData.ResizeCropRectOntoImage(cropData.GetStraightenAngle() * Math.PI / 180, handle, constraint);
             ShowState();
