@@ -222,15 +222,15 @@ namespace PSExpress.Pages
             if (constraint == CropBoxManipulationConstraint.FixedSize)
             {
                 cropData.DeltaShiftCropHandles(dy, dx, dy, dx);
+                if (outward < 0)
+                {
+                    // Dragged inward, a box of fixed size moves toward the opposite corner, whose sides bring it back.
+                    handle = (HandleDragged)((int)HandleDragged.HandleTopLeft + (int)HandleDragged.HandleBottomRight - (int)handle);
+                }
             }
             else
             {
                 cropData.DeltaShiftCropHandles(top ? dy : 0, left ? dx : 0, top ? 0 : dy, left ? 0 : dx);
-            }
-            if (constraint == CropBoxManipulationConstraint.FixedSize && outward < 0)
-            {
-                // Dragged inward, a box of fixed size moves toward the opposite corner, whose sides bring it back.
-                handle = (HandleDragged)((int)HandleDragged.HandleTopLeft + (int)HandleDragged.HandleBottomRight - (int)handle);
             }
             cropData.ResizeCropRectOntoImage(cropData.GetStraightenAngle() * Math.PI / 180, handle, constraint);
             ShowState();
