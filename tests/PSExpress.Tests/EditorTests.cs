@@ -129,6 +129,21 @@ namespace PSExpress.Tests
         }
 
         [Fact]
+        public void AnInwardCropDragNeverTakesASideOfTheBoxToZero()
+        {
+            using (var app = Edit(Jpeg(1000, 500)))
+            {
+                app.Send("select CropConstraintComboBox 2");
+                app.Send("select CropHandleComboBox 0");
+                for (int i = 0; i < 6; i++)
+                {
+                    app.Send("tap CropDragInButton");
+                }
+                app.Shows("\"crop box 400,400 600x100\"");
+            }
+        }
+
+        [Fact]
         public void AFixedSizeBoxMovedPastTheLeftEdgeIsBroughtBackOntoTheImage()
         {
             using (var app = Edit(Jpeg(4000, 3000)))

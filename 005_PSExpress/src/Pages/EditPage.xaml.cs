@@ -201,7 +201,7 @@ namespace PSExpress.Pages
         /// A drag of the chosen handle a tenth of the image's width to each side, outward or inward:
         /// it moves the box when its size is fixed, moves the corner along the box's diagonal when
         /// its aspect ratio is, and moves the corner freely otherwise; CropData then brings the box
-        /// back onto the image.
+        /// back onto the image. An inward drag never takes a side of the box to zero.
         /// </summary>
         private void DragCropHandle(int outward)
         {
@@ -218,6 +218,13 @@ namespace PSExpress.Pages
             if (constraint == CropBoxManipulationConstraint.AspectRatioFixed)
             {
                 dy = dy * cropData.GetCropRectHeight() / cropData.GetCropRectWidth();
+            }
+            // An inward drag that would leave a side of the box under a pixel of the image is not made.
+            double pixel = cropData.GetDisplayImageSize().X * cropData.GetScale() / renderer.ImageWidth;
+            if (outward < 0 && constraint != CropBoxManipulationConstraint.FixedSize
+                && (cropData.GetCropRectWidth() - Math.Abs(dx) < pixel || cropData.GetCropRectHeight() - Math.Abs(dy) < pixel))
+            {
+                return;
             }
             if (constraint == CropBoxManipulationConstraint.FixedSize)
             {
