@@ -490,11 +490,14 @@ namespace OzComponent
 			JsonValue jsonValue = JsonValue.Parse(httpResponseMessage);
 			// An error reply signs the user out only while the user is still signed in, and it
 			// drops any request that was waiting for a new token.
-			bool hasError = jsonValue.GetObject().ContainsKey("error") && !this.isUserloggedOut;
+			bool hasError = jsonValue.GetObject().ContainsKey("error");
 			if (hasError)
 			{
-				ApplicationNotifications.ShowSingleStringTextNotification("There was a problem accessing your Adobe Revel account. Please sign in again.");
-				this.Logout();
+				if (!this.isUserloggedOut)
+				{
+					ApplicationNotifications.ShowSingleStringTextNotification("There was a problem accessing your Adobe Revel account. Please sign in again.");
+					this.Logout();
+				}
 				this.backupFailedCall = null;
 			}
 			else

@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Text.Json;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Xunit;
 
 namespace PSExpress.Tests
@@ -49,6 +52,27 @@ namespace PSExpress.Tests
                 app.Send("scroll revelAlbumsGridView");
                 string[] all = Albums(app.Shows(s => Items(s, "revelAlbumsGridView", "RevelAlbum") > 90, "the next page"));
                 Assert.Equal(new[] { "PSX's Library" }.Concat(Enumerable.Range(0, 95).Select(n => "Album " + n.ToString("D3"))), all);
+            }
+        }
+
+        [Fact]
+        public void AlbumsAskedForAfterTheServiceEndedTheSessionAskOnceToSignInAgain()
+        {
+            using (AppProcess app = AlbumsPage())
+            {
+                app.Shows(s => Items(s, "revelAlbumsGridView", "RevelAlbum") >= 90, "the first page of albums");
+                app.Send("tap backButton");
+                app.Shows("page: MainPage");
+                // The service forgets every session, as it does when it restarts.
+                var client = new HttpClient();
+                foreach (JsonElement token in JsonSerializer.Deserialize<JsonElement>(client.GetStringAsync(TestHost.AppServices + "/ims-state").Result).GetProperty("access_tokens").EnumerateArray())
+                    client.GetAsync(TestHost.AppServices + "/ims/Logout/v1?access_token=" + token.GetString()).Result.EnsureSuccessStatusCode();
+                app.Send("tap revelTile");
+                app.Expect("Please sign in again.");
+                Thread.Sleep(2000);
+                Assert.Single(Regex.Matches(app.Output, "Please sign in again"));
+                Assert.DoesNotContain("toast: access_token", app.Output);
+                Assert.DoesNotContain("unhandled:", app.Output);
             }
         }
 
