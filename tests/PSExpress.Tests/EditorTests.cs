@@ -292,6 +292,33 @@ namespace PSExpress.Tests
         }
 
         [Fact]
+        public void AShareCutOffByTheAppsEndGoesOnFromItsLastStepOnTheNextStart()
+        {
+            // The engine hands on the file's bytes, so each upload of this photo is 8 MB long.
+            string photo = Jpeg(3000, 2000);
+            using (FileStream padding = File.Open(photo, FileMode.Append)) padding.Write(new byte[8 << 20]);
+            Func<string[]> assets = () => Catalog().GetProperty("assets").EnumerateArray().Select(a => a.GetProperty("id").GetString()).ToArray();
+            string[] before = assets();
+            string album, dataFolder;
+            using (var app = Edit(photo))
+            {
+                album = ShareToOz(app);
+                app.Send("tap ShareButton");
+                // The input ends once the new asset has a rendition: its creation is a step that finished.
+                Assert.True(TestHost.Eventually(() => Catalog().GetProperty("assets").EnumerateArray().Any(a => !before.Contains(a.GetProperty("id").GetString())
+                    && a.GetProperty("revisions")[0].GetProperty("renditions").EnumerateObject().Any())), app.Output);
+                dataFolder = app.DataFolder;
+            }
+            using (var app = new AppProcess(dataFolder))
+            {
+                Assert.True(TestHost.Eventually(() => Catalog().GetProperty("assets").EnumerateArray().Any(a => !before.Contains(a.GetProperty("id").GetString())
+                    && a.GetProperty("revisions").GetArrayLength() == 2 && AssetsOf(album).Contains(a.GetProperty("id").GetString()))), app.Output);
+            }
+            JsonElement shared = Catalog().GetProperty("assets").EnumerateArray().Single(a => !before.Contains(a.GetProperty("id").GetString()));
+            Assert.Equal(8 << 20, shared.GetProperty("revisions")[0].GetProperty("master").GetInt32() - TestHost.Picture.Length);
+        }
+
+        [Fact]
         public void AShareUnderWayAtSuspensionIsKeptAndEndsAfterTheResume()
         {
             using (var app = Edit(Jpeg(4000, 3000)))

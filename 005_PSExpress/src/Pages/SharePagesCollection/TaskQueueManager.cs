@@ -15,8 +15,8 @@ namespace PSExpress.Pages.SharePagesCollection
 {
     /// <summary>
     /// Queues share tasks and runs them one at a time, to the Oz service or to the social network.
-    /// The queue is kept in LocalFolder when the app is suspended, so that a later launch or resume
-    /// takes it up again.
+    /// The queue, with the state the running share's upload has reached, is kept in LocalFolder when
+    /// the app is suspended, so that a later launch or resume takes it up again at the next step.
     /// </summary>
     public sealed class TaskQueueManager
     {
@@ -24,6 +24,7 @@ namespace PSExpress.Pages.SharePagesCollection
         private static readonly JsonSerializerOptions fields = new JsonSerializerOptions { IncludeFields = true };
 
         private readonly List<TaskObject> queue = new List<TaskObject>();
+        private readonly Dictionary<string, PendingTaskStateObject> pendingStates = new Dictionary<string, PendingTaskStateObject>();
         private TaskObject running;
         private bool loaded;
 
@@ -58,12 +59,19 @@ namespace PSExpress.Pages.SharePagesCollection
             {
                 loaded = true;
                 StorageFile queueFile = await ApplicationFileUtils.getStorageFileInStorageFolder(ApplicationData.Current.LocalFolder, QueueFileName(TaskType.PSXShare));
+                StorageFile statesFile = await ApplicationFileUtils.getStorageFileInStorageFolder(ApplicationData.Current.LocalFolder, StatesFileName(TaskType.PSXShare));
                 if (queueFile != null)
                 {
                     List<TaskObject> kept = JsonSerializer.Deserialize<List<TaskObject>>(await FileIO.ReadTextAsync(queueFile), fields);
+                    List<PendingTaskStateObject> states = statesFile == null ? new List<PendingTaskStateObject>()
+                        : JsonSerializer.Deserialize<List<PendingTaskStateObject>>(await FileIO.ReadTextAsync(statesFile), fields);
                     lock (queue)
                     {
                         queue.InsertRange(0, kept.Where(task => !queue.Any(queued => queued.mTaskId == task.mTaskId)));
+                        foreach (PendingTaskStateObject state in states.Where(state => !pendingStates.ContainsKey(state.mTaskId)))
+                        {
+                            pendingStates[state.mTaskId] = state;
+                        }
                     }
                 }
             }
@@ -71,23 +79,31 @@ namespace PSExpress.Pages.SharePagesCollection
         }
 
         /// <summary>
-        /// Keeps the tasks not yet finished, the running one first.
+        /// Keeps the tasks not yet finished, the running one first, and the running share's state.
         /// </summary>
         public async Task<bool> SaveQueueAsync(TaskType taskType)
         {
-            string tasks;
+            string tasks, states;
             lock (queue)
             {
                 tasks = JsonSerializer.Serialize(queue, fields);
+                states = JsonSerializer.Serialize(pendingStates.Values, fields);
             }
             StorageFile queueFile = await ApplicationData.Current.LocalFolder.CreateFileAsync(QueueFileName(taskType), CreationCollisionOption.ReplaceExisting);
             await FileIO.WriteTextAsync(queueFile, tasks);
+            StorageFile statesFile = await ApplicationData.Current.LocalFolder.CreateFileAsync(StatesFileName(taskType), CreationCollisionOption.ReplaceExisting);
+            await FileIO.WriteTextAsync(statesFile, states);
             return true;
         }
 
         private static string QueueFileName(TaskType taskType)
         {
             return "PendingTasks_" + taskType + ".json";
+        }
+
+        private static string StatesFileName(TaskType taskType)
+        {
+            return "PendingTaskStates_" + taskType + ".json";
         }
 
         private void RunNextTask()
@@ -117,6 +133,7 @@ namespace PSExpress.Pages.SharePagesCollection
             lock (queue)
             {
                 queue.Remove(task);
+                pendingStates.Remove(task.mTaskId);
                 running = null;
             }
             RunNextTask();
@@ -125,7 +142,8 @@ namespace PSExpress.Pages.SharePagesCollection
         /// <summary>
         /// Runs the share through the Oz upload: each state change goes back to the upload with the
         /// edited renditions, until the share ends. A share of an asset that came from the service
-        /// becomes a new revision of it.
+        /// becomes a new revision of it. Each state is kept, its text values in a PendingTaskStateObject,
+        /// so a share cut off goes on from the step after the last one that finished.
         /// </summary>
         private async void ShareToOz(TaskObject task)
         {
@@ -139,6 +157,10 @@ namespace PSExpress.Pages.SharePagesCollection
                 }
                 if (message == "State change" && state != null)
                 {
+                    lock (queue)
+                    {
+                        pendingStates[shareId] = new PendingTaskStateObject { mTaskId = shareId, mProperties = state.Where(entry => entry.Value is string).ToDictionary(entry => entry.Key, entry => (string)entry.Value) };
+                    }
                     await AddEditedRenditions(shareId, state);
                     ozConnection.UploadImageToRevelCreateNewAsset(shareId, state);
                     return;
@@ -148,11 +170,16 @@ namespace PSExpress.Pages.SharePagesCollection
             };
             ozConnection.ShareCompletionHandlerEvent += shareHandler;
 
-            Dictionary<string, object> stateInfo = new Dictionary<string, object>();
-            stateInfo.Add("shareProperties", task.mDictionary);
-            stateInfo.Add("shareId", task.mTaskId);
+            PendingTaskStateObject pending;
+            lock (queue)
+            {
+                pendingStates.TryGetValue(task.mTaskId, out pending);
+            }
+            Dictionary<string, object> stateInfo = pending == null ? new Dictionary<string, object>() : pending.mProperties.ToDictionary(entry => entry.Key, entry => (object)entry.Value);
+            stateInfo["shareProperties"] = task.mDictionary;
+            stateInfo["shareId"] = task.mTaskId;
             await AddEditedRenditions(task.mTaskId, stateInfo);
-            if (task.mDictionary.ContainsKey("OZ_ASSET_ID") && task.mDictionary["OZ_ASSET_ID"] != null)
+            if (pending == null && task.mDictionary.ContainsKey("OZ_ASSET_ID") && task.mDictionary["OZ_ASSET_ID"] != null)
             {
                 ozConnection.CreateNewAssetRevisionOnOz(task.mTaskId, stateInfo);
             }
