@@ -142,8 +142,8 @@ namespace PSExpress.Pages.SharePagesCollection
         /// <summary>
         /// Runs the share through the Oz upload: each state change goes back to the upload with the
         /// edited renditions, until the share ends. A share of an asset that came from the service
-        /// becomes a new revision of it. Each state is kept, its text values in a PendingTaskStateObject,
-        /// so a share cut off goes on from the step after the last one that finished.
+        /// becomes a new revision of it. Each state is kept, its text values but the access token in a
+        /// PendingTaskStateObject, so a share cut off goes on from the step after the last one that finished.
         /// </summary>
         private async void ShareToOz(TaskObject task)
         {
@@ -159,7 +159,7 @@ namespace PSExpress.Pages.SharePagesCollection
                 {
                     lock (queue)
                     {
-                        pendingStates[shareId] = new PendingTaskStateObject { mTaskId = shareId, mProperties = state.Where(entry => entry.Value is string).ToDictionary(entry => entry.Key, entry => (string)entry.Value) };
+                        pendingStates[shareId] = new PendingTaskStateObject { mTaskId = shareId, mProperties = state.Where(entry => entry.Value is string && entry.Key != "accessToken").ToDictionary(entry => entry.Key, entry => (string)entry.Value) };
                     }
                     await AddEditedRenditions(shareId, state);
                     ozConnection.UploadImageToRevelCreateNewAsset(shareId, state);
