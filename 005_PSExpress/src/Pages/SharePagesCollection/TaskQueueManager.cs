@@ -59,9 +59,9 @@ namespace PSExpress.Pages.SharePagesCollection
             {
                 loaded = true;
                 StorageFile queueFile = await ApplicationFileUtils.getStorageFileInStorageFolder(ApplicationData.Current.LocalFolder, QueueFileName(TaskType.PSXShare));
-                StorageFile statesFile = await ApplicationFileUtils.getStorageFileInStorageFolder(ApplicationData.Current.LocalFolder, StatesFileName(TaskType.PSXShare));
                 if (queueFile != null)
                 {
+                    StorageFile statesFile = await ApplicationFileUtils.getStorageFileInStorageFolder(ApplicationData.Current.LocalFolder, StatesFileName(TaskType.PSXShare));
                     List<TaskObject> kept = JsonSerializer.Deserialize<List<TaskObject>>(await FileIO.ReadTextAsync(queueFile), fields);
                     List<PendingTaskStateObject> states = statesFile == null ? new List<PendingTaskStateObject>()
                         : JsonSerializer.Deserialize<List<PendingTaskStateObject>>(await FileIO.ReadTextAsync(statesFile), fields);
