@@ -251,7 +251,8 @@ namespace PSExpress.Tests
         [Fact]
         public void AShareToTheOzServiceEndsInAnAssetWithTheCropAndCorrections()
         {
-            using (var app = Edit(Jpeg(4000, 3000)))
+            string photo = Jpeg(4000, 3000);
+            using (var app = Edit(photo))
             {
                 app.Send("select CropConstraintComboBox 1");
                 app.Send("tap CropDragInButton");
@@ -270,6 +271,8 @@ namespace PSExpress.Tests
                     .GetProperty("revisions")).GetArrayLength() == 2 && revisions[1].GetProperty("renditions").EnumerateObject().Count() == 3), app.Output);
                 Assert.Equal(4000, revisions[0].GetProperty("payload").GetProperty("width").GetInt32());
                 Assert.Equal(TestHost.Picture.Length, revisions[0].GetProperty("master").GetInt32());
+                Assert.Equal(Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(File.ReadAllBytes(photo))).ToLowerInvariant(),
+                    revisions[0].GetProperty("payload").GetProperty("importSource").GetProperty("sha256").GetString());
                 JsonElement develop = revisions[1].GetProperty("payload").GetProperty("develop");
                 Assert.Equal(3600, develop.GetProperty("croppedWidth").GetInt32());
                 Assert.Equal(2700, develop.GetProperty("croppedHeight").GetInt32());

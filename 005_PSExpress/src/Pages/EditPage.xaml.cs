@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using FBComponent;
@@ -367,8 +368,15 @@ namespace PSExpress.Pages
                 return;
             }
             string shareId = await RenderShareImages(OzShareImages);
+            MemoryStream original = new MemoryStream();
+            StorageFile originalFile = await ApplicationFileUtils.getStorageFileForPath(ShareHelper2.getPathForImage(shareId, "Original"));
+            using (Stream originalData = await originalFile.OpenStreamForReadAsync())
+            {
+                await originalData.CopyToAsync(original);
+            }
             IDictionary<string, string> shareProperties = new Dictionary<string, string>
             {
+                { "SHA256", ShareHelper2.calculateSHA(original.ToArray()) },
                 { "SSO_SOURCE", "AdobeID" }, { "SHARE_ID", shareId }, { "CAPTURE_TIME", imageFile.DateCreated.UtcDateTime.ToString("s") },
                 { "IMAGE_WIDTH", renderer.ImageWidth.ToString() }, { "IMAGE_HEIGHT", renderer.ImageHeight.ToString() },
                 { "CROP_WIDTH", renderer.Crop.Width.ToString() }, { "CROP_HEIGHT", renderer.Crop.Height.ToString() },
