@@ -68,6 +68,9 @@ namespace PSExpress.Tests
                 foreach (JsonElement token in JsonSerializer.Deserialize<JsonElement>(client.GetStringAsync(TestHost.AppServices + "/ims-state").Result).GetProperty("access_tokens").EnumerateArray())
                     client.GetAsync(TestHost.AppServices + "/ims/Logout/v1?access_token=" + token.GetString()).Result.EnsureSuccessStatusCode();
                 app.Send("tap revelTile");
+                // The albums kept from the first visit show without the service; the next page asks it.
+                app.Shows(s => s.Contains("page: RevelAlbumsPage") && Items(s, "revelAlbumsGridView", "RevelAlbum") >= 90, "the kept albums");
+                app.Send("scroll revelAlbumsGridView");
                 app.Expect("Please sign in again.");
                 Thread.Sleep(2000);
                 Assert.Single(Regex.Matches(app.Output, "Please sign in again"));
