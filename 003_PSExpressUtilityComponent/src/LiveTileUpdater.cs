@@ -66,11 +66,15 @@ namespace PSExpressUtilityComponent
                         String fileToDelete = fileToDeleteUri.Substring(fileToDeleteUri.LastIndexOf("/") + 1);
                         StorageFolder imageFolder = await ApplicationData.Current.LocalFolder.GetFolderAsync(LIVETILES_FOLDER);
 
-                        // Delete file
-                        StorageFile imageFile = await imageFolder.GetFileAsync(fileToDelete);
-                        // If this delete fails, the catch skips both the key shift and the tile
-                        // refresh.
-                        await imageFile.DeleteAsync(StorageDeleteOption.PermanentDelete);
+                        // Delete file; one already gone still leaves its entry to be shifted out.
+                        try
+                        {
+                            StorageFile imageFile = await imageFolder.GetFileAsync(fileToDelete);
+                            await imageFile.DeleteAsync(StorageDeleteOption.PermanentDelete);
+                        }
+                        catch (System.IO.FileNotFoundException)
+                        {
+                        }
 
                         //Update configuration keeping track of the contents of the folder
                         for (int i = 1; i < TILE_IMAGE_COUNT; i++)

@@ -194,28 +194,28 @@ private async static Task<string> getImagePathForUniqueIdAsync(string shareId)
 
             // Throws if no temp file has this name; nothing here catches that.
             var file = await tempFolder.GetFileAsync(shareId);
-            var imageStream = await file.OpenReadAsync();
+            using var imageStream = await file.OpenReadAsync();
 
             // Reads the whole file into memory in one load before hashing.
             byte[] imageByteArray = new byte[imageStream.Size];
             var inStream = imageStream.GetInputStreamAt(0);
-            var reader = new DataReader(inStream);
+            using var reader = new DataReader(inStream);
             await reader.LoadAsync((uint)imageStream.Size);
             reader.ReadBytes(imageByteArray);
             var hash = ShareHelper.calculateSHA(imageByteArray);
 
             
                 // Content matching the default hash keeps the temp path, with no copy.
-                if (hash.Equals(imageHashesDefault))
+                if (hash.Equals(imageHashesDefault, StringComparison.OrdinalIgnoreCase))
             {
                 string tempPath = "ms-appdata:///temp/" + shareId;
                 // path will be "ms-appdata:///temp/" for Callisto at all times
                 return tempPath;
             }
 
-            // Only for a hash match and an existing temp file is the image copied into Assets and
-            // an ms-appx path returned.
-            if (hash.Equals(imageHashes300))
+            // Only for a hash match, an existing temp file and a finished copy into Assets is an
+            // ms-appx path returned.
+            if (hash.Equals(imageHashes300, StringComparison.OrdinalIgnoreCase))
             {
                 //find the temp image and move it to local storage for use in a tile update
                 string tempPath = Path.GetTempPath() + "register" + shareId + "_" + "300" + ".png";
@@ -227,19 +227,18 @@ private async static Task<string> getImagePathForUniqueIdAsync(string shareId)
 
                     try
                     {
-                        // Copy failures are ignored and the Assets path is still returned.
+                        // A failed copy falls through to the plain temp URI below.
                         StorageFile sampleFile = await sourceFile.CopyAsync(storageFolder, "register" + shareId + "_" + "300" + ".png", NameCollisionOption.ReplaceExisting);
+                        return "ms-appx:///Assets/" + "register" + shareId + "_" + "300" + ".png";
                     }
                     catch
                     {                    }
-
-                    return "ms-appx:///Assets/" + "register" + shareId + "_" + "300" + ".png";
 
                 }
 
             }
 
-            if (hash.Equals(imageHashes600))
+            if (hash.Equals(imageHashes600, StringComparison.OrdinalIgnoreCase))
             {
                 //find the temp image and move it to local storage for use in a tile update
                 string tempPath = Path.GetTempPath() + "register" + shareId + "_" + "600" + ".png";
@@ -252,17 +251,17 @@ private async static Task<string> getImagePathForUniqueIdAsync(string shareId)
                     try
                     {
                         StorageFile sampleFile = await sourceFile.CopyAsync(storageFolder, "register" + shareId + "_"  + "600" + ".png", NameCollisionOption.ReplaceExisting);
+                        return "ms-appx:///Assets/" + "register" + shareId + "_" + "600" + ".png";
                     }
                     catch (Exception e)                    {}
 
-
-                    return "ms-appx:///Assets/" + "register" + shareId + "_" + "600" + ".png";
                 }
 
 
             }
 
-        // Fallback for unmatched hashes, or a matched hash with no temp file: the plain temp URI.
+        // Fallback for unmatched hashes, or a matched hash with no temp file or a failed copy: the
+        // plain temp URI.
         return "ms-appdata:///temp/" + shareId;
         }
 
@@ -276,12 +275,12 @@ private async static Task<string> getImagePathForUniqueIdAsync(string shareId)
 
 
             // iterate through and find a unique temp file name
-            while (File.Exists(Path.GetTempPath() + "register" + tempFileCounter + "_300.png"))
+            while (File.Exists(getPathForImage(String.Format("{0:D3}", tempFileCounter), "300")))
             {
                 // The in-loop test repeats the loop condition, so the loop stops at the same
                 // counter either way.
                 tempFileCounter++;
-                if(!(File.Exists(Path.GetTempPath() + "register" + tempFileCounter + "_300.png")))
+                if(!(File.Exists(getPathForImage(String.Format("{0:D3}", tempFileCounter), "300"))))
                 {
                     break;
                 }            

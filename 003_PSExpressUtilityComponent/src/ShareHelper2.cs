@@ -107,6 +107,8 @@ namespace PSExpressUtilityComponent
             deleteImage(getPathForImage(shareId, "thumbnail2x_Edited"));
             deleteImage(getPathForImage(shareId, "2048_Edited"));
             deleteImage(getPathForImage(shareId, "Original"));
+            deleteImage(getPathForImage(shareId, "Edited"));
+            deleteImage(getPathForImage(shareId, "Full_Edited"));
         }
 
         /*

@@ -119,13 +119,19 @@ namespace PSExpress.Tests
             Assert.StartsWith(first, (await ShareHelper2.getImagePathForUniqueId(first)).Replace('\\', '/').Split('/').Last());
 
             Assert.Equal("ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad", ShareHelper2.calculateSHA(Encoding.ASCII.GetBytes("abc")));
+
+            // The older share ids count up past those whose padded image is already there.
+            string taken = ShareHelper.GetUniqueShareId();
+            File.WriteAllText(ShareHelper.getPathForImage(taken, "300"), "x");
+            try { Assert.Equal((int.Parse(taken) + 1).ToString("D3"), ShareHelper.GetUniqueShareId()); }
+            finally { File.Delete(ShareHelper.getPathForImage(taken, "300")); }
         }
 
         [Fact]
         public void DeletingAShareRemovesEachOfItsImages()
         {
             string share = ShareHelper2.GetUniqueShareId(), other = ShareHelper2.GetUniqueShareId();
-            string[] types = { "Original", "144h_Original", "1440_Original", "thumbnail2x_Original", "thumbnail2x_Edited", "144h_Edited", "2048_Edited" };
+            string[] types = { "Original", "144h_Original", "1440_Original", "thumbnail2x_Original", "thumbnail2x_Edited", "144h_Edited", "2048_Edited", "Edited", "Full_Edited" };
             foreach (string type in types) Write(SharePath(share, type), type);
             Write(SharePath(other, "Original"), "other");
 
@@ -176,6 +182,13 @@ namespace PSExpress.Tests
             }
             Assert.False(File.Exists(Path.Combine(tiles, share + 1 + "Edited.jpg")));
             Assert.Equal("ms-appdata:///local/LiveTiles/" + share + 2 + "Edited.jpg", ApplicationData.Current.LocalSettings.Containers["LiveTilesPath"].Values["1"]);
+
+            // An oldest image already gone from the folder still drops out of the queue.
+            File.Delete(Path.Combine(tiles, share + 2 + "Edited.jpg"));
+            string next = SharePath(share + 7, "Edited");
+            Write(next, "tile7");
+            LiveTileUpdater.UpdateLiveTiles(next);
+            Assert.True(TestHost.Eventually(() => "ms-appdata:///local/LiveTiles/" + share + 3 + "Edited.jpg" == (string)ApplicationData.Current.LocalSettings.Containers["LiveTilesPath"].Values["1"]));
         }
     }
 }

@@ -232,8 +232,8 @@ namespace FBComponent
             if (imageFile == null)
                 return null;
 
-            var inputStream = await imageFile.OpenAsync(FileAccessMode.Read);
-            var dataReader = new DataReader(inputStream.GetInputStreamAt(0));
+            using var inputStream = await imageFile.OpenAsync(FileAccessMode.Read);
+            using var dataReader = new DataReader(inputStream.GetInputStreamAt(0));
             // Reads the whole file into memory in one load. The size is cast to uint, so files of
             // 4 GB or more do not fit.
             await dataReader.LoadAsync((uint)inputStream.Size);
