@@ -510,7 +510,7 @@ namespace OzComponent
                 jsonSha256Value = (string)sharePropertyInfo["SHA256"];
             }
 
-            DateTimeOffset serverTimeOffset = default(DateTimeOffset);
+            DateTimeOffset serverTimeOffset = DateTimeOffset.Now;
             string importTimeStampStr = serverTimeOffset.ToString("s");
             string deviceModelStr = PSExpressUtilityComponent.ApplicationDeviceUtils.GetDeviceName();
 

@@ -208,13 +208,14 @@ namespace OzComponent
 			JsonObject errorJsonObject = null;
 			bool hasError = this.checkForOzError(responseText, out errorMessage, out errorCode, out errorJsonObject);
 			// The catalog list is read from the database off the calling thread. An empty or null
-			// result leaves the catalog unset, which the success path reports below.
+			// result, or one without this catalog, leaves the catalog unset, which the success
+			// path reports below.
 			IDictionary<string, OzCatalog> catalogDictionary = await Task.Run<IDictionary<string, OzCatalog>>(new Func<IDictionary<string, OzCatalog>>(OzConnection.GetCatalogDictionary1));
 			OzCatalog catalog = null;
 			bool hasCatalogs = catalogDictionary != null && catalogDictionary.Count > 0;
 			if (hasCatalogs)
 			{
-				catalog = catalogDictionary[stateInfo["catalogId"] as string];
+				catalogDictionary.TryGetValue(stateInfo["catalogId"] as string, out catalog);
 			}
 			bool isFailed = hasError || responseText == null;
 			if (isFailed)
@@ -392,11 +393,16 @@ namespace OzComponent
 		}
 
 		/// <summary>
-		/// Any "error" key in the sign-in reply reports a null user. On success, the tokens must be
-		/// stored before the exchange call, because the exchange sends mAccessToken.
+		/// No reply, or any "error" key in the sign-in reply, reports a null user. On success, the
+		/// tokens must be stored before the exchange call, because the exchange sends mAccessToken.
 		/// </summary>
 		private void HandleLoginOzResponse(HttpResponseMessage response, IDictionary<string, object> stateInfo)
 		{
+			if (response == null)
+			{
+				this.NotifyLoadLoggedInUserInfoCompletion(null);
+				return;
+			}
 			string str = response.Content.ReadAsStringAsync().Result;
 			JsonValue loggedInUserValue = JsonValue.Parse(str);
 			bool hasError = loggedInUserValue.GetObject().ContainsKey("error");
@@ -475,10 +481,18 @@ namespace OzComponent
 
 		private void HandleIMSExchangeForAccessTokenResponse(HttpResponseMessage response, IDictionary<string, object> stateInfo)
 		{
-			// The body must contain "facebook_token". Existing social-network credentials are
-			// deleted before the new token is stored.
+			// Only a body with "facebook_token" changes anything: existing social-network
+			// credentials are deleted before the new token is stored.
+			if (response == null)
+			{
+				return;
+			}
 			string str = response.Content.ReadAsStringAsync().Result;
 			JsonValue jsonValue = JsonValue.Parse(str);
+			if (!jsonValue.GetObject().ContainsKey("facebook_token"))
+			{
+				return;
+			}
 			string facebookToken = jsonValue.GetObject().GetNamedString("facebook_token");
 			FBConnection.GetInstance().DeleteAllCredentials();
 			ApplicationUtils.StoreSecurePassword("FacebookInApp", "FacebookInApp", facebookToken);
@@ -486,6 +500,18 @@ namespace OzComponent
 
 		private void HandleRefreshAccessTokenOzResponse(HttpResponseMessage response, IDictionary<string, object> stateInfo)
 		{
+			// A refresh that reached no server sends the call waiting for it a nil response, and
+			// the user stays signed in.
+			if (response == null)
+			{
+				IDictionary<string, object> failedCall = this.backupFailedCall;
+				this.backupFailedCall = null;
+				if (failedCall != null)
+				{
+					(failedCall["callBack"] as Action<HttpResponseMessage, Dictionary<string, object>>)(null, failedCall["stateInfo"] as Dictionary<string, object>);
+				}
+				return;
+			}
 			string httpResponseMessage = response.Content.ReadAsStringAsync().Result;
 			JsonValue jsonValue = JsonValue.Parse(httpResponseMessage);
 			// An error reply signs the user out only while the user is still signed in, and it

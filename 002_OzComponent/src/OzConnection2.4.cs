@@ -127,7 +127,13 @@ namespace OzComponent
         public async void LoadAssetsInAlbum(string catalogId, string albumId, int pageNo)
         {
             IDictionary<string, OzAlbum> albumDictionary = await Task.Run(() => { return DBManager.GetInstance().GetAllAlbumsInCatalog(catalogId); });
-            OzAlbum ozAlbum = albumDictionary[albumId];
+            OzAlbum ozAlbum;
+            // An album not stored gives an empty page, as an unknown catalog does for albums.
+            if (albumDictionary == null || !albumDictionary.TryGetValue(albumId, out ozAlbum))
+            {
+                this.NotifyLoadAlbumsInCatalogCompletion(new Dictionary<string, OzAsset>(), pageNo);
+                return;
+            }
 
             // Assets use the same paging of 90 per page as albums, based on the album's stored
             // asset count.
@@ -222,9 +228,9 @@ namespace OzComponent
             }
 
             Uri callbackUri = WebAuthenticationBroker.GetCurrentApplicationCallbackUri();
-            // Only a culture name exactly equal to "ja" selects ja_JP. Names such as "ja-JP" get
-            // en_US.
-            string locale = CultureInfo.CurrentCulture.Name.Equals("ja") ? "ja_JP" : "en_US";
+            // Any Japanese culture, "ja" or a regional one such as "ja-JP", selects ja_JP; every
+            // other culture gets en_US.
+            string locale = CultureInfo.CurrentCulture.TwoLetterISOLanguageName.Equals("ja") ? "ja_JP" : "en_US";
             string authorizeUrl = this.mIMSBaseURL + "/ims/authorize/v1?";
             authorizeUrl = authorizeUrl + "client_id=" + this.ozClientId
                 + "&redirect_uri=" + Uri.EscapeUriString(callbackUri.AbsoluteUri)

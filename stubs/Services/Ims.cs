@@ -24,6 +24,7 @@ namespace PSExpress.Services
             internal readonly Dictionary<string, string> Codes = new Dictionary<string, string>();          // code -> client_id
             internal readonly Dictionary<string, string> AccessTokens = new Dictionary<string, string>();   // access token -> refresh token
             internal readonly HashSet<string> RefreshTokens = new HashSet<string>();
+            internal string Locale;                                                                     // of the last sign-in page asked for
 
             /// <summary>The user a valid access token belongs to, or null.</summary>
             public string UserOf(string accessToken)
@@ -61,7 +62,7 @@ namespace PSExpress.Services
                 if (string.IsNullOrEmpty(clientId) || string.IsNullOrEmpty(redirect))
                     return Error("invalid_request", "client_id and redirect_uri are required");
                 string code = Fresh();
-                lock (store) store.Codes[code] = clientId;
+                lock (store) { store.Codes[code] = clientId; store.Locale = request.Query["locale"]; }
                 string state = request.Query["state"];
                 return Results.Redirect(redirect + (redirect.Contains('?') ? "&" : "?") + "code=" + code
                     + (string.IsNullOrEmpty(state) ? "" : "&state=" + Uri.EscapeDataString(state)));
@@ -139,11 +140,11 @@ namespace PSExpress.Services
                 return Json(new { facebook_token = Graph.Issue(app) });
             });
 
-            // For tests: what is issued, and a way to expire every access token (refresh tokens stay), so the
-            // client's 401 -> refresh path can be driven.
+            // For tests: what is issued and the last sign-in page's locale, and a way to expire every access
+            // token (refresh tokens stay), so the client's 401 -> refresh path can be driven.
             app.MapGet("/ims-state", () =>
             {
-                lock (store) return Json(new { codes = store.Codes.Count, access_tokens = store.AccessTokens.Keys.ToList(), refresh_tokens = store.RefreshTokens.ToList() });
+                lock (store) return Json(new { codes = store.Codes.Count, access_tokens = store.AccessTokens.Keys.ToList(), refresh_tokens = store.RefreshTokens.ToList(), locale = store.Locale });
             });
             app.MapPost("/ims-state/expire", () =>
             {

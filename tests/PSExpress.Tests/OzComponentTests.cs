@@ -129,6 +129,17 @@ namespace PSExpress.Tests
         }
 
         [Fact]
+        public void AJapaneseCultureGetsTheJapaneseSignInPage()
+        {
+            SignOut();
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("ja-JP");
+            try { SignIn(); }
+            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+            Assert.Equal("ja_JP", JsonSerializer.Deserialize<JsonElement>(new HttpClient().GetStringAsync(TestHost.Services + "/ims-state").Result).GetProperty("locale").GetString());
+        }
+
+        [Fact]
         public void SignUpCreatesAnAccountAndSignsIn()
         {
             SignOut();
@@ -187,6 +198,33 @@ namespace PSExpress.Tests
             Assert.True(Oz.IsLoggedIn());
         }
 
+        [Fact]
+        public void ACallWhoseTokenRefreshReachesNoServerFailsAndTheUserStaysSignedIn()
+        {
+            string catalogId = SeededCatalog();
+            string assetId = OzState()[0].GetProperty("assets")[0].GetProperty("id").GetString();
+            SignIn();
+            new HttpClient().PostAsync(TestHost.Services + "/ims-state/expire", null).Result.EnsureSuccessStatusCode();
+            object ims = ApplicationData.Current.LocalSettings.Values["IMS_SERVER_URL"];
+            ApplicationData.Current.LocalSettings.Values["IMS_SERVER_URL"] = "localhost:1";
+            Oz.UpdateServerUrls();
+            var informed = new TaskCompletionSource<JsonObject>();
+            LoadAssetInfoHandler infoHandler = (id, links, payload, filePath) => { if (filePath == "unrefreshed") informed.TrySetResult(links); };
+            Oz.LoadAssetInfoHandlerEvent += infoHandler;
+            try
+            {
+                Oz.LoadAssetInformation(catalogId, assetId, "unrefreshed");
+                Assert.Null(Wait(informed));
+            }
+            finally
+            {
+                Oz.LoadAssetInfoHandlerEvent -= infoHandler;
+                ApplicationData.Current.LocalSettings.Values["IMS_SERVER_URL"] = ims;
+                Oz.UpdateServerUrls();
+            }
+            Assert.True(Oz.IsLoggedIn());
+        }
+
         private static void DumpDatabase()
         {
             Assert.True(Oz.DumpOzDatabase().AsTask().Result);
@@ -223,6 +261,14 @@ namespace PSExpress.Tests
             JsonElement state = OzState();
             Assert.Equal(before + 1, state.GetArrayLength());
             Assert.Equal("PSX's Library", state[before].GetProperty("name").GetString());
+
+            // The new catalog is not stored yet: its album count reports a missing catalog.
+            var counted = new TaskCompletionSource<string>();
+            LoadAlbumCountInCatalogHandler countHandler = (catalog, count) => counted.TrySetResult(catalog + ":" + count);
+            Oz.LoadAlbumCountHandlerEvent += countHandler;
+            Oz.LoadAlbumsCountInCatalog(state[before].GetProperty("id").GetString());
+            Assert.Equal(":0", Wait(counted));
+            Oz.LoadAlbumCountHandlerEvent -= countHandler;
         }
 
         [Fact]
@@ -276,6 +322,12 @@ namespace PSExpress.Tests
             Assert.Equal(90, first.Count);
             Assert.Equal(5, second.Count);
             Assert.Empty(first.Keys.Intersect(second.Keys));
+            var unknown = new TaskCompletionSource<IDictionary<string, OzAsset>>();
+            listHandler = (assets, page) => unknown.TrySetResult(assets);
+            Oz.LoadAssetListHandlerEvent += listHandler;
+            Oz.LoadAssetsInAlbum(catalogId, "unknown", 0);
+            Assert.Empty(Wait(unknown));
+            Oz.LoadAssetListHandlerEvent -= listHandler;
 
             OzAsset asset = second.Values.Last();
             var informed = new TaskCompletionSource<JsonObject>();
@@ -403,6 +455,7 @@ namespace PSExpress.Tests
             string assetId = shareProperties["OZ_ASSET_ID"];
             JsonElement uploaded = Asset(catalogId, assetId);
             Assert.Equal(2, uploaded.GetProperty("revisions").GetArrayLength());
+            Assert.True(DateTime.Now - DateTime.Parse(uploaded.GetProperty("revisions")[0].GetProperty("payload").GetProperty("importSource").GetProperty("importTimestamp").GetString()) < TimeSpan.FromMinutes(5));
             Assert.Contains(OzState().EnumerateArray().First(c => c.GetProperty("id").GetString() == catalogId)
                 .GetProperty("albums").EnumerateArray().First(a => a.GetProperty("id").GetString() == album.AlbumId)
                 .GetProperty("assets").EnumerateArray(), a => a.GetString() == assetId);
