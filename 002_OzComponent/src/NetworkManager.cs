@@ -100,8 +100,9 @@ namespace OzComponent
         }
 
         /// <summary>
-        /// Tries GET and POST up to 3 times and PUT once. A success or 412 response stops the loop;
-        /// a later failure is reported only on the last try.
+        /// Tries GET and POST up to 3 times and PUT once. A success or 412 response stops the loop,
+        /// as does a timeout or cancellation, reported at once; a later failure is reported only
+        /// on the last try.
         /// </summary>
         private async void MakeHttpCall(string url, HttpMethod httpMethod, HttpContent httpContent, Action<HttpResponseMessage, Dictionary<string, object>> callBack, Dictionary<string, object> stateInfo)
         {
@@ -224,6 +225,7 @@ namespace OzComponent
                     {
                         callBack(response, stateInfo);
                     }
+                    break;
                 }
                 catch (Exception e)
                 {
