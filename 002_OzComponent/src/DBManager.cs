@@ -15,6 +15,7 @@ namespace OzComponent
     {
         // Singleton instance.
         private static DBManager instance;
+        private static readonly object instanceLock = new object();
 
         // The instance created while starting up. 
         // Required to start the Isam in memory.
@@ -56,14 +57,16 @@ namespace OzComponent
         /// <returns>Database manager instance.</returns>
         public static DBManager GetInstance()
         {
-            // This check is not locked. Two threads arriving here together can each create a
-            // separate manager and instance.
-            if (DBManager.instance == null)
+            // The check is locked, so two threads arriving here together share one manager.
+            lock (instanceLock)
             {
-                DBManager.instance = new DBManager();
-            }
+                if (DBManager.instance == null)
+                {
+                    DBManager.instance = new DBManager();
+                }
 
-            return DBManager.instance;
+                return DBManager.instance;
+            }
         }
 
         #region ExposedMethods

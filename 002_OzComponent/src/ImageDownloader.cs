@@ -11,6 +11,7 @@ namespace OzComponent
     {
         private object syncObject = new object();
         private static ImageDownloader instance;
+        private static readonly object instanceLock = new object();
         private int concurrentTaskCount;
         List<ImageDownloaderTask> pendingRequests;
 
@@ -20,17 +21,20 @@ namespace OzComponent
         }
 
         /// <summary>
-        /// Lazy singleton with no lock, so two threads calling this at the same moment could each
-        /// build an instance.
+        /// Lazy singleton under a lock, so two threads calling this at the same moment share one
+        /// instance.
         /// </summary>
         public static ImageDownloader GetInstance()
         {
-            if (instance == null)
+            lock (instanceLock)
             {
-                instance = new ImageDownloader();
-            }
+                if (instance == null)
+                {
+                    instance = new ImageDownloader();
+                }
 
-            return instance;
+                return instance;
+            }
         }
 
         /// <summary>

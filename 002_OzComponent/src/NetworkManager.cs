@@ -20,6 +20,7 @@ namespace OzComponent
     class NetworkManager
     {
         private static NetworkManager instance;
+        private static readonly object instanceLock = new object();
         /// <summary>
         /// Public because ImageDownloader reads its Count to cap parallel downloads at 8.
         /// </summary>
@@ -34,11 +35,14 @@ namespace OzComponent
 
         public static NetworkManager GetInstance()
         {
-            if (instance == null)
+            lock (instanceLock)
             {
-                instance = new NetworkManager();
+                if (instance == null)
+                {
+                    instance = new NetworkManager();
+                }
+                return instance;
             }
-            return instance;
         }
 
         /// <summary>
@@ -268,8 +272,8 @@ namespace OzComponent
         }
 
         /// <summary>
-        /// Cancels every HttpClient still in the list. Iterating a ToList copy stops a client
-        /// removed in a finally block from breaking the loop.
+        /// Cancels every HttpClient still in the list. Iterating a ToList copy, taken under the
+        /// list's lock, stops a client added or removed meanwhile from breaking the loop.
         /// </summary>
         public IAsyncOperation<bool> StopAllNetwork()
         {
@@ -278,7 +282,9 @@ namespace OzComponent
 
                 if (httpClientLists != null && httpClientLists.Count > 0)
                 {
-                    foreach (var anHttpCLient in httpClientLists.ToList())
+                    List<HttpClient> clients;
+                    lock (httpClientLists) clients = httpClientLists.ToList();
+                    foreach (var anHttpCLient in clients)
                     {
                         anHttpCLient.CancelPendingRequests();
                     }

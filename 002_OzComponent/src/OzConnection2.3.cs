@@ -154,6 +154,8 @@ namespace OzComponent
 				}
 				catch
 				{
+					// A reply that cannot be read or stored reaches the listeners as a failure does.
+					EventRegistrationTokenTable<LoadAlbumInfoHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAlbumInfoRegistrations).InvocationList?.Invoke(albumItemInfo);
 				}
 			}
 		}
@@ -255,6 +257,8 @@ namespace OzComponent
 				}
 				catch (Exception)
 				{
+					// A reply that cannot be read or stored reaches the listeners as a failure does.
+					EventRegistrationTokenTable<LoadAlbumCountInCatalogHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAlbumCountTokens).InvocationList?.Invoke(stateInfo["catalogId"] as string, -1);
 				}
 			}
 		}

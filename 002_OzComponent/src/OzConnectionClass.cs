@@ -326,9 +326,9 @@ namespace OzComponent
             httpCallbackParam.Add("accessToken" as string, mAccessToken);
 
             String adobeUUID = Guid.NewGuid().ToString("N");
-            // The first name is inserted into the JSON without escaping, so a name containing a
-            // quote or backslash produces invalid JSON. A null first name yields "'s Library".
-            String payload = "{\"name\":\"" + CurrentAccountInfo.FirstName + "'s Library\"}";
+            // The name is written as a JSON string, so a first name with a quote or backslash
+            // stays valid JSON. A null first name yields "'s Library".
+            String payload = "{\"name\":" + System.Text.Json.JsonSerializer.Serialize(CurrentAccountInfo.FirstName + "'s Library") + "}";
             string path = mAPIBaseURL + "/catalogs/" + adobeUUID;
             NetworkManager.GetInstance().SendPutRequest(path, payload, HandleCreateCatalogOzResponse, httpCallbackParam);
         }
