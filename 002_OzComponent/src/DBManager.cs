@@ -1109,12 +1109,11 @@ namespace OzComponent
             {
                 try
                 {
-                    // Only tables created in this call hold real handles. Closing a Nil handle
-                    // throws, which exits this try, so any later table handles stay open until the
-                    // session ends.
-                    Api.JetCloseTable(createTableSessionId, revelCatalogTable);
-                    Api.JetCloseTable(createTableSessionId, revelAlbumTable);
-                    Api.JetCloseTable(createTableSessionId, revelAssetTable);
+                    // Only tables created in this call hold real handles, and only those are
+                    // closed: closing a Nil handle throws.
+                    if (!revelCatalogTable.Equals(JET_TABLEID.Nil)) Api.JetCloseTable(createTableSessionId, revelCatalogTable);
+                    if (!revelAlbumTable.Equals(JET_TABLEID.Nil)) Api.JetCloseTable(createTableSessionId, revelAlbumTable);
+                    if (!revelAssetTable.Equals(JET_TABLEID.Nil)) Api.JetCloseTable(createTableSessionId, revelAssetTable);
                 }
                 catch
                 {
