@@ -175,16 +175,16 @@ namespace VALMETRA.Measurement
 									// remove from queue - only if it's OK
 									lock (_padlock)
 									{
-										// Success is judged by the exact reason phrase "OK", not
-										// by the status code.
-										if (response.ReasonPhrase == "OK")
+										// Success is judged by the status code, whatever its reason
+										// phrase.
+										if (response.IsSuccessStatusCode)
 										{
-											_queuedMessages.RemoveAt (0);
+											_queuedMessages.Remove (queuedRequest);
 											if (trackOffline) PersistToDisk ();
 										} else {
 											DebugLog (String.Format ("VALMETRA_Measurement error: Hit did not get sent properly: returned message: {0}", response != null ? response.ReasonPhrase : "Unknown"));
 
-											_queuedMessages.RemoveAt(0);
+											_queuedMessages.Remove(queuedRequest);
 											// put back at the front of the queue
 											if (trackOffline)
 											{
@@ -205,15 +205,18 @@ namespace VALMETRA.Measurement
 								} catch (Exception ex) {
 									DebugLog(String.Format("VALMETRA.Measurement error: error sending hit: {0}", ex.Message));
 
-									_queuedMessages.RemoveAt(0);
-									// put back at the front of the queue
-									if (trackOffline)
+									lock (_padlock)
 									{
-										_queuedMessages.Insert(0, new HttpRequestMessage(HttpMethod.Get, queuedRequest.RequestUri.AbsoluteUri));
-										PersistToDisk();
+										_queuedMessages.Remove(queuedRequest);
+										// put back at the front of the queue
+										if (trackOffline)
+										{
+											_queuedMessages.Insert(0, new HttpRequestMessage(HttpMethod.Get, queuedRequest.RequestUri.AbsoluteUri));
+											PersistToDisk();
+										}
+										else
+											_queuedMessages.Clear();
 									}
-									else
-										_queuedMessages.Clear();
 									_syncLock = false;
 									break; // don't process any more queued items
 								} finally {
@@ -245,7 +248,9 @@ namespace VALMETRA.Measurement
 
 		private void PersistToDisk()
         {
-            WriteFile("OfflineHits.txt", _queuedMessages);
+            // A queue never loaded leaves the file as it is.
+            if (_queuedMessages != null)
+                WriteFile("OfflineHits.txt", _queuedMessages);
 		}
 
 		private void LoadFromDisk() {
@@ -298,9 +303,9 @@ namespace VALMETRA.Measurement
 
                 file = theFolder.GetFileAsync(filename).Block();
 
-                var randomAccessStream = file.OpenAsync(FileAccessMode.Read).Block();
+                using var randomAccessStream = file.OpenAsync(FileAccessMode.Read).Block();
                 var inputStream = randomAccessStream.GetInputStreamAt(0);
-                var reader = new DataReader(inputStream);
+                using var reader = new DataReader(inputStream);
                 reader.LoadAsync((uint)randomAccessStream.Size).Block();
                 var content = reader.ReadString((uint)randomAccessStream.Size);
                 reader.DetachStream();

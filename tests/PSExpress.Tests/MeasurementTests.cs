@@ -1,5 +1,8 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text.Json;
 using System.Net.Http;
 using PSExpress.Pages;
@@ -123,6 +126,37 @@ namespace PSExpress.Tests
 
             factory.ClearCookies();
             Assert.Null(ApplicationData.Current.LocalSettings.Values["CookieJar"]);
+        }
+
+        private static bool HitArrived(string reportSuite)
+        {
+            return TestHost.Eventually(() => TestHost.Get("/hits").Any(h => h.GetProperty("reportSuites").GetString() == reportSuite));
+        }
+
+        [Fact]
+        public void AWorkerKeepsSendingAfterOfflineANoContentAnswerAndAClearedFailedSend()
+        {
+            var worker = new VALMETRA_Worker { trackOffline = true, offlineLimit = 10 };
+            worker.TakeOffline();
+            worker.Queue(new HttpRequestMessage(HttpMethod.Put, TestHost.Services + "/mbox/queued") { Content = new StringContent("Queued") });
+            worker.Queue(new HttpRequestMessage(HttpMethod.Get, TestHost.Services + "/hit/queued"));
+            worker.BringOnline(true);
+            Assert.True(HitArrived("queued"));
+            Assert.True(TestHost.Eventually(() => worker.TrackingSizeQueue() == 0));
+
+            // A send that hangs while the queue is cleared, then fails; going offline waits for it.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var cleared = new VALMETRA_Worker();
+            cleared.Queue(new HttpRequestMessage(HttpMethod.Get, "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/hit/hangs"));
+            Assert.DoesNotContain(Directory.GetFiles("/proc/self/fd"), fd => (new FileInfo(fd).LinkTarget ?? "").EndsWith("OfflineHits.txt"));
+            using (listener.AcceptSocket())
+                cleared.ClearTrackingQueue();
+            listener.Stop();
+            cleared.TakeOffline();
+            cleared.BringOnline(true);
+            cleared.Queue(new HttpRequestMessage(HttpMethod.Get, TestHost.Services + "/hit/cleared"));
+            Assert.True(HitArrived("cleared"));
         }
     }
 }
