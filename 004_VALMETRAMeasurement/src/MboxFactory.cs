@@ -72,9 +72,9 @@ namespace VALMETRA.Measurement
 		}
 
 		// helper methods
-		private async void BackgroundRecordEvent(string url)
+		private async Task BackgroundRecordEvent(string url)
 		{
-			HttpClient client = new HttpClient();
+			using HttpClient client = new HttpClient();
 			// The cookie list is kept per mboxPC value, so changing it through
 			// UseFirstPartyCookieOnly switches to a different list.
 			List<string> cookies = new List<string>(LocalSettingsHelper.GetValue(string.Format("{0}{1}", COOKIE_JAR, _pcId)) as string[] ?? new string[0]);
@@ -88,7 +88,7 @@ namespace VALMETRA.Measurement
 				}
 			}
 			client.DefaultRequestHeaders.TryAddWithoutValidation("Cookie", cookieString);
-			HttpResponseMessage valmetraResponse = await client.GetAsync(url);
+			using HttpResponseMessage valmetraResponse = await client.GetAsync(url);
 			IEnumerable<string> valmetraCookies;
 			if (!valmetraResponse.Headers.TryGetValues("Set-Cookie", out valmetraCookies))
 			{

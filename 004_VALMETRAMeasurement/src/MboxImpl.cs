@@ -6,6 +6,7 @@ using System;
 using System.Net.Http;
 using System.Runtime.InteropServices.WindowsRuntime;
 using System.Collections.Generic;
+using System.Threading;
 
 namespace VALMETRA.Measurement
 {
@@ -51,8 +52,8 @@ namespace VALMETRA.Measurement
 
 
         /// <summary>
-        /// When the factory is disabled or the reply is empty, the delegate receives defaultContent
-        /// instead of server content.
+        /// When the factory is disabled, the request fails or the reply is empty, the delegate
+        /// receives defaultContent instead of server content.
         /// </summary>
         public async void Load()
         {
@@ -63,19 +64,20 @@ namespace VALMETRA.Measurement
                 return;
             }
 
-            // Exceptions, including a timeout, are only logged here, so the delegate is not called
-            // on failure.
+            // Exceptions, including a timeout, are logged here and the delegate receives
+            // defaultContent.
             try
             {
                 // Create a request.
                 Double timeout = maxResponseTime > 0 ? maxResponseTime : DEFAULT_TIMEOUT;
-                // The timeout is set on the shared client before each request.
-                _httpClient.Timeout = TimeSpan.FromSeconds(timeout);
+                // The timeout goes with each request, since the shared client's own cannot change
+                // once it has sent one.
+                using var timeoutSource = new CancellationTokenSource(TimeSpan.FromSeconds(timeout));
 
                 var requestUrl = BuildMboxRequestURL();
 
                 var responseString = String.Empty;
-                var response = _httpClient.GetByteArrayAsync(requestUrl);
+                var response = _httpClient.GetByteArrayAsync(requestUrl, timeoutSource.Token);
                 var responseBytes = await response;
                 // An empty body skips decoding and leaves responseString empty, which leads to the
                 // default-content branch.
@@ -98,6 +100,7 @@ namespace VALMETRA.Measurement
             catch (Exception e)
             {
                 PrintDebug(e.Message);
+                mboxDelegate(defaultContent);
             }
         }
 

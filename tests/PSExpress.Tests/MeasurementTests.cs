@@ -116,6 +116,13 @@ namespace PSExpress.Tests
             Assert.True(TestHost.Eventually(() => offer != null && other != null));
             Assert.Equal("Spring sale", offer);
             Assert.Equal("default", other);
+            offer = null;
+            offerBox.Load();
+            Assert.True(TestHost.Eventually(() => offer == "Spring sale"));
+            MboxImpl unreachable = new MboxFactory("psx") { mboxServerURL = "https://127.0.0.1:1" }.Create("offer", content => other = content);
+            unreachable.defaultContent = "unreachable";
+            unreachable.Load();
+            Assert.True(TestHost.Eventually(() => other == "unreachable"));
 
             factory.RecordEvent("offer");
             Assert.True(TestHost.Eventually(() => ApplicationData.Current.LocalSettings.Values["CookieJar"] is string[]));
