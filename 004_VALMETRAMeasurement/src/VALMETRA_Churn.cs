@@ -351,8 +351,8 @@ namespace VALMETRA.Measurement
 
         private void SetInstallVariables()
         {
-            // Uses the current culture, unlike the invariant formats used for stored dates.
-            SetContextDataForKey(_instance._currentDate.ToString("M/d/yyyy"), _instance._appInstallDateEvar);
+            // Invariant, like the formats used for stored dates, so the separators are always slashes.
+            SetContextDataForKey(_instance._currentDate.ToString("M/d/yyyy", CultureInfo.InvariantCulture), _instance._appInstallDateEvar);
             SetContextDataForKey("+1", _instance._engagedDaysLifetimeEvar);
             SetVariableForKey(String.Format("{0} Install", _instance.appId), VALMETRA_PageNameVar);
             this.SetEvent(_instance._appInstallEvent);

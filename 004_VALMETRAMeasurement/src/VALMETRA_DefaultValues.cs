@@ -17,6 +17,7 @@ using Windows.UI.Core;
 using Windows.Devices.Enumeration.Pnp;
 using System.Threading.Tasks;
 using System.Threading;
+using System.Globalization;
 
 namespace VALMETRA.Measurement
 {
@@ -627,9 +628,9 @@ namespace VALMETRA.Measurement
                     }
                     else if (classType == typeof(int) || classType == typeof(double))
                     {
-                        // int and double use ToString with the current culture, so a double may be
-                        // written with a ',' decimal separator.
-                        retval = retval + string.Format("&{0}={1}", VALMETRA_DefaultValues.UrlEncode(item.Key), VALMETRA_DefaultValues.UrlEncode(value.ToString()));
+                        // Numbers are written in the invariant culture, so a double always has a
+                        // '.' decimal separator.
+                        retval = retval + string.Format("&{0}={1}", VALMETRA_DefaultValues.UrlEncode(item.Key), VALMETRA_DefaultValues.UrlEncode(Convert.ToString(value, CultureInfo.InvariantCulture)));
                     }
                     else if (classType == typeof(Dictionary<string, object>))
                     {
@@ -638,16 +639,15 @@ namespace VALMETRA.Measurement
                     }
                     else if (classType == typeof(List<string>))
                     {
-                        // List items are joined with commas without URL encoding. Items that
-                        // contain ',', '&' or '=' change how the string is split.
-                        retval = retval + string.Format("&{0}={1}", VALMETRA_DefaultValues.UrlEncode(item.Key), string.Join(",", value as List<string>));
+                        // Each list item is URL-encoded, then the items are joined with commas, so a
+                        // ',', '&' or '=' inside an item does not change how the string is split.
+                        retval = retval + string.Format("&{0}={1}", VALMETRA_DefaultValues.UrlEncode(item.Key), string.Join(",", (value as List<string>).ConvertAll(VALMETRA_DefaultValues.UrlEncode)));
                     }
                     else
                     {
-                        // Any other value type goes through "as string", which yields null. The
-                        // encoder then returns null, and the pair is written as "&key=" with no
-                        // value.
-                        retval = retval + string.Format("&{0}={1}", VALMETRA_DefaultValues.UrlEncode(item.Key), VALMETRA_DefaultValues.UrlEncode(value as string));
+                        // Any other value type, such as long, bool or decimal, is written as its
+                        // invariant-culture text.
+                        retval = retval + string.Format("&{0}={1}", VALMETRA_DefaultValues.UrlEncode(item.Key), VALMETRA_DefaultValues.UrlEncode(Convert.ToString(value, CultureInfo.InvariantCulture)));
                     }
                 }
             }

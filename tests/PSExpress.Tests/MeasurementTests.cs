@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -28,6 +30,14 @@ namespace PSExpress.Tests
         {
             Assert.True(TestHost.Eventually(() => Hits(match).Length > 0));
             return Hits(match).Single();
+        }
+
+        private static void InCulture(string name, Action action)
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo(name);
+            try { action(); }
+            finally { CultureInfo.CurrentCulture = culture; }
         }
 
         public MeasurementTests()
@@ -80,7 +90,7 @@ namespace PSExpress.Tests
             TrackingHelper.SaveCountFor(TrackingHelper.PSXOMNITURECOUNTTYPE.IMAGEOPENED);
             TrackingHelper.SaveCountFor(TrackingHelper.PSXOMNITURECOUNTTYPE.IMAGEOPENED);
             TrackingHelper.SaveCountFor(TrackingHelper.PSXOMNITURECOUNTTYPE.IMAGESHARED);
-            TrackingHelper.StartSession();
+            InCulture("de-DE", TrackingHelper.StartSession);
 
             JsonElement lifecycle = ArrivedHit(q => q.Contains("pev2=VALMETRA BP Event"));
             string query = Uri.UnescapeDataString(lifecycle.GetProperty("query").GetString());
@@ -88,6 +98,7 @@ namespace PSExpress.Tests
             Assert.Matches("pageName=PSExpress/1.0.0.0 1.0 \\(1.0.0.0\\) Install", query);
             Assert.Contains("a.InstallEvent=InstallEvent", query);
             Assert.Contains("a.Launches=1", query);
+            Assert.Matches("a.InstallDate=[0-9]+/[0-9]+/[0-9]{4}&", query);
             string counts = Uri.UnescapeDataString(ArrivedHit(q => q.Contains("c50=2")).GetProperty("query").GetString());
             Assert.Contains("c52=1", counts);
             Assert.DoesNotContain("c51=", counts);
@@ -133,6 +144,15 @@ namespace PSExpress.Tests
 
             factory.ClearCookies();
             Assert.Null(ApplicationData.Current.LocalSettings.Values["CookieJar"]);
+        }
+
+        [Fact]
+        public void ContextDataValuesArriveWholeWhateverTheirTypeOrTheCulture()
+        {
+            InCulture("de-DE", () => VALMETRA_Measurement.Instance.TrackAppState("Values", new Dictionary<string, object>
+                { { "ratio", 1.5 }, { "size", 5000000000L }, { "shown", true }, { "tags", new List<string> { "a&b=c", "d,e" } } }));
+            string query = ArrivedHit(q => q.Contains("pageName=Values")).GetProperty("query").GetString();
+            Assert.Contains("&ratio=1.5&size=5000000000&shown=True&tags=a%26b%3Dc,d%2Ce&", query);
         }
 
         private static bool HitArrived(string reportSuite)
