@@ -196,7 +196,7 @@ namespace VALMETRA.Measurement
                         {
                             throw new FormatException("Identity tag not found in AppxManifest.xml");
                         }
-                        reader.MoveToFirstAttribute();
+                        // On the element, the first MoveToNextAttribute moves to its first attribute.
                         while (reader.MoveToNextAttribute())
                         {
                             _properties.Add(reader.Name, reader.Value);
@@ -274,10 +274,10 @@ namespace VALMETRA.Measurement
                     // Once a lookup is running, each further poll sleeps 5 ms. With a maximum of
                     // 20 lookups, a caller waits roughly 19 × 5 = 95 ms at most before falling
                     // back to whatever properties have arrived.
-                    new ManualResetEvent(false).WaitOne(5);
+                    using (var pause = new ManualResetEvent(false)) pause.WaitOne(5);
                     return;
                 }
-                _deviceProperties = new Dictionary<string, string>();
+                _deviceProperties = new System.Collections.Concurrent.ConcurrentDictionary<string, string>();
                 string[] properties = {PROPERTY_DISPLAY_NAME, PROPERTY_DEVICE_MANUFACTURER, PROPERTY_DEVICE_MODEL };
                  
                 Task.Factory.StartNew(async () =>
@@ -286,7 +286,7 @@ namespace VALMETRA.Measurement
                     foreach (var property in app.Properties)
                     {
                         // This fills the shared dictionary from the background task while other
-                        // threads may be reading its Count.
+                        // threads may be reading its Count, so it is a concurrent one.
                         _deviceProperties.Add(property.Key, property.Value.ToString());
                     }
                 });
