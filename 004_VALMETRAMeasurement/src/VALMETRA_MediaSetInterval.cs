@@ -18,35 +18,42 @@ namespace VALMETRA.Measurement
             // Create a periodic timer that calls the handler every interval
             Windows.System.Threading.ThreadPoolTimer t = Windows.System.Threading.ThreadPoolTimer.CreatePeriodicTimer(handler, TimeSpan.FromMilliseconds(intervalTime));
 
-            // Look for an empty space to place the interval
-            int i = 0;
-            for(i = 0; i < intervalList.Count; i++)
+            // Look for an empty space to place the interval; the lists are shared by every
+            // monitor's timer callbacks, so they are changed under a lock.
+            lock (intervalList)
             {
-                if (intervalList [i] == null)
+                int i = 0;
+                for(i = 0; i < intervalList.Count; i++)
                 {
-                    intervalList [i] = t;
-                    intervalHandlerList [i] = handler;
-                    return i + 1;
+                    if (intervalList [i] == null)
+                    {
+                        intervalList [i] = t;
+                        intervalHandlerList [i] = handler;
+                        return i + 1;
+                    }
                 }
-            }
-            // if an empty space wasn't found, create a new one
-            intervalList.Add(t);
-            intervalHandlerList.Add(handler);
+                // if an empty space wasn't found, create a new one
+                intervalList.Add(t);
+                intervalHandlerList.Add(handler);
 
-            return i + 1;
+                return i + 1;
+            }
         }
             
         public static void clearInterval(int intervalNum)
         {
             // Id 0 or an id never issued falls outside the list and throws.
             intervalNum -= 1;
-            if (intervalList [intervalNum] != null) {
-                Windows.System.Threading.ThreadPoolTimer timer = (Windows.System.Threading.ThreadPoolTimer)intervalList [intervalNum];
-                intervalHandlerList [intervalNum] = null;
-                // The slot is left null rather than removed, so the other ids stay valid.
-                intervalList [intervalNum] = null;
+            lock (intervalList)
+            {
+                if (intervalList [intervalNum] != null) {
+                    Windows.System.Threading.ThreadPoolTimer timer = (Windows.System.Threading.ThreadPoolTimer)intervalList [intervalNum];
+                    intervalHandlerList [intervalNum] = null;
+                    // The slot is left null rather than removed, so the other ids stay valid.
+                    intervalList [intervalNum] = null;
 
-                timer.Cancel();
+                    timer.Cancel();
+                }
             }
         }
     }
@@ -54,6 +61,7 @@ namespace VALMETRA.Measurement
     class VALMETRA_MediaPlayerMonitor : VALMETRA_MediaSetInterval
     {
         static List<object> monitorList;
+        static readonly object monitorListLock = new object();
 
         public VALMETRA_MediaMeasurement Measurement;
         public object node;
@@ -70,11 +78,14 @@ namespace VALMETRA.Measurement
 
         public void start(){
 
-            if ( monitorList == null ){
-                monitorList = new List<object>();
+            lock (monitorListLock)
+            {
+                if ( monitorList == null ){
+                    monitorList = new List<object>();
+                }
+                // The instance stays in this static list until stop is called.
+                monitorList.Add(this);
             }
-            // The instance stays in this static list until stop is called.
-            monitorList.Add(this);
 
             // Do one upon adding to list so that it doesn't have to wait 5 seconds
             update ( null );
@@ -86,8 +97,11 @@ namespace VALMETRA.Measurement
             if (interval > 0) {
                 clearInterval (interval);
             }
-            if (monitorList != null) {
-                monitorList.Remove (this);
+            lock (monitorListLock)
+            {
+                if (monitorList != null) {
+                    monitorList.Remove (this);
+                }
             }
         }
 
