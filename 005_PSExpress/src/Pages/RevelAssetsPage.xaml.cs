@@ -227,6 +227,9 @@ namespace PSExpress.Pages
             // Unsubscribed before anything else so the shared event does not call this page again
             // for a later request.
             ozComponent.LoadAssetInfoHandlerEvent -= LoadAssetInfoHandler;
+            // Links this asset lacks stay null, not those of the asset opened before.
+            latestRevisionHREF = null;
+            masterImageHREF = null;
             if (linksInfo != null && linksInfo.GetObject().ContainsKey("/rels/latest_revision"))
             {
                 latestRevisionHREF = linksInfo.GetObject().GetNamedObject("/rels/latest_revision").GetNamedString("href");
