@@ -50,6 +50,22 @@ namespace PSExpress.Tests
         }
 
         [Fact]
+        public void ASignInCancelledWhileUnderWayLeavesTheStartPageAsItWas()
+        {
+            using (var app = new AppProcess())
+            {
+                app.Send("tap AdobeIDSignInButton");
+                app.Shows("LoginOptions_WebView: WebView Visible");
+                app.Send("notify LoginOptions_WebView AdobeID");
+                app.Send("tap CancelButton");
+                // The sign-in still ends in the background; the closed dialog no longer acts on it.
+                app.Shows(shown => { app.Send("settings Adobe ID"); return shown.Contains("\"Signed in as : PSX User\""); }, "the signed-in name");
+                Thread.Sleep(1000);
+                app.Shows("HelpCarouselFlipView: Grid Visible");
+            }
+        }
+
+        [Fact]
         public void SignInThroughTheSocialNetworkShowsItsNameInSharingOptions()
         {
             using (var app = new AppProcess())

@@ -337,9 +337,15 @@ namespace PSExpress.Controls
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
-            // The callback runs before the handlers are detached and the control is collapsed.
+            // The callback runs before the handlers are detached and the control is collapsed. A
+            // sign-in or listing still under way then reaches the dialog no more.
             mUICaller();
             OzConnection.GetInstance().LogOutHandlerEvent -= LogOutEventHandler;
+            OzConnection.GetInstance().LoggedInHandlerEvent -= LoggedInEventHandler;
+            OzConnection.GetInstance().LoadCatalogListHandlerEvent -= LoadCatalogListHandler;
+            OzConnection.GetInstance().CatalogCreatedHandlerEvent -= OZDialog_CatalogCreatedHandlerEvent;
+            OzConnection.GetInstance().LoadAlbumCountHandlerEvent -= LoadAlbumCountHandler;
+            OzConnection.GetInstance().LoadAlbumListHandlerEvent -= LoadAlbumsListHandler;
             Window.Current.SizeChanged -= OnWindowSizeChanged;
 
             Visibility = Visibility.Collapsed;
