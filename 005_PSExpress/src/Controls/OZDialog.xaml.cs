@@ -302,7 +302,9 @@ namespace PSExpress.Controls
             {
                 OzAlbumComboBox.Items.Clear();
             }
-            if (albumsInfo != null)
+            // A failed page reaches here empty, and a catalog always lists its default album, so
+            // an empty page closes the dialog as a missing list does.
+            if (albumsInfo != null && albumsInfo.Count() > 0)
             {
                
                 if (albumsInfo.Count() > 0)
