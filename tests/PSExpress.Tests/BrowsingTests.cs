@@ -31,6 +31,13 @@ namespace PSExpress.Tests
             return app;
         }
 
+        /// <summary>The thumbnails shown from a file of the app's temporary folder.</summary>
+        private static int Thumbnails(AppProcess app, string shown)
+        {
+            return Regex.Matches(shown, "ozImage=ms-appdata:///temp/([0-9a-f]+_2xThumbnail.jpg)\\?Cache=\\d+,")
+                .Count(m => File.Exists(Path.Combine(app.DataFolder, "TempState", m.Groups[1].Value)));
+        }
+
         private static string[] Albums(string shown)
         {
             string line = shown.Split('\n').First(l => l.Contains("revelAlbumsGridView: GridView"));
@@ -44,7 +51,7 @@ namespace PSExpress.Tests
             {
                 string shown = app.Shows(s => s.Contains("page: RevelAlbumsPage") && Items(s, "revelAlbumsGridView", "RevelAlbum") >= 90, "the first page of albums");
                 Assert.Matches("RevelAlbum\\(AlbumName=PSX's Library, [^)]*AlbumCount=", shown);
-                app.Shows(s => Regex.IsMatch(s, "AlbumName=Album 000, [^)]*AlbumCount=95, [^)]*BackgroundImage=file:[^)]*_2xThumbnail.jpg"), "Album 000 with its count and thumbnail");
+                app.Shows(s => Regex.IsMatch(s, "AlbumName=Album 000, [^)]*AlbumCount=95, [^)]*BackgroundImage=ms-appdata:///temp/[0-9a-f]+_2xThumbnail.jpg\\?Cache="), "Album 000 with its count and thumbnail");
                 app.Send("tap backButton");
                 app.Shows("page: MainPage");
                 app.Send("tap revelTile");
@@ -109,9 +116,14 @@ namespace PSExpress.Tests
                 app.Shows(s => Regex.IsMatch(s, "AlbumName=Album 000, [^)]*AlbumCount=95"), "Album 000 with its count");
                 app.Send("item revelAlbumsGridView 1");
                 app.Shows(s => s.Contains("page: RevelAssetsPage") && s.Contains("pageTitle: TextBlock Visible \"Album 000\"") && Items(s, "revelAssetsGridView", "RevelAsset") == 90, "the first page of assets");
-                app.Shows(s => Regex.Matches(s, "ozImage=file:[^,]*_2xThumbnail.jpg").Count == 90, "their thumbnails");
+                app.Shows(s => Thumbnails(app, s) == 90, "their thumbnails");
                 app.Send("scroll revelAssetsGridView");
                 app.Shows(s => Items(s, "revelAssetsGridView", "RevelAsset") == 95, "all assets");
+                app.Send("tap backButton");
+                app.Shows("page: RevelAlbumsPage");
+                // Kept from the first visit, the thumbnails show from the temporary folder.
+                app.Send("item revelAlbumsGridView 1");
+                app.Shows(s => s.Contains("page: RevelAssetsPage") && Thumbnails(app, s) >= 90, "the kept thumbnails");
                 app.Send("tap backButton");
                 app.Shows("page: RevelAlbumsPage");
                 app.Send("tap backButton");

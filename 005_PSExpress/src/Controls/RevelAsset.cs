@@ -78,7 +78,8 @@ namespace PSExpress.Controls
 				if (this.SelectedAssetFile != null)
 				{
 					BitmapImage repImage = new BitmapImage();
-					repImage.UriSource = new Uri(this.SelectedAssetFile.Path + "?Cache=" + DateTime.Now.Ticks.ToString());
+					// An image source reads the temporary folder through its app data URI, not a file path.
+					repImage.UriSource = new Uri("ms-appdata:///temp/" + this.SelectedAssetFile.Name + "?Cache=" + DateTime.Now.Ticks.ToString());
 					repImage.CreateOptions = BitmapCreateOptions.DelayCreation;
 					this.ozImage.Source = repImage;
 					ozImageActivityIndicator.Visibility = Visibility.Collapsed;
@@ -97,7 +98,7 @@ namespace PSExpress.Controls
 					BitmapImage localImage = new BitmapImage();
 					if (assetPath != null)
 					{
-						localImage.UriSource = new Uri(assetPath + "?Cache=" + DateTime.Now.Ticks.ToString());
+						localImage.UriSource = new Uri("ms-appdata:///temp/" + Path.GetFileName(assetPath) + "?Cache=" + DateTime.Now.Ticks.ToString());
 					}
 					else
 					{

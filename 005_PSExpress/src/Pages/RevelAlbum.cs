@@ -247,7 +247,8 @@ namespace PSExpress.Pages
                 }
                 else if (file != null)
                 {
-                    thumbLocalPath = file.Path;
+                    // An image source reads the temporary folder through its app data URI, not a file path.
+                    thumbLocalPath = "ms-appdata:///temp/" + file.Name;
                     ImageProperties props = await file.Properties.GetImagePropertiesAsync();
 
                     // The cached image's own pixel size replaces the 184 x 144 defaults.
@@ -305,6 +306,10 @@ namespace PSExpress.Pages
                             // Any app-package result is shown as the bundled preview image, not
                             // the returned path.
                             thumbLocalPath = "ms-appx:///Assets/Preview_album.png";
+                        }
+                        else
+                        {
+                            thumbLocalPath = "ms-appdata:///temp/" + System.IO.Path.GetFileName(thumbLocalPath);
                         }
                         // The ticks suffix gives each assignment a distinct Uri, so the binding
                         // sees a new value even for the same file path.
