@@ -91,20 +91,15 @@ namespace PSExpress
                 System.Diagnostics.Debug.Write(rootFrame);
                 windowBounds = Window.Current.Bounds;
                 this.applicationOpenState = ApplicationView.Value;
-                // In the Filled state settingsHeight keeps its previous value, which is 0 on the
-                // first run.
-                if (this.applicationOpenState != ApplicationViewState.Filled)
+                if (ApplicationView.Value == ApplicationViewState.Snapped)
                 {
-                    if (ApplicationView.Value == ApplicationViewState.Snapped)
-                    {
-                        this.settingsHeight = (windowBounds.Width + 320.0f + 22.0f);
-                    }
-                    else
-                    {
-                        // Uses the larger window dimension so the popup still covers the full
-                        // height after rotation. For example, 1366x768 gives 1366.
-                        this.settingsHeight = windowBounds.Width > windowBounds.Height ? windowBounds.Width : windowBounds.Height;
-                    }
+                    this.settingsHeight = (windowBounds.Width + 320.0f + 22.0f);
+                }
+                else
+                {
+                    // Uses the larger window dimension so the popup still covers the full
+                    // height after rotation, in the Filled state too. For example, 1366x768 gives 1366.
+                    this.settingsHeight = windowBounds.Width > windowBounds.Height ? windowBounds.Width : windowBounds.Height;
                 }
 
                 // These handlers are registered only when the frame is first created, so a later
@@ -324,16 +319,13 @@ namespace PSExpress
                 System.Diagnostics.Debug.Write(rootFrame);
                 windowBounds = Window.Current.Bounds;
                 this.applicationOpenState = ApplicationView.Value;
-                if (this.applicationOpenState != ApplicationViewState.Filled)
+                if (ApplicationView.Value == ApplicationViewState.Snapped)
                 {
-                    if (ApplicationView.Value == ApplicationViewState.Snapped)
-                    {
-                        this.settingsHeight = (windowBounds.Width + 320.0f + 22.0f);
-                    }
-                    else
-                    {
-                        this.settingsHeight = windowBounds.Width > windowBounds.Height ? windowBounds.Width : windowBounds.Height;
-                    }
+                    this.settingsHeight = (windowBounds.Width + 320.0f + 22.0f);
+                }
+                else
+                {
+                    this.settingsHeight = windowBounds.Width > windowBounds.Height ? windowBounds.Width : windowBounds.Height;
                 }
 
                 Window.Current.SizeChanged += OnWindowSizeChanged;
