@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -30,14 +29,6 @@ namespace PSExpress.Tests
         {
             Assert.True(TestHost.Eventually(() => Hits(match).Length > 0));
             return Hits(match).Single();
-        }
-
-        private static void InCulture(string name, Action action)
-        {
-            CultureInfo culture = CultureInfo.CurrentCulture;
-            CultureInfo.CurrentCulture = new CultureInfo(name);
-            try { action(); }
-            finally { CultureInfo.CurrentCulture = culture; }
         }
 
         public MeasurementTests()
@@ -90,7 +81,7 @@ namespace PSExpress.Tests
             TrackingHelper.SaveCountFor(TrackingHelper.PSXOMNITURECOUNTTYPE.IMAGEOPENED);
             TrackingHelper.SaveCountFor(TrackingHelper.PSXOMNITURECOUNTTYPE.IMAGEOPENED);
             TrackingHelper.SaveCountFor(TrackingHelper.PSXOMNITURECOUNTTYPE.IMAGESHARED);
-            InCulture("de-DE", TrackingHelper.StartSession);
+            TestHost.InCulture("de-DE", TrackingHelper.StartSession);
 
             JsonElement lifecycle = ArrivedHit(q => q.Contains("pev2=VALMETRA BP Event"));
             string query = Uri.UnescapeDataString(lifecycle.GetProperty("query").GetString());
@@ -149,7 +140,7 @@ namespace PSExpress.Tests
         [Fact]
         public void ContextDataValuesArriveWholeWhateverTheirTypeOrTheCulture()
         {
-            InCulture("de-DE", () => VALMETRA_Measurement.Instance.TrackAppState("Values", new Dictionary<string, object>
+            TestHost.InCulture("de-DE", () => VALMETRA_Measurement.Instance.TrackAppState("Values", new Dictionary<string, object>
                 { { "ratio", 1.5 }, { "size", 5000000000L }, { "shown", true }, { "tags", new List<string> { "a&b=c", "d,e" } } }));
             string query = ArrivedHit(q => q.Contains("pageName=Values")).GetProperty("query").GetString();
             Assert.Contains("&ratio=1.5&size=5000000000&shown=True&tags=a%26b%3Dc,d%2Ce&", query);

@@ -132,10 +132,7 @@ namespace PSExpress.Tests
         public void AJapaneseCultureGetsTheJapaneseSignInPage()
         {
             SignOut();
-            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
-            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("ja-JP");
-            try { SignIn(); }
-            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+            TestHost.InCulture("ja-JP", () => SignIn());
             Assert.Equal("ja_JP", JsonSerializer.Deserialize<JsonElement>(new HttpClient().GetStringAsync(TestHost.Services + "/ims-state").Result).GetProperty("locale").GetString());
         }
 

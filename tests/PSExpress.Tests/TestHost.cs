@@ -74,6 +74,14 @@ namespace PSExpress.Tests
             return output.ToString();
         }
 
+        internal static void InCulture(string name, Action action)
+        {
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo(name);
+            try { action(); }
+            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+        }
+
         internal static bool Eventually(Func<bool> condition)
         {
             var clock = Stopwatch.StartNew();
