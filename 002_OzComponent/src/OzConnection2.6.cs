@@ -39,9 +39,9 @@ namespace OzComponent
                 return;
             }
             Uri callbackUri = WebAuthenticationBroker.GetCurrentApplicationCallbackUri();
-            // Only the neutral "ja" culture maps to ja_JP; regional names such as "ja-JP" and
-            // every other culture fall back to en_US.
-            string locale = CultureInfo.CurrentCulture.Name.Equals("ja") ? "ja_JP" : "en_US";
+            // Any Japanese culture, "ja" or a regional one such as "ja-JP", selects ja_JP; every
+            // other culture falls back to en_US.
+            string locale = CultureInfo.CurrentCulture.TwoLetterISOLanguageName.Equals("ja") ? "ja_JP" : "en_US";
             // The state value is appended as raw JSON; only the redirect URI is escaped.
             string authorizeUrl = mIMSBaseURL + "/ims/authorize/v1?" + "client_id=" + ozClientId + "&redirect_uri=" + Uri.EscapeUriString(callbackUri.AbsoluteUri) + "&idp_flow=create_account&scope=AdobeID,openid,creative_sdk&force_marketing_permission=true&locale=" + locale + "&state={\"ac\":\"psxmetro\"}";
             Uri authorizeUri = new Uri(authorizeUrl);

@@ -317,8 +317,8 @@ namespace OzComponent
         }
 
         /// <summary>
-        /// CurrentAccountInfo must be non-null here. The catalog id is a fresh GUID in 32-digit
-        /// form with no hyphens, so each call creates a new catalog and never overwrites one.
+        /// The catalog id is a fresh GUID in 32-digit form with no hyphens, so each call creates a
+        /// new catalog and never overwrites one.
         /// </summary>
         public void CreateDefaultCatalog()
         {
@@ -327,8 +327,8 @@ namespace OzComponent
 
             String adobeUUID = Guid.NewGuid().ToString("N");
             // The name is written as a JSON string, so a first name with a quote or backslash
-            // stays valid JSON. A null first name yields "'s Library".
-            String payload = "{\"name\":" + System.Text.Json.JsonSerializer.Serialize(CurrentAccountInfo.FirstName + "'s Library") + "}";
+            // stays valid JSON. A null first name, or no cached account info, yields "'s Library".
+            String payload = "{\"name\":" + System.Text.Json.JsonSerializer.Serialize(CurrentAccountInfo?.FirstName + "'s Library") + "}";
             string path = mAPIBaseURL + "/catalogs/" + adobeUUID;
             NetworkManager.GetInstance().SendPutRequest(path, payload, HandleCreateCatalogOzResponse, httpCallbackParam);
         }

@@ -143,9 +143,10 @@ namespace PSExpress.Tests
             var signedIn = new TaskCompletionSource<string>();
             LoggedInHandler handler = name => signedIn.TrySetResult(name);
             Oz.LoggedInHandlerEvent += handler;
-            Oz.SignUp();
+            TestHost.InCulture("ja-JP", () => Oz.SignUp());
             Assert.Equal("PSX User", Wait(signedIn));
             Oz.LoggedInHandlerEvent -= handler;
+            Assert.Equal("ja_JP", JsonSerializer.Deserialize<JsonElement>(new HttpClient().GetStringAsync(TestHost.Services + "/ims-state").Result).GetProperty("locale").GetString());
             Assert.Equal("CreateAccount", ApplicationSettings.GetApplicationSettingsStringForKey("SSO_OPTION"));
         }
 

@@ -231,7 +231,7 @@ namespace PSExpress.Controls
                     // these four keys must not be in the args yet.
                     shareProperties.Add("CATALOG_ID", (this.OzCatalogComboBox.SelectedItem as ComboBoxItem).Tag as string);
                     shareProperties.Add("ALBUM_ID", (this.OzAlbumComboBox.SelectedItem as ComboBoxItem).Tag as string);
-                    shareProperties.Add("USER_ID", OzConnection.GetInstance().CurrentAccountInfo.AccountId);
+                    shareProperties.Add("USER_ID", OzConnection.GetInstance().CurrentAccountInfo?.AccountId);
                     // The "s" format gives the sortable pattern yyyy-MM-ddTHH:mm:ss with no
                     // offset.
                     shareProperties.Add("CHANGED_TIME", DateTimeOffset.UtcNow.ToString("s"));
