@@ -55,6 +55,11 @@ namespace PSExpress.Tests
             return JsonSerializer.Deserialize<JsonElement>(new HttpClient().GetStringAsync(TestHost.Services + "/oz-state").Result);
         }
 
+        private static string ImsLocale()
+        {
+            return JsonSerializer.Deserialize<JsonElement>(new HttpClient().GetStringAsync(TestHost.Services + "/ims-state").Result).GetProperty("locale").GetString();
+        }
+
         private static string SeededCatalog()
         {
             return OzState()[0].GetProperty("id").GetString();
@@ -133,7 +138,7 @@ namespace PSExpress.Tests
         {
             SignOut();
             TestHost.InCulture("ja-JP", () => SignIn());
-            Assert.Equal("ja_JP", JsonSerializer.Deserialize<JsonElement>(new HttpClient().GetStringAsync(TestHost.Services + "/ims-state").Result).GetProperty("locale").GetString());
+            Assert.Equal("ja_JP", ImsLocale());
         }
 
         [Fact]
@@ -146,7 +151,7 @@ namespace PSExpress.Tests
             TestHost.InCulture("ja-JP", () => Oz.SignUp());
             Assert.Equal("PSX User", Wait(signedIn));
             Oz.LoggedInHandlerEvent -= handler;
-            Assert.Equal("ja_JP", JsonSerializer.Deserialize<JsonElement>(new HttpClient().GetStringAsync(TestHost.Services + "/ims-state").Result).GetProperty("locale").GetString());
+            Assert.Equal("ja_JP", ImsLocale());
             Assert.Equal("CreateAccount", ApplicationSettings.GetApplicationSettingsStringForKey("SSO_OPTION"));
         }
 
