@@ -89,7 +89,7 @@ namespace PSExpress.Tests
         {
             SignIn();
             string name = null;
-            LoggedInUseInfoHandler loaded = n => name = n;
+            LoggedInUserInfoHandler loaded = n => name = n;
             fb.LoggedInUserInfoEvent += loaded;
             try
             {

@@ -9,5 +9,5 @@ namespace FBComponent
     public delegate void LogOutHandler();
 
     public delegate void LoggedInHandler(string fullName);
-    public delegate void LoggedInUseInfoHandler(string fullname);
+    public delegate void LoggedInUserInfoHandler(string fullname);
 }
