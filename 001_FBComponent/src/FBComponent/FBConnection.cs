@@ -27,7 +27,7 @@ namespace FBComponent
 
         public event FBShareCompletionHandler FBShareCompletionHandlerEvent;
 
-        public event LoggedInUseInfoHandler LoggedInUserInfoEvent;
+        public event LoggedInUserInfoHandler LoggedInUserInfoEvent;
 
         /// <summary>
         /// Restores a token saved by an earlier Login so the user stays signed in across app
@@ -118,13 +118,13 @@ namespace FBComponent
                 {
                     // The broker finishes when navigation reaches the callback URI, which must
                     // match redirect_uri above.
-                    WebAuthenticationResult WebAuthenticationResult = await WebAuthenticationBroker.AuthenticateAsync(WebAuthenticationOptions.None, loginUrl, callback);
+                    WebAuthenticationResult webAuthenticationResult = await WebAuthenticationBroker.AuthenticateAsync(WebAuthenticationOptions.None, loginUrl, callback);
 
-                    if (WebAuthenticationResult.ResponseStatus == WebAuthenticationStatus.Success)
+                    if (webAuthenticationResult.ResponseStatus == WebAuthenticationStatus.Success)
                     {
                         // The token comes back in the callback URL, because response_type is
                         // "token".
-                        var parsedUri = new Uri((WebAuthenticationResult.ResponseData).ToString());
+                        var parsedUri = new Uri(webAuthenticationResult.ResponseData);
                         FacebookOAuthResult facebookOAuthResult = facebookClient.ParseOAuthCallbackUrl(parsedUri);
                         string accessToken = facebookOAuthResult.AccessToken;
                         if (string.IsNullOrEmpty(accessToken))
@@ -144,7 +144,7 @@ namespace FBComponent
                         }
 
                     }
-                    else if (WebAuthenticationResult.ResponseStatus == WebAuthenticationStatus.UserCancel)
+                    else if (webAuthenticationResult.ResponseStatus == WebAuthenticationStatus.UserCancel)
                     {
                         LoggedInHandlerEvent?.Invoke(null);
                     }
