@@ -76,9 +76,7 @@ namespace PSExpressUtilityComponent
 
             // The string is returned as the resource helper gives it, with no fallback applied
             // here.
-            string result = ApplicationUtilsHelper.GetStringFromResourcesForKey(key);
-            
-            return result;
+            return ApplicationUtilsHelper.GetStringFromResourcesForKey(key);
         }
 
         public static bool IsNetworkConnected(bool showNotification)

@@ -123,11 +123,7 @@ namespace PSExpressUtilityComponent
 
         public static String GetStringFromResourcesForKey(String key)
         {
-            String retVal = String.Empty;
-
-            retVal = resourceLoader.GetString(key);
-
-            return retVal;
+            return resourceLoader.GetString(key);
         }
 
         public static Boolean EnsureUnsnapped()

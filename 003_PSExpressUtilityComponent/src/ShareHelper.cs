@@ -39,7 +39,7 @@ namespace PSExpressUtilityComponent
             public static void deleteImages(string shareId)
             {
 
-                // delete the 300 penye and  600 penye image                
+                // delete the 300 and  600 image
                 ShareHelper.deleteImage(ShareHelper.getPathForImage(shareId, "300"));
                 // Each share id has a 300 and a 600 variant in the temp folder, e.g. id "007" maps
                 // to "register007_300.png" and "register007_600.png".
@@ -228,7 +228,7 @@ private async static Task<string> getImagePathForUniqueIdAsync(string shareId)
                     try
                     {
                         // A failed copy falls through to the plain temp URI below.
-                        StorageFile sampleFile = await sourceFile.CopyAsync(storageFolder, "register" + shareId + "_" + "300" + ".png", NameCollisionOption.ReplaceExisting);
+                        await sourceFile.CopyAsync(storageFolder, "register" + shareId + "_" + "300" + ".png", NameCollisionOption.ReplaceExisting);
                         return "ms-appx:///Assets/" + "register" + shareId + "_" + "300" + ".png";
                     }
                     catch
@@ -250,7 +250,7 @@ private async static Task<string> getImagePathForUniqueIdAsync(string shareId)
 
                     try
                     {
-                        StorageFile sampleFile = await sourceFile.CopyAsync(storageFolder, "register" + shareId + "_"  + "600" + ".png", NameCollisionOption.ReplaceExisting);
+                        await sourceFile.CopyAsync(storageFolder, "register" + shareId + "_"  + "600" + ".png", NameCollisionOption.ReplaceExisting);
                         return "ms-appx:///Assets/" + "register" + shareId + "_" + "600" + ".png";
                     }
                     catch (Exception e)                    {}
@@ -287,11 +287,8 @@ private async static Task<string> getImagePathForUniqueIdAsync(string shareId)
             }
 
             //format for integers and pad out the length for the appropriate amount
-            int intVersionUniqueID = tempFileCounter;
             // Counters of 1000 and up come out with more than three digits.
-            string uniqueId = String.Format("{0:D3}", intVersionUniqueID);
-            
-            return uniqueId;
+            return String.Format("{0:D3}", tempFileCounter);
         }
 
         /// <summary>

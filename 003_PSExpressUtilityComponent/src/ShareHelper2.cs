@@ -89,8 +89,7 @@ namespace PSExpressUtilityComponent
             IBuffer iHashed = hashAlgorithm.HashData(iBuffer);
 
             // SHA-256 produces 32 bytes, so the result is a 64-character hex string.
-            string hash = CryptographicBuffer.EncodeToHexString(iHashed);
-            return hash;
+            return CryptographicBuffer.EncodeToHexString(iHashed);
         }
 
         /// <summary>
@@ -139,8 +138,6 @@ namespace PSExpressUtilityComponent
                 Windows.Storage.StorageFolder ownStorageFolderForShareCharm = null;
                 Windows.Storage.StorageFolder subStorageFolderForShareCharm = null;
 
-                String path = ApplicationData.Current.LocalFolder.Path;
-
                 try
                 {
                     ownStorageFolderForShareCharm = await ApplicationData.Current.LocalFolder.GetFolderAsync("Share");
@@ -176,8 +173,7 @@ namespace PSExpressUtilityComponent
 
                 // Returns only the folder plus the id prefix, e.g. "...\Share\Images\<id>_".
                 // Callers append the variant suffix themselves.
-                String result = subStorageFolderForShareCharm.Path + @"\" + shareId;
-                return result;
+                return subStorageFolderForShareCharm.Path + @"\" + shareId;
             }).AsAsyncOperation();
 
         }
@@ -199,8 +195,6 @@ namespace PSExpressUtilityComponent
 
             Windows.Storage.StorageFolder ownStorageFolderForShareCharm = null;
             Windows.Storage.StorageFolder subStorageFolderForShareCharm = null;
-
-            String path = ApplicationData.Current.LocalFolder.Path;
 
             try
             {
