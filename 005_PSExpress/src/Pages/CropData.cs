@@ -94,24 +94,24 @@ namespace PSExpress.Pages
 		/// </param>
 		public void ReInitializeCropData(Point centerOfRotationOnImage, double cropRectHeight, double cropRectWidth, uint userOrientation, double rotationAngle)
 		{
-			// These names are crossed: this one holds the flip sign product and the next holds the
-			// orientation angle, both taken before the new flags are applied.
-			int lastOrientationAngle = mFlipHorizontal * mFlipVertical;
-			int lastFlipOrientation = mOrientationAngle;
+			// The flip sign product and the orientation angle, both taken before the new flags are
+			// applied.
+			int lastFlipFactor = mFlipHorizontal * mFlipVertical;
+			int lastOrientationAngle = mOrientationAngle;
 
 			SetOrientationAngle(userOrientation);
 
-			int presentOrientationAngle = mFlipHorizontal * mFlipVertical;
-			int presentFlipOrientation = mOrientationAngle;
+			int presentFlipFactor = mFlipHorizontal * mFlipVertical;
+			int presentOrientationAngle = mOrientationAngle;
 
 			// Multiplying the old and new flip sign products flips the straighten angle's sign
 			// only when the mirrored state changes, because a mirror reverses the sense of
 			// rotation.
-			SetStraightenAngle(((lastOrientationAngle) * (presentOrientationAngle)) * rotationAngle);
+			SetStraightenAngle(((lastFlipFactor) * (presentFlipFactor)) * rotationAngle);
 			mScale = GetInitialImageScale();
 			// Turning the orientation by a quarter turn, in either direction, exchanges the box's
 			// width and height, so they are swapped before being placed on screen.
-			if (Math.Abs(presentFlipOrientation - lastFlipOrientation) == 90 || Math.Abs(presentFlipOrientation - lastFlipOrientation) == 270)
+			if (Math.Abs(presentOrientationAngle - lastOrientationAngle) == 90 || Math.Abs(presentOrientationAngle - lastOrientationAngle) == 270)
 				Swap(ref cropRectHeight, ref cropRectWidth);
 
 			Point presentCenterOfCropRect = new Point();
@@ -412,11 +412,11 @@ namespace PSExpress.Pages
 			/* Here the sign of the area of each triangle formed by taking two adjacent rect points and the crop rectangle corner point is checked. If all of the areas have same sign then the point is inside the rectangle. */
 			bool ifNegArea1 = IfAreaNegative(inPoint, mImageTopLeft, mImageTopRight);
 			bool ifNegArea2 = IfAreaNegative(inPoint, mImageTopRight, mImageBottomRight);
-			bool ifPosArea3 = IfAreaNegative(inPoint, mImageBottomRight, mImageBottomLeft);
-			bool ifPosArea4 = IfAreaNegative(inPoint, mImageBottomLeft, mImageTopLeft);
+			bool ifNegArea3 = IfAreaNegative(inPoint, mImageBottomRight, mImageBottomLeft);
+			bool ifNegArea4 = IfAreaNegative(inPoint, mImageBottomLeft, mImageTopLeft);
 			// A point is inside when it lies on the same side of all four edges, whichever way the
 			// corners wind; a point exactly on an edge counts as negative.
-			if (((ifNegArea1 && ifNegArea2 && ifPosArea3 && ifPosArea4) == true) || ((!ifNegArea1 && !ifNegArea2 && !ifPosArea3 && !ifPosArea4) == true))
+			if (((ifNegArea1 && ifNegArea2 && ifNegArea3 && ifNegArea4) == true) || ((!ifNegArea1 && !ifNegArea2 && !ifNegArea3 && !ifNegArea4) == true))
 				return true;
 			return false;
 		}
