@@ -93,7 +93,7 @@ namespace PSExpress
                 this.applicationOpenState = ApplicationView.Value;
                 if (ApplicationView.Value == ApplicationViewState.Snapped)
                 {
-                    this.settingsHeight = (windowBounds.Width + 320.0f + 22.0f);
+                    this.settingsHeight = (windowBounds.Width + AppConstants.SNAPVIEWWIDTH + AppConstants.DIVIDERWIDTH);
                 }
                 else
                 {
@@ -321,7 +321,7 @@ namespace PSExpress
                 this.applicationOpenState = ApplicationView.Value;
                 if (ApplicationView.Value == ApplicationViewState.Snapped)
                 {
-                    this.settingsHeight = (windowBounds.Width + 320.0f + 22.0f);
+                    this.settingsHeight = (windowBounds.Width + AppConstants.SNAPVIEWWIDTH + AppConstants.DIVIDERWIDTH);
                 }
                 else
                 {
