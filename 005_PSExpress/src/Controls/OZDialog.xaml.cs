@@ -3,6 +3,7 @@ using PSExpress.Pages;
 using static PSExpress.Pages.EditPage;
 using PSExpress.Pages.ExsitingPage.UICode;
 using PSExpress.Pages.SharePagesCollection;
+using PSExpress.Source;
 using PSExpressUtilityComponent;
 using System;
 using System.Collections.Generic;
@@ -239,7 +240,7 @@ namespace PSExpress.Controls
                     // The upload runs from the task queue. The dialog only queues it and closes.
                     TaskObject taskObject = new TaskObject();
                     taskObject.mTaskId = shareProperties["SHARE_ID"];
-                    taskObject.mShareDestination = "SOURCE_OZ";
+                    taskObject.mShareDestination = AppConstants.SOURCE_OZ;
                     taskObject.mDictionary = shareProperties;
 
                     TaskQueueManager.GetInstance().AddTaskRequest(taskObject, TaskType.PSXShare);

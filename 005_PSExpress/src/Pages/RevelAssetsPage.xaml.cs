@@ -251,7 +251,7 @@ namespace PSExpress.Pages
             {
                 string filName = assetId + "_2048.dng";
                 selectedStorageFile = await ApplicationFileUtils.getStorageFileInStorageFolder(ApplicationData.Current.TemporaryFolder, filName);
-                selectedFileType = "FILE_TYPE_DNG";
+                selectedFileType = AppConstants.FILE_TYPE_DNG;
                 if (selectedStorageFile == null)
                 {
                     // The bar was hidden on entry and is shown again for the download; navigation
@@ -267,7 +267,7 @@ namespace PSExpress.Pages
             {
                 string filName = assetId + "_master.jpg";
                 selectedStorageFile = await ApplicationFileUtils.getStorageFileInStorageFolder(ApplicationData.Current.TemporaryFolder, filName);
-                selectedFileType = "FILE_TYPE_JPEG";
+                selectedFileType = AppConstants.FILE_TYPE_JPEG;
                 if (selectedStorageFile == null)
                 {
                     ShowProgressBar();
@@ -311,13 +311,13 @@ namespace PSExpress.Pages
                 {
                     OzConnection ozComponent = OzConnection.GetInstance();
                     ozComponent.LoadAssetHandlerEvent -= LoadAssetHandler;
-                    NavigateToEditPage(assetId, imageFilePath, "FILE_TYPE_DNG");
+                    NavigateToEditPage(assetId, imageFilePath, AppConstants.FILE_TYPE_DNG);
                 }
                 else if (imageFilePath != null && imageFilePath.EndsWith("master.jpg"))
                 {
                     OzConnection ozComponent = OzConnection.GetInstance();
                     ozComponent.LoadAssetHandlerEvent -= LoadAssetHandler;
-                    NavigateToEditPage(assetId, imageFilePath, "FILE_TYPE_JPEG");
+                    NavigateToEditPage(assetId, imageFilePath, AppConstants.FILE_TYPE_JPEG);
                 }
                 else if (imageFilePath == null)
                 {
