@@ -341,7 +341,7 @@ namespace PSExpress
             // True means the editor still has to be opened below. It is cleared when an open
             // EditPage takes the file itself or when MainPage gets the file as its navigation
             // parameter.
-            bool isNavigationSuccess = true;
+            bool openEditor = true;
 
             if (rootFrame.Content != null)
             {
@@ -350,7 +350,7 @@ namespace PSExpress
                 if (rootFrame.CurrentSourcePageType.Name == "EditPage")
                 {
                     (rootFrame.Content as EditPage).OpenNewImageWithIn(newFile);
-                    isNavigationSuccess = false;
+                    openEditor = false;
 
                 }
                 else
@@ -376,10 +376,10 @@ namespace PSExpress
                     var messageDialog = new MessageDialog("Failed to create initial page");
                     await messageDialog.ShowAsync();
                 }
-                isNavigationSuccess = false;
+                openEditor = false;
             }
 
-            if (isNavigationSuccess && !this.openEditScreenWithParams(newFile))
+            if (openEditor && !this.openEditScreenWithParams(newFile))
             {
                 var messageDialog = new MessageDialog("Failed to create initial page");
                 await messageDialog.ShowAsync();
