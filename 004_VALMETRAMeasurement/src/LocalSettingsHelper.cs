@@ -23,12 +23,12 @@ namespace VALMETRA.Measurement
         {
             // A missing key yields null instead of the dictionary's KeyNotFoundException, so
             // callers must test for null.
-            if (!((IDictionary<String, Object>)_settings.Values).ContainsKey(key))
+            if (!_settings.Values.ContainsKey(key))
             {
                 return null;
             }
 
-            return ((IDictionary<String, Object>)_settings.Values)[key];
+            return _settings.Values[key];
         }
 
         /// <summary>
@@ -38,7 +38,7 @@ namespace VALMETRA.Measurement
         /// <param name="value">The object to store in the settings dictionary.</param>
         internal static void SetValueForKey(String key, Object value)
         {
-            ((IDictionary<String, Object>)_settings.Values)[key] = value;
+            _settings.Values[key] = value;
         }
     }
 }

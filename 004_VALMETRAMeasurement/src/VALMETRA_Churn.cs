@@ -163,7 +163,7 @@ namespace VALMETRA.Measurement
 
             // Kept if already present, so a start time carried over from an earlier session is not
             // overwritten here.
-            if (!((IDictionary<String, Object>)this._appData.Values).ContainsKey(VALMETRA_SessionStartTimeVar))
+            if (!this._appData.Values.ContainsKey(VALMETRA_SessionStartTimeVar))
             {
                 this._appData.SetObjectForKey(VALMETRA_SessionStartTimeVar, _instance._currentDate.ToString("r", CultureInfo.InvariantCulture));
             }
@@ -307,7 +307,7 @@ namespace VALMETRA.Measurement
         {
             // A missing install date marks a first run; the install date is written only in that
             // branch.
-            if (!((IDictionary<String, Object>)_instance._appData.Values).ContainsKey(VALMETRA_DefaultValues.VALMETRA_AdobeAppDataKeyInstallDate))
+            if (!_instance._appData.Values.ContainsKey(VALMETRA_DefaultValues.VALMETRA_AdobeAppDataKeyInstallDate))
             {
                 this.SetInstallVariables();
                 this.HandleUpgradeDateForConfigType(VALMETRA_ConfigType.Install);
@@ -331,7 +331,7 @@ namespace VALMETRA.Measurement
 
         private void HandleUpgradeDateForConfigType(VALMETRA_ConfigType configType)
         {
-            if (((DateTime?)_instance._appData.GetDateTime(VALMETRA_DefaultValues.VALMETRA_AdobeAppDataKeyUpgradeDate)).HasValue)
+            if (_instance._appData.GetDateTime(VALMETRA_DefaultValues.VALMETRA_AdobeAppDataKeyUpgradeDate).HasValue)
             {
                 // The counter is assumed present whenever an upgrade date exists;
                 // SetUpgradeVariables stores both together.
@@ -432,9 +432,9 @@ namespace VALMETRA.Measurement
 
             SetContextDataForKey(_instance.appId, _instance._appIdEvar);
 
-            SetContextDataForKey(((DateTime)_instance._currentDate).Hour.ToString(), _instance._hourOfDayEvar);
+            SetContextDataForKey(_instance._currentDate.Hour.ToString(), _instance._hourOfDayEvar);
             // DayOfWeek is 0 for Sunday, so this sends 1 for Sunday through 7 for Saturday.
-            SetContextDataForKey(((Int32)(((DateTime)_instance._currentDate).DayOfWeek + 1)).ToString(), _instance._dayOfWeekEvar);
+            SetContextDataForKey(((Int32)(_instance._currentDate.DayOfWeek + 1)).ToString(), _instance._dayOfWeekEvar);
 
             _instance._appData.SetObjectForKey(VALMETRA_DefaultValues.VALMETRA_AdobeAppDataKeyLastUsedDate, _instance._currentDate.ToString("r", CultureInfo.InvariantCulture));
         }
