@@ -593,7 +593,7 @@ namespace VALMETRA.Measurement
             string retval = string.Empty;
             foreach (var item in dictionary)
             {
-                if( ((string)item.Key).GetType() == typeof(string) )
+                if( item.Key.GetType() == typeof(string) )
                 {
                     // Each value is fetched again by key, not taken from item.Value.
                     object value = dictionary.ObjectForKey(item.Key);
@@ -601,13 +601,13 @@ namespace VALMETRA.Measurement
                     if (classType == typeof(VALMETRA_ContextData))
                     {
                         var contextData = value as VALMETRA_ContextData;
-                        if (((string)contextData.Value).GetType() == typeof(string) && !string.IsNullOrEmpty(contextData.Value))
+                        if (contextData.Value.GetType() == typeof(string) && !string.IsNullOrEmpty(contextData.Value))
                         {
                             // A context data entry can emit both its own value and a nested block
                             // of sub-values under the same key.
                             retval = retval + string.Format("&{0}={1}", VALMETRA_DefaultValues.UrlEncode(item.Key), VALMETRA_DefaultValues.UrlEncode(contextData.Value));
                         }
-                        if (((object)contextData.SubValues).GetType() == typeof(Dictionary<string, object>) && contextData.SubValues.Count > 0)
+                        if (contextData.SubValues.GetType() == typeof(Dictionary<string, object>) && contextData.SubValues.Count > 0)
                         {
                             Dictionary<string, object> mapData = new Dictionary<string, object>();
                             foreach (var map in contextData.SubValues)

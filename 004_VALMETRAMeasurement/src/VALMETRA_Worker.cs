@@ -262,7 +262,7 @@ namespace VALMETRA.Measurement
                 return;
             }
 
-            var jsonArray = DeserializeJson<List<string>>(loadContent) as List<string>;
+            var jsonArray = DeserializeJson<List<string>>(loadContent);
 
             // Content that does not parse as a string array is deleted so it is not read again.
             if (jsonArray == null)
