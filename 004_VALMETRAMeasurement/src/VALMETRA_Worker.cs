@@ -72,8 +72,6 @@ namespace VALMETRA.Measurement
             if (!trackOffline && _offlineForced)
                 return;
 
-            HttpRequestMessage theRequest = request;
-
 			lock (_padlock)
 			{
 	            // The queue is loaded from disk lazily, on the first hit queued after construction.
@@ -83,7 +81,7 @@ namespace VALMETRA.Measurement
 	            }
 
 				try {
-					_queuedMessages.Add (theRequest);
+					_queuedMessages.Add (request);
 					// Oldest hits are dropped first; with offlineLimit 100, adding the 101st hit
 					// removes the one at index 0.
 					while (trackOffline && _queuedMessages.Count > offlineLimit) {
@@ -299,9 +297,7 @@ namespace VALMETRA.Measurement
                 // below and returns null.
                 var theFolder = localFolder.GetFolderAsync("DataCache").Block();
 
-                StorageFile file = null;
-
-                file = theFolder.GetFileAsync(filename).Block();
+                StorageFile file = theFolder.GetFileAsync(filename).Block();
 
                 using var randomAccessStream = file.OpenAsync(FileAccessMode.Read).Block();
                 var inputStream = randomAccessStream.GetInputStreamAt(0);
@@ -370,8 +366,7 @@ namespace VALMETRA.Measurement
 				serializer.WriteObject (ms, instance);
 				ms.Position = 0;
 				using (var reader = new StreamReader (ms)) {
-					var serializedString = reader.ReadToEnd ();
-					return serializedString;
+					return reader.ReadToEnd ();
 				}
 			}
 		}
@@ -384,8 +379,7 @@ namespace VALMETRA.Measurement
 				 
 				using (MemoryStream ms = new MemoryStream (byteArray)) {
 					var serializer = new DataContractJsonSerializer (typeof(T));
-					T theObject = (T)serializer.ReadObject (ms);
-					return theObject;
+					return (T)serializer.ReadObject (ms);
 				}
 			} catch {
 				// On any parse failure this returns null for reference types, which LoadFromDisk
