@@ -33,8 +33,7 @@ namespace VALMETRA.Measurement
 
 		public static string GetString(this ApplicationDataContainer settings, string key)
 		{
-			string value = (string)settings.Values[key];
-			return value;
+			return (string)settings.Values[key];
 		}
 
 		/// <summary>

@@ -137,14 +137,12 @@ namespace VALMETRA.Measurement
 
 		internal string GetBaseRequestURL()
 		{
-			string valmetra_Url = string.Format( "{0}/m2/{1}/ubox/raw?mboxContentType={2}&t={3}&mboxDefault=%2Fimages%2Flog.gif{4}",
+			return string.Format( "{0}/m2/{1}/ubox/raw?mboxContentType={2}&t={3}&mboxDefault=%2Fimages%2Flog.gif{4}",
 				                      mboxServerURL,
 				                      clientCode,
 				                      MBOX_CONTENT_TYPE,
 				                      DateTimeExtensions.TimeSince1970Abs( DateTime.Now ),
 				!string.IsNullOrEmpty( _sessionId ) && !string.IsNullOrEmpty( _pcId ) ? string.Format( "&mboxSession={0}&mboxPC={1}&mboxXDomain=disabled", _sessionId, _pcId ) : string.Empty );
-
-			return valmetra_Url;
 		}
 	}
 }

@@ -77,8 +77,7 @@ namespace VALMETRA.Measurement
                 var requestUrl = BuildMboxRequestURL();
 
                 var responseString = String.Empty;
-                var response = _httpClient.GetByteArrayAsync(requestUrl, timeoutSource.Token);
-                var responseBytes = await response;
+                var responseBytes = await _httpClient.GetByteArrayAsync(requestUrl, timeoutSource.Token);
                 // An empty body skips decoding and leaves responseString empty, which leads to the
                 // default-content branch.
                 if (responseBytes.Length > 0)

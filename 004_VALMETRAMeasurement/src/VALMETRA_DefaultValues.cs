@@ -688,19 +688,18 @@ namespace VALMETRA.Measurement
                 parameterKeys.Add("pev");
                 parameterKeys.Add("event");
 
-                var lookupKeys = parameterKeys;
                 string replacementKey = string.Empty;
                 // The prefixes are tried in list order, and the first match wins. "events" never
                 // gets here because the direct lookup maps it first.
-                for (int i = 0; i < lookupKeys.Count; i++)
+                for (int i = 0; i < parameterKeys.Count; i++)
                 {
-                    if (parameterKey.ToLower().StartsWith(lookupKeys[i]))
+                    if (parameterKey.ToLower().StartsWith(parameterKeys[i]))
                     {
-                        lookup.TryGetValue(lookupKeys[i], out replacementKey);
+                        lookup.TryGetValue(parameterKeys[i], out replacementKey);
                         // Replace changes every occurrence in the lowercased key, not only the
                         // prefix. For example, "eVar12" becomes "v12", "Prop5" becomes "c5", and
                         // "event7" stays "event7".
-                        cleanKey = parameterKey.ToLower().Replace(lookupKeys[i], replacementKey);
+                        cleanKey = parameterKey.ToLower().Replace(parameterKeys[i], replacementKey);
                         break;
                     }
                 }
