@@ -275,8 +275,8 @@ namespace VALMETRA.Measurement
 			lock (_ioLock) {
 				_queuedMessages = _queuedMessages ?? new List<HttpRequestMessage> ();
 
-				foreach (string theString in jsonArray) {
-					HttpRequestMessage message = new HttpRequestMessage (HttpMethod.Get, theString);
+				foreach (string hitUri in jsonArray) {
+					HttpRequestMessage message = new HttpRequestMessage (HttpMethod.Get, hitUri);
 					// User-Agent is added again here because the file stores only URIs.
 					message.Headers.Add ("User-Agent", userAgent);
 					_queuedMessages.Add (message);
@@ -328,17 +328,17 @@ namespace VALMETRA.Measurement
                 // empty queue writes an empty file, which loads back as an empty queue.
                 StorageFile file = theFolder.CreateFileAsync(filename, CreationCollisionOption.ReplaceExisting).Block();
 
-                var aString = "";
+                var content = "";
                 if (contents.Count > 0)
                 {
-                    var summaryArray = new List<string>();
+                    var hitUris = new List<string>();
                     foreach (var message in contents)
                     {
-                        summaryArray.Add(message.RequestUri.AbsoluteUri);
+                        hitUris.Add(message.RequestUri.AbsoluteUri);
                     }
-                    aString = SerializeToJson(summaryArray);
+                    content = SerializeToJson(hitUris);
                 }
-                FileIO.AppendTextAsync(file, aString).Block();
+                FileIO.AppendTextAsync(file, content).Block();
 			}
 		}
 			
