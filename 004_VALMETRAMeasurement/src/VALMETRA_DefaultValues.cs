@@ -282,8 +282,8 @@ namespace VALMETRA.Measurement
                  
                 Task.Factory.StartNew(async () =>
                 {  
-                    PnpObject app = await PnpObject.CreateFromIdAsync(PnpObjectType.DeviceContainer, HARDWARE_ENUMERATION_IDENTIFIER, properties);
-                    foreach (var property in app.Properties)
+                    PnpObject deviceContainer = await PnpObject.CreateFromIdAsync(PnpObjectType.DeviceContainer, HARDWARE_ENUMERATION_IDENTIFIER, properties);
+                    foreach (var property in deviceContainer.Properties)
                     {
                         // This fills the shared dictionary from the background task while other
                         // threads may be reading its Count, so it is a concurrent one.
@@ -610,9 +610,9 @@ namespace VALMETRA.Measurement
                         if (contextData.SubValues.GetType() == typeof(Dictionary<string, object>) && contextData.SubValues.Count > 0)
                         {
                             Dictionary<string, object> mapData = new Dictionary<string, object>();
-                            foreach (var map in contextData.SubValues)
+                            foreach (var subValue in contextData.SubValues)
                             {
-                                mapData.SetObjectForKey(map.Key, map.Value);
+                                mapData.SetObjectForKey(subValue.Key, subValue.Value);
                             }
                             // Nested values are wrapped as "&key." + nested pairs + "&.key". For
                             // example, key "c" with sub-value {"x": 1} gives "&c.&x=1&.c".
@@ -995,11 +995,11 @@ namespace VALMETRA.Measurement
             
             if(absValue)
             {
-                TimeSpan currentTimeInSeconds = localTime.ToUniversalTime() - jan1St1970;
+                TimeSpan timeSinceEpoch = localTime.ToUniversalTime() - jan1St1970;
                 // absValue only matters for clocks set before 1970, where the difference would
                 // otherwise be negative.
-                long timePassedTicks = Math.Abs(Convert.ToInt64(currentTimeInSeconds.TotalSeconds));
-                return timePassedTicks.ToString();
+                long absTimePassed = Math.Abs(Convert.ToInt64(timeSinceEpoch.TotalSeconds));
+                return absTimePassed.ToString();
             }
 
             long timePassed = Convert.ToInt64((localTime.ToUniversalTime() - jan1St1970).TotalSeconds);
