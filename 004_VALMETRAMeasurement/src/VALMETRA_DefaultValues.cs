@@ -722,7 +722,7 @@ namespace VALMETRA.Measurement
                 _valmetraLookup.Add("event", VALMETRA_DefaultValues.VALMETRA_PrefixEvent);
                 // Context data and the prop prefix both map to "c". A prop key with its number
                 // stripped cannot be told apart from context data.
-                _valmetraLookup.Add("contextdata", VALMETRA_DefaultValues.VALMETRA_ContextData);
+                _valmetraLookup.Add(VALMETRA_DefaultValues.VALMETRA_ContextDataString, VALMETRA_DefaultValues.VALMETRA_ContextData);
                 _valmetraLookup.Add("lightprofileid", VALMETRA_DefaultValues.VALMETRA_LightProfileID);
                 _valmetraLookup.Add("lightstoreforseconds", VALMETRA_DefaultValues.VALMETRA_LightStoreForSeconds);
                 _valmetraLookup.Add("lightincrementby", VALMETRA_DefaultValues.VALMETRA_LightIncrementBy);
