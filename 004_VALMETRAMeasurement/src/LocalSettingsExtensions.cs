@@ -13,22 +13,12 @@ namespace VALMETRA.Measurement
 		/// </summary>
 		public static bool? GetBool(this ApplicationDataContainer settings, string key)
 		{
-			bool? value = (bool?)settings.Values[key];
-
-			if (value == null)
-				return null;
-
-			return value;
+			return (bool?)settings.Values[key];
 		}
 
 		public static int? GetInt(this ApplicationDataContainer settings, string key)
 		{
-			int? value = (int?)settings.Values[key];
-
-			if (value == null)
-				return null;
-
-			return value;
+			return (int?)settings.Values[key];
 		}
 
 		public static string GetString(this ApplicationDataContainer settings, string key)
