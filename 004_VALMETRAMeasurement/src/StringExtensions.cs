@@ -16,7 +16,7 @@ namespace VALMETRA.Measurement
                 return new List<string> ();
 
             var theArray = theString.Split(separator);
-            return theArray.Select(x => x.ToString()).ToList();
+            return theArray.ToList();
         }
 
         public static List<string> SplitIfNotNull(this string theString, string separator)
@@ -25,7 +25,7 @@ namespace VALMETRA.Measurement
                 return new List<string> ();
 
             var theArray = theString.Split(new string[] { separator }, StringSplitOptions.None);
-            return theArray.Select(x => x.ToString()).ToList();
+            return theArray.ToList();
         }
 
 		public static bool Contains(this string source, string stringToCheck, StringComparison comparison)
