@@ -27,7 +27,7 @@ namespace OzComponent
         private DBManager()
         {
             this.databaseId = JET_DBID.Nil;
-            this.databaseName = "revel_data.edb";
+            this.databaseName = DBConstants.DB_DATABSE_NAME_OZ;
             Api.JetCreateInstance(
                 out this.databaseInstance,
                 "PSExpress_Database_Instance");
@@ -145,9 +145,9 @@ namespace OzComponent
                 // transaction is left open and the tables are not re-created through this path in
                 // a consistent state.
                 Api.JetBeginTransaction(sessionId);
-                Api.JetDeleteTable(sessionId, this.databaseId, "revel_catalogs");
-                Api.JetDeleteTable(sessionId, this.databaseId, "revel_albums");
-                Api.JetDeleteTable(sessionId, this.databaseId, "revel_assets");
+                Api.JetDeleteTable(sessionId, this.databaseId, DBConstants.DB_TABLE_NAME_OZ_CATALOGS);
+                Api.JetDeleteTable(sessionId, this.databaseId, DBConstants.DB_TABLE_NAME_OZ_ALBUMS);
+                Api.JetDeleteTable(sessionId, this.databaseId, DBConstants.DB_TABLE_NAME_OZ_ASSETS);
                 Api.JetCommitTransaction(sessionId, CommitTransactionGrbit.None);
             }
             catch
@@ -201,9 +201,9 @@ namespace OzComponent
             JET_SESID sessionId = JET_SESID.Nil;
             try
             {
-                this.OpenTableDatabaseAndSession(out sessionId, "revel_catalogs", out tableTd, OpenTableGrbit.Updatable);
+                this.OpenTableDatabaseAndSession(out sessionId, DBConstants.DB_TABLE_NAME_OZ_CATALOGS, out tableTd, OpenTableGrbit.Updatable);
                 Api.JetBeginTransaction(sessionId);
-                Api.JetSetCurrentIndex(sessionId, tableTd, "IX_CATALOG_CATALOG_ID");
+                Api.JetSetCurrentIndex(sessionId, tableTd, DBConstants.DB_TABLE_INDEX_NAME_OZ_CATALOG_CATALOG_ID);
 
                 // Seek to first record.
                 Api.MakeKey(sessionId, tableTd, ozCatalogItem.CatalogId, Encoding.Unicode, MakeKeyGrbit.NewKey);
@@ -216,7 +216,7 @@ namespace OzComponent
                     // catalog with this id is updated.
                     using (var updt = new Update(sessionId, tableTd, JET_prep.Replace))
                     {
-                        Api.SetColumn(sessionId, tableTd, columnInfo["count_albums"], ozCatalogItem.AlbumCount);
+                        Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_CATALOG_ALBUM_COUNT], ozCatalogItem.AlbumCount);
                         updt.Save();
                     }
                 }
@@ -251,9 +251,9 @@ namespace OzComponent
             JET_SESID sessionId = JET_SESID.Nil;
             try
             {
-                this.OpenTableDatabaseAndSession(out sessionId, "revel_albums", out tableTd, OpenTableGrbit.Updatable);
+                this.OpenTableDatabaseAndSession(out sessionId, DBConstants.DB_TABLE_NAME_OZ_ALBUMS, out tableTd, OpenTableGrbit.Updatable);
                 Api.JetBeginTransaction(sessionId);
-                Api.JetSetCurrentIndex(sessionId, tableTd, "IX_ALBUM_ALBUM_ID");
+                Api.JetSetCurrentIndex(sessionId, tableTd, DBConstants.DB_TABLE_INDEX_NAME_OZ_ALBUM_ALBUM_ID);
 
                 // Seek to first record.
                 Api.MakeKey(sessionId, tableTd, albumItem.AlbumId, Encoding.Unicode, MakeKeyGrbit.NewKey);
@@ -273,8 +273,8 @@ namespace OzComponent
                         // values.
                         using (var updt = new Update(sessionId, tableTd, JET_prep.Replace))
                         {
-                            Api.SetColumn(sessionId, tableTd, columnInfo["album_thumb_path"], albumItem.ThumbAssetOzPath, Encoding.Unicode);
-                            Api.SetColumn(sessionId, tableTd, columnInfo["album_thumb_id"], albumItem.ThumbAssetId, Encoding.Unicode);
+                            Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_THUMB_PATH], albumItem.ThumbAssetOzPath, Encoding.Unicode);
+                            Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_THUMB_ID], albumItem.ThumbAssetId, Encoding.Unicode);
                             updt.Save();
                         }
                     }
@@ -309,9 +309,9 @@ namespace OzComponent
             JET_SESID sessionId = JET_SESID.Nil;
             try
             {
-                this.OpenTableDatabaseAndSession(out sessionId, "revel_albums", out tableTd, OpenTableGrbit.Updatable);
+                this.OpenTableDatabaseAndSession(out sessionId, DBConstants.DB_TABLE_NAME_OZ_ALBUMS, out tableTd, OpenTableGrbit.Updatable);
                 Api.JetBeginTransaction(sessionId);
-                Api.JetSetCurrentIndex(sessionId, tableTd, "IX_ALBUM_ALBUM_ID");
+                Api.JetSetCurrentIndex(sessionId, tableTd, DBConstants.DB_TABLE_INDEX_NAME_OZ_ALBUM_ALBUM_ID);
 
                 // Seek to first record.
                 Api.MakeKey(sessionId, tableTd, albumItem.AlbumId, Encoding.Unicode, MakeKeyGrbit.NewKey);
@@ -325,7 +325,7 @@ namespace OzComponent
                         IDictionary<string, JET_COLUMNID> columnInfo = Api.GetColumnDictionary(sessionId, tableTd);
                         using (var updt = new Update(sessionId, tableTd, JET_prep.Replace))
                         {
-                            Api.SetColumn(sessionId, tableTd, columnInfo["count_assets"], albumItem.CountOfAssets);
+                            Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_COUNT_OF_ASSETS], albumItem.CountOfAssets);
                             updt.Save();
                         }
                     }
@@ -363,9 +363,9 @@ namespace OzComponent
             JET_SESID sessionId = JET_SESID.Nil;
             try
             {
-                this.OpenTableDatabaseAndSession(out sessionId, "revel_assets", out tableTd, OpenTableGrbit.Updatable);
+                this.OpenTableDatabaseAndSession(out sessionId, DBConstants.DB_TABLE_NAME_OZ_ASSETS, out tableTd, OpenTableGrbit.Updatable);
                 Api.JetBeginTransaction(sessionId);
-                Api.JetSetCurrentIndex(sessionId, tableTd, "IX_ASSET_ASSET_ID");
+                Api.JetSetCurrentIndex(sessionId, tableTd, DBConstants.DB_TABLE_INDEX_NAME_OZ_ASSET_ASSET_ID);
 
                 // Seek to first record.
                 Api.MakeKey(sessionId, tableTd, assetId, Encoding.Unicode, MakeKeyGrbit.NewKey);
@@ -381,16 +381,16 @@ namespace OzComponent
                         do
                         {
                             IDictionary<string, JET_COLUMNID> columnInfo = Api.GetColumnDictionary(sessionId, tableTd);
-                            string tempAssetId = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["asset_id"]);
+                            string tempAssetId = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ASSET_ASSET_ID]);
                             // Equals is ordinal and case-sensitive. A row that the index matched
                             // but whose stored text differs in case is left unchanged.
                             if (tempAssetId.Equals(assetId))
                             {
                                 using (var updt = new Update(sessionId, tableTd, JET_prep.Replace))
                                 {
-                                    Api.SetColumn(sessionId, tableTd, columnInfo["updated_time"], lastUpdatedTime, Encoding.Unicode);
-                                    Api.SetColumn(sessionId, tableTd, columnInfo["rendition_144"], updated144ThumbPath, Encoding.Unicode);
-                                    Api.SetColumn(sessionId, tableTd, columnInfo["rendition_2X"], updated2XThumbPath, Encoding.Unicode);
+                                    Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ASSET_UPDATED_TIME], lastUpdatedTime, Encoding.Unicode);
+                                    Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ASSET_RENDITION_144], updated144ThumbPath, Encoding.Unicode);
+                                    Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ASSET_RENDITION_2X], updated2XThumbPath, Encoding.Unicode);
                                     updt.Save();
                                 }
                             }
@@ -428,9 +428,9 @@ namespace OzComponent
             JET_SESID sessionId = JET_SESID.Nil;
             try
             {
-                this.OpenTableDatabaseAndSession(out sessionId, "revel_catalogs", out tableTd, OpenTableGrbit.Updatable);
+                this.OpenTableDatabaseAndSession(out sessionId, DBConstants.DB_TABLE_NAME_OZ_CATALOGS, out tableTd, OpenTableGrbit.Updatable);
                 Api.JetBeginTransaction(sessionId);
-                Api.JetSetCurrentIndex(sessionId, tableTd, "IX_CATALOG_CATALOG_ID");
+                Api.JetSetCurrentIndex(sessionId, tableTd, DBConstants.DB_TABLE_INDEX_NAME_OZ_CATALOG_CATALOG_ID);
 
                 // Seek to first record.
                 Api.MakeKey(sessionId, tableTd, catalogItem.CatalogId, Encoding.Unicode, MakeKeyGrbit.NewKey);
@@ -441,7 +441,7 @@ namespace OzComponent
                     IDictionary<string, JET_COLUMNID> columnInfo = Api.GetColumnDictionary(sessionId, tableTd);
                     using (var updt = new Update(sessionId, tableTd, JET_prep.Replace))
                     {
-                        Api.SetColumn(sessionId, tableTd, columnInfo["album_url"], catalogItem.AlbumUrl, Encoding.Unicode);
+                        Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_CATALOG_ALBUM_URL], catalogItem.AlbumUrl, Encoding.Unicode);
                         updt.Save();
                     }
                 }
@@ -474,9 +474,9 @@ namespace OzComponent
             JET_SESID sessionId = JET_SESID.Nil;
             try
             {
-                this.OpenTableDatabaseAndSession(out sessionId, "revel_albums", out tableTd, OpenTableGrbit.Updatable);
+                this.OpenTableDatabaseAndSession(out sessionId, DBConstants.DB_TABLE_NAME_OZ_ALBUMS, out tableTd, OpenTableGrbit.Updatable);
                 Api.JetBeginTransaction(sessionId);
-                Api.JetSetCurrentIndex(sessionId, tableTd, "IX_ALBUM_ALBUM_ID");
+                Api.JetSetCurrentIndex(sessionId, tableTd, DBConstants.DB_TABLE_INDEX_NAME_OZ_ALBUM_ALBUM_ID);
 
                 // Seek to first record.
                 Api.MakeKey(sessionId, tableTd, albumItem.AlbumId, Encoding.Unicode, MakeKeyGrbit.NewKey);
@@ -490,7 +490,7 @@ namespace OzComponent
                         IDictionary<string, JET_COLUMNID> columnInfo = Api.GetColumnDictionary(sessionId, tableTd);
                         using (var updt = new Update(sessionId, tableTd, JET_prep.Replace))
                         {
-                            Api.SetColumn(sessionId, tableTd, columnInfo["next_url"], albumItem.NextUrl, Encoding.Unicode);
+                            Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_NEXT_URL], albumItem.NextUrl, Encoding.Unicode);
                             updt.Save();
                         }
                     }
@@ -533,7 +533,7 @@ namespace OzComponent
             JET_SESID sessionId = JET_SESID.Nil;
             try
             {
-                this.OpenTableDatabaseAndSession(out sessionId, "revel_assets", out tableIterator, OpenTableGrbit.ReadOnly);
+                this.OpenTableDatabaseAndSession(out sessionId, DBConstants.DB_TABLE_NAME_OZ_ASSETS, out tableIterator, OpenTableGrbit.ReadOnly);
                 Api.JetBeginTransaction(sessionId);
                 IDictionary<string, JET_COLUMNID> columnInfo = Api.GetColumnDictionary(sessionId, tableIterator);
                 retVal = new Dictionary<string, OzAsset>();
@@ -542,12 +542,12 @@ namespace OzComponent
                 Api.JetOpenTable(
                     sessionId,
                     this.databaseId,
-                    "revel_assets",
+                    DBConstants.DB_TABLE_NAME_OZ_ASSETS,
                     null,
                     0,
                     OpenTableGrbit.ReadOnly,
                     out catalogIndexTableTd);
-                Api.JetSetCurrentIndex(sessionId, catalogIndexTableTd, "IX_ASSET_CATALOG_ID");
+                Api.JetSetCurrentIndex(sessionId, catalogIndexTableTd, DBConstants.DB_TABLE_INDEX_NAME_OZ_ASSET_CATALOG_ID);
                 Api.MakeKey(sessionId, catalogIndexTableTd, catalogId, Encoding.Unicode, MakeKeyGrbit.NewKey);
                 // If no row matches, the seek result is ignored, and JetSetIndexRange on the next
                 // lines may then throw. The catch returns whatever retVal holds, which is an empty
@@ -561,12 +561,12 @@ namespace OzComponent
                 Api.JetOpenTable(
                     sessionId,
                     this.databaseId,
-                    "revel_assets",
+                    DBConstants.DB_TABLE_NAME_OZ_ASSETS,
                     null,
                     0,
                     OpenTableGrbit.ReadOnly,
                     out albumIndexTableTd);
-                Api.JetSetCurrentIndex(sessionId, albumIndexTableTd, "IX_ASSET_ALBUM_ID");
+                Api.JetSetCurrentIndex(sessionId, albumIndexTableTd, DBConstants.DB_TABLE_INDEX_NAME_OZ_ASSET_ALBUM_ID);
                 Api.MakeKey(sessionId, albumIndexTableTd, albumId, Encoding.Unicode, MakeKeyGrbit.NewKey);
                 Api.TrySeek(sessionId, albumIndexTableTd, SeekGrbit.SeekEQ);
                 Api.MakeKey(sessionId, albumIndexTableTd, albumId, Encoding.Unicode, MakeKeyGrbit.NewKey);
@@ -588,14 +588,14 @@ namespace OzComponent
                         // on this page.
                         index++;
                         OzAsset asset = new OzAsset();
-                        string assetId = Api.RetrieveColumnAsString(sessionId, tableIterator, columnInfo["asset_id"]);
-                        string createdTime = Api.RetrieveColumnAsString(sessionId, tableIterator, columnInfo["created_time"]);
-                        string updatedTime = Api.RetrieveColumnAsString(sessionId, tableIterator, columnInfo["updated_time"]);
-                        string subType = Api.RetrieveColumnAsString(sessionId, tableIterator, columnInfo["sub_type"]);
-                        int height = Api.RetrieveColumnAsInt32(sessionId, tableIterator, columnInfo["height"]).Value;
-                        int width = Api.RetrieveColumnAsInt32(sessionId, tableIterator, columnInfo["width"]).Value;
-                        string link144Rendition = Api.RetrieveColumnAsString(sessionId, tableIterator, columnInfo["rendition_144"]);
-                        string link2XRendition = Api.RetrieveColumnAsString(sessionId, tableIterator, columnInfo["rendition_2X"]);
+                        string assetId = Api.RetrieveColumnAsString(sessionId, tableIterator, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ASSET_ASSET_ID]);
+                        string createdTime = Api.RetrieveColumnAsString(sessionId, tableIterator, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ASSET_CREATED_TIME]);
+                        string updatedTime = Api.RetrieveColumnAsString(sessionId, tableIterator, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ASSET_UPDATED_TIME]);
+                        string subType = Api.RetrieveColumnAsString(sessionId, tableIterator, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ASSET_SUB_TYPE]);
+                        int height = Api.RetrieveColumnAsInt32(sessionId, tableIterator, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ASSET_ASSET_HEIGHT]).Value;
+                        int width = Api.RetrieveColumnAsInt32(sessionId, tableIterator, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ASSET_ASSET_WIDTH]).Value;
+                        string link144Rendition = Api.RetrieveColumnAsString(sessionId, tableIterator, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ASSET_RENDITION_144]);
+                        string link2XRendition = Api.RetrieveColumnAsString(sessionId, tableIterator, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ASSET_RENDITION_2X]);
                         asset.AssetId = assetId;
                         asset.CreatedTime = createdTime;
                         asset.UpdatedTime = updatedTime;
@@ -653,7 +653,7 @@ namespace OzComponent
             JET_SESID sessionId = JET_SESID.Nil;
             try
             {
-                this.OpenTableDatabaseAndSession(out sessionId, "revel_assets", out tableTd, OpenTableGrbit.Updatable);
+                this.OpenTableDatabaseAndSession(out sessionId, DBConstants.DB_TABLE_NAME_OZ_ASSETS, out tableTd, OpenTableGrbit.Updatable);
                 Api.JetBeginTransaction(sessionId);
                 IDictionary<string, JET_COLUMNID> columnInfo = Api.GetColumnDictionary(sessionId, tableTd);
                 foreach (string assetId in assetsInfo.Keys)
@@ -663,16 +663,16 @@ namespace OzComponent
                     // Adding the same list twice doubles the rows, which the readers then reduce
                     // by keeping the first of each id.
                     Api.JetPrepareUpdate(sessionId, tableTd, JET_prep.Insert);
-                    Api.SetColumn(sessionId, tableTd, columnInfo["album_id"], albumId, Encoding.Unicode);
-                    Api.SetColumn(sessionId, tableTd, columnInfo["catalog_id"], catalogId, Encoding.Unicode);
-                    Api.SetColumn(sessionId, tableTd, columnInfo["asset_id"], assetItem.AssetId, Encoding.Unicode);
-                    Api.SetColumn(sessionId, tableTd, columnInfo["created_time"], assetItem.CreatedTime, Encoding.Unicode);
-                    Api.SetColumn(sessionId, tableTd, columnInfo["updated_time"], assetItem.UpdatedTime, Encoding.Unicode);
-                    Api.SetColumn(sessionId, tableTd, columnInfo["rendition_144"], assetItem.Link144Rendition, Encoding.Unicode);
-                    Api.SetColumn(sessionId, tableTd, columnInfo["rendition_2X"], assetItem.Link2XRendition, Encoding.Unicode);
-                    Api.SetColumn(sessionId, tableTd, columnInfo["sub_type"], assetItem.SubType, Encoding.Unicode);
-                    Api.SetColumn(sessionId, tableTd, columnInfo["height"], assetItem.Height);
-                    Api.SetColumn(sessionId, tableTd, columnInfo["width"], assetItem.Width);
+                    Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ASSET_ALBUM_ID], albumId, Encoding.Unicode);
+                    Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ASSET_CATALOG_ID], catalogId, Encoding.Unicode);
+                    Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ASSET_ASSET_ID], assetItem.AssetId, Encoding.Unicode);
+                    Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ASSET_CREATED_TIME], assetItem.CreatedTime, Encoding.Unicode);
+                    Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ASSET_UPDATED_TIME], assetItem.UpdatedTime, Encoding.Unicode);
+                    Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ASSET_RENDITION_144], assetItem.Link144Rendition, Encoding.Unicode);
+                    Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ASSET_RENDITION_2X], assetItem.Link2XRendition, Encoding.Unicode);
+                    Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ASSET_SUB_TYPE], assetItem.SubType, Encoding.Unicode);
+                    Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ASSET_ASSET_HEIGHT], assetItem.Height);
+                    Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ASSET_ASSET_WIDTH], assetItem.Width);
                     // If one insert fails, the transaction is never committed and ending the
                     // session rolls it back. That leaves none of this batch in the table.
                     Api.JetUpdate(sessionId, tableTd);
@@ -718,9 +718,9 @@ namespace OzComponent
             JET_SESID sessionId = JET_SESID.Nil;
             try
             {
-                this.OpenTableDatabaseAndSession(out sessionId, "revel_albums", out tableTd, OpenTableGrbit.ReadOnly);
+                this.OpenTableDatabaseAndSession(out sessionId, DBConstants.DB_TABLE_NAME_OZ_ALBUMS, out tableTd, OpenTableGrbit.ReadOnly);
                 Api.JetBeginTransaction(sessionId);
-                Api.JetSetCurrentIndex(sessionId, tableTd, "IX_ALBUM_CATALOG_ID");
+                Api.JetSetCurrentIndex(sessionId, tableTd, DBConstants.DB_TABLE_INDEX_NAME_OZ_ALBUM_CATALOG_ID);
 
                 Api.MakeKey(sessionId, tableTd, catalogId, Encoding.Unicode, MakeKeyGrbit.NewKey);
 
@@ -738,18 +738,18 @@ namespace OzComponent
                         retVal = new Dictionary<string, OzAlbum>();
                         do
                         {
-                            string retrievedCatalogId = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["catalog_id"]);
+                            string retrievedCatalogId = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_CATALOG_ID]);
                             if (retrievedCatalogId.Equals(catalogId))
                             {
                                 OzAlbum albumItem = new OzAlbum();
-                                string albumId = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["album_id"]);
-                                string albumThumbId = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["album_thumb_id"]);
-                                string albumThumbPath = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["album_thumb_path"]);
-                                string albumName = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["album_name"]);
-                                string createdTime = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["created_time"]);
-                                string updatedTime = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["updated_time"]);
-                                string nextUrl = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["next_url"]);
-                                int countOfAssets = Api.RetrieveColumnAsInt32(sessionId, tableTd, columnInfo["count_assets"]).Value;
+                                string albumId = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_ALBUM_ID]);
+                                string albumThumbId = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_THUMB_ID]);
+                                string albumThumbPath = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_THUMB_PATH]);
+                                string albumName = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_ALBUM_NAME]);
+                                string createdTime = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_CREATED_TIME]);
+                                string updatedTime = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_UPDATED_TIME]);
+                                string nextUrl = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_NEXT_URL]);
+                                int countOfAssets = Api.RetrieveColumnAsInt32(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_COUNT_OF_ASSETS]).Value;
                                 albumItem.AlbumId = albumId;
                                 albumItem.ThumbAssetId = albumThumbId;
                                 albumItem.ThumbAssetOzPath = albumThumbPath;
@@ -804,9 +804,9 @@ namespace OzComponent
             JET_SESID sessionId = JET_SESID.Nil;
             try
             {
-                this.OpenTableDatabaseAndSession(out sessionId, "revel_albums", out tableTd, OpenTableGrbit.ReadOnly);
+                this.OpenTableDatabaseAndSession(out sessionId, DBConstants.DB_TABLE_NAME_OZ_ALBUMS, out tableTd, OpenTableGrbit.ReadOnly);
                 Api.JetBeginTransaction(sessionId);
-                Api.JetSetCurrentIndex(sessionId, tableTd, "IX_ALBUM_CATALOG_ID");
+                Api.JetSetCurrentIndex(sessionId, tableTd, DBConstants.DB_TABLE_INDEX_NAME_OZ_ALBUM_CATALOG_ID);
 
                 Api.MakeKey(sessionId, tableTd, catalogId, Encoding.Unicode, MakeKeyGrbit.NewKey);
 
@@ -822,7 +822,7 @@ namespace OzComponent
                         int index = 0;
                         do
                         {
-                            string retrievedCatalogId = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["catalog_id"]);
+                            string retrievedCatalogId = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_CATALOG_ID]);
                             // This equality test is case-sensitive. It re-checks the index match
                             // so that only exact catalogId rows count.
                             if (retrievedCatalogId.Equals(catalogId))
@@ -833,14 +833,14 @@ namespace OzComponent
                                 {
                                     index++;
                                     OzAlbum albumItem = new OzAlbum();
-                                    string albumId = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["album_id"]);
-                                    string albumThumbId = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["album_thumb_id"]);
-                                    string albumThumbPath = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["album_thumb_path"]);
-                                    string albumName = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["album_name"]);
-                                    string createdTime = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["created_time"]);
-                                    string updatedTime = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["updated_time"]);
-                                    string nextUrl = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["next_url"]);
-                                    int countOfAssets = Api.RetrieveColumnAsInt32(sessionId, tableTd, columnInfo["count_assets"]).Value;
+                                    string albumId = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_ALBUM_ID]);
+                                    string albumThumbId = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_THUMB_ID]);
+                                    string albumThumbPath = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_THUMB_PATH]);
+                                    string albumName = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_ALBUM_NAME]);
+                                    string createdTime = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_CREATED_TIME]);
+                                    string updatedTime = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_UPDATED_TIME]);
+                                    string nextUrl = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_NEXT_URL]);
+                                    int countOfAssets = Api.RetrieveColumnAsInt32(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_COUNT_OF_ASSETS]).Value;
                                     albumItem.AlbumId = albumId;
                                     albumItem.ThumbAssetId = albumThumbId;
                                     albumItem.ThumbAssetOzPath = albumThumbPath;
@@ -902,10 +902,10 @@ namespace OzComponent
             JET_SESID sessionId = JET_SESID.Nil;
             try
             {
-                this.OpenTableDatabaseAndSession(out sessionId, "revel_albums", out tableTd, OpenTableGrbit.Updatable);
+                this.OpenTableDatabaseAndSession(out sessionId, DBConstants.DB_TABLE_NAME_OZ_ALBUMS, out tableTd, OpenTableGrbit.Updatable);
                 Api.JetBeginTransaction(sessionId);
                 IDictionary<string, JET_COLUMNID> columnInfo = Api.GetColumnDictionary(sessionId, tableTd);
-                Api.JetSetCurrentIndex(sessionId, tableTd, "IX_ALBUM_ALBUM_ID");
+                Api.JetSetCurrentIndex(sessionId, tableTd, DBConstants.DB_TABLE_INDEX_NAME_OZ_ALBUM_ALBUM_ID);
                 foreach (string albumId in albumsInfo.Keys)
                 {
                     var albumItem = albumsInfo[albumId];
@@ -916,15 +916,15 @@ namespace OzComponent
                         continue;
                     }
                     Api.JetPrepareUpdate(sessionId, tableTd, JET_prep.Insert);
-                    Api.SetColumn(sessionId, tableTd, columnInfo["album_id"], albumItem.AlbumId, Encoding.Unicode);
-                    Api.SetColumn(sessionId, tableTd, columnInfo["album_thumb_id"], albumItem.ThumbAssetId, Encoding.Unicode);
-                    Api.SetColumn(sessionId, tableTd, columnInfo["album_thumb_path"], albumItem.ThumbAssetOzPath, Encoding.Unicode);
-                    Api.SetColumn(sessionId, tableTd, columnInfo["catalog_id"], catalogId, Encoding.Unicode);
-                    Api.SetColumn(sessionId, tableTd, columnInfo["album_name"], albumItem.AlbumName, Encoding.Unicode);
-                    Api.SetColumn(sessionId, tableTd, columnInfo["created_time"], albumItem.CreatedTime, Encoding.Unicode);
-                    Api.SetColumn(sessionId, tableTd, columnInfo["updated_time"], albumItem.UpdatedTime, Encoding.Unicode);
-                    Api.SetColumn(sessionId, tableTd, columnInfo["next_url"], albumItem.NextUrl, Encoding.Unicode);
-                    Api.SetColumn(sessionId, tableTd, columnInfo["count_assets"], albumItem.CountOfAssets);
+                    Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_ALBUM_ID], albumItem.AlbumId, Encoding.Unicode);
+                    Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_THUMB_ID], albumItem.ThumbAssetId, Encoding.Unicode);
+                    Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_THUMB_PATH], albumItem.ThumbAssetOzPath, Encoding.Unicode);
+                    Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_CATALOG_ID], catalogId, Encoding.Unicode);
+                    Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_ALBUM_NAME], albumItem.AlbumName, Encoding.Unicode);
+                    Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_CREATED_TIME], albumItem.CreatedTime, Encoding.Unicode);
+                    Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_UPDATED_TIME], albumItem.UpdatedTime, Encoding.Unicode);
+                    Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_NEXT_URL], albumItem.NextUrl, Encoding.Unicode);
+                    Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_COUNT_OF_ASSETS], albumItem.CountOfAssets);
                     Api.JetUpdate(sessionId, tableTd);
                 }
 
@@ -959,7 +959,7 @@ namespace OzComponent
             JET_SESID sessionId = JET_SESID.Nil;
             try
             {
-                this.OpenTableDatabaseAndSession(out sessionId, "revel_catalogs", out tableTd, OpenTableGrbit.ReadOnly);
+                this.OpenTableDatabaseAndSession(out sessionId, DBConstants.DB_TABLE_NAME_OZ_CATALOGS, out tableTd, OpenTableGrbit.ReadOnly);
                 Api.JetBeginTransaction(sessionId);
                 IDictionary<string, JET_COLUMNID> columnInfo = Api.GetColumnDictionary(sessionId, tableTd);
                 retVal = new Dictionary<string, OzCatalog>();
@@ -969,17 +969,17 @@ namespace OzComponent
                 do
                 {
                     OzCatalog catalogItem = new OzCatalog();
-                    string retrievedCatalogId = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["catalog_id"]);
-                    string retrievedCatalogName = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["catalog_name"]);
-                    string retrievedCreatedTime = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["created_time"]);
-                    string retrievedUpdatedTime = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["updated_time"]);
-                    string retrievedAssetUrl = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["asset_url"]);
-                    string retrievedAlbumUrl = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["album_url"]);
+                    string retrievedCatalogId = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_CATALOG_CATALOG_ID]);
+                    string retrievedCatalogName = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_CATALOG_CATALOG_NAME]);
+                    string retrievedCreatedTime = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_CATALOG_CREATED_TIME]);
+                    string retrievedUpdatedTime = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_CATALOG_UPDATED_TIME]);
+                    string retrievedAssetUrl = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_CATALOG_ASSET_URL]);
+                    string retrievedAlbumUrl = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_CATALOG_ALBUM_URL]);
                     // On the RetrieveColumnAsInt32 result, .Value throws if count_albums is null,
                     // because the column allows null. The catch then returns the catalogs read up
                     // to that point.
-                    int retrievedAlbumCount = Api.RetrieveColumnAsInt32(sessionId, tableTd, columnInfo["count_albums"]).Value;
-                    string retrievedSubType = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo["subtype"]);
+                    int retrievedAlbumCount = Api.RetrieveColumnAsInt32(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_CATALOG_ALBUM_COUNT]).Value;
+                    string retrievedSubType = Api.RetrieveColumnAsString(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_CATALOG_SUBTYPE]);
                     catalogItem.CatalogId = retrievedCatalogId;
                     catalogItem.CatalogName = retrievedCatalogName;
                     catalogItem.CreatedTime = retrievedCreatedTime;
@@ -1028,7 +1028,7 @@ namespace OzComponent
             JET_SESID sessionId = JET_SESID.Nil;
             try
             {
-                this.OpenTableDatabaseAndSession(out sessionId, "revel_catalogs", out tableTd, OpenTableGrbit.Updatable);
+                this.OpenTableDatabaseAndSession(out sessionId, DBConstants.DB_TABLE_NAME_OZ_CATALOGS, out tableTd, OpenTableGrbit.Updatable);
                 Api.JetBeginTransaction(sessionId);
                 IDictionary<string, JET_COLUMNID> columnInfo = Api.GetColumnDictionary(sessionId, tableTd);
                 foreach (string catalogId in catalogsInfo.Keys)
@@ -1036,14 +1036,14 @@ namespace OzComponent
                     var catalogItem = catalogsInfo[catalogId];
                     // An empty dictionary commits an empty transaction and writes nothing.
                     Api.JetPrepareUpdate(sessionId, tableTd, JET_prep.Insert);
-                    Api.SetColumn(sessionId, tableTd, columnInfo["catalog_id"], catalogItem.CatalogId, Encoding.Unicode);
-                    Api.SetColumn(sessionId, tableTd, columnInfo["catalog_name"], catalogItem.CatalogName, Encoding.Unicode);
-                    Api.SetColumn(sessionId, tableTd, columnInfo["created_time"], catalogItem.CreatedTime, Encoding.Unicode);
-                    Api.SetColumn(sessionId, tableTd, columnInfo["updated_time"], catalogItem.UpdatedTime, Encoding.Unicode);
-                    Api.SetColumn(sessionId, tableTd, columnInfo["asset_url"], catalogItem.AssetUrl, Encoding.Unicode);
-                    Api.SetColumn(sessionId, tableTd, columnInfo["album_url"], catalogItem.AlbumUrl, Encoding.Unicode);
-                    Api.SetColumn(sessionId, tableTd, columnInfo["subtype"], catalogItem.SubType, Encoding.Unicode);
-                    Api.SetColumn(sessionId, tableTd, columnInfo["count_albums"], catalogItem.AlbumCount);
+                    Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_CATALOG_CATALOG_ID], catalogItem.CatalogId, Encoding.Unicode);
+                    Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_CATALOG_CATALOG_NAME], catalogItem.CatalogName, Encoding.Unicode);
+                    Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_CATALOG_CREATED_TIME], catalogItem.CreatedTime, Encoding.Unicode);
+                    Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_CATALOG_UPDATED_TIME], catalogItem.UpdatedTime, Encoding.Unicode);
+                    Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_CATALOG_ASSET_URL], catalogItem.AssetUrl, Encoding.Unicode);
+                    Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_CATALOG_ALBUM_URL], catalogItem.AlbumUrl, Encoding.Unicode);
+                    Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_CATALOG_SUBTYPE], catalogItem.SubType, Encoding.Unicode);
+                    Api.SetColumn(sessionId, tableTd, columnInfo[DBConstants.DB_TABLE_COLUMN_NAME_OZ_CATALOG_ALBUM_COUNT], catalogItem.AlbumCount);
                     Api.JetUpdate(sessionId, tableTd);
                 }
 
@@ -1080,19 +1080,19 @@ namespace OzComponent
             try
             {
                 Api.JetBeginTransaction(createTableSessionId);
-                bool tableExists = this.CheckTableExists(createTableSessionId, "revel_catalogs");
+                bool tableExists = this.CheckTableExists(createTableSessionId, DBConstants.DB_TABLE_NAME_OZ_CATALOGS);
                 if (!tableExists)
                 {
                     revelCatalogTable = this.CreateTableRevelCatalog(createTableSessionId);
                 }
 
-                tableExists = this.CheckTableExists(createTableSessionId, "revel_albums");
+                tableExists = this.CheckTableExists(createTableSessionId, DBConstants.DB_TABLE_NAME_OZ_ALBUMS);
                 if (!tableExists)
                 {
                     revelAlbumTable = this.CreateTableRevelAlbum(createTableSessionId);
                 }
 
-                tableExists = this.CheckTableExists(createTableSessionId, "revel_assets");
+                tableExists = this.CheckTableExists(createTableSessionId, DBConstants.DB_TABLE_NAME_OZ_ASSETS);
                 if (!tableExists)
                 {
                     revelAssetTable = this.CreateTableRevelAsset(createTableSessionId);
@@ -1163,7 +1163,7 @@ namespace OzComponent
             Api.JetCreateTable(
                 sessionId,
                 this.databaseId,
-                "revel_catalogs",
+                DBConstants.DB_TABLE_NAME_OZ_CATALOGS,
                 0,
                 100,
                 out tableTd);
@@ -1173,7 +1173,7 @@ namespace OzComponent
             Api.JetAddColumn(
                 sessionId,
                 tableTd,
-                "catalog_id",
+                DBConstants.DB_TABLE_COLUMN_NAME_OZ_CATALOG_CATALOG_ID,
                 new JET_COLUMNDEF
                 {
                     coltyp = JET_coltyp.LongText,
@@ -1194,7 +1194,7 @@ namespace OzComponent
             Api.JetAddColumn(
                 sessionId,
                 tableTd,
-                "catalog_name",
+                DBConstants.DB_TABLE_COLUMN_NAME_OZ_CATALOG_CATALOG_NAME,
                 new JET_COLUMNDEF
                 {
                     coltyp = JET_coltyp.LongText,
@@ -1208,7 +1208,7 @@ namespace OzComponent
             Api.JetAddColumn(
                 sessionId,
                 tableTd,
-                "created_time",
+                DBConstants.DB_TABLE_COLUMN_NAME_OZ_CATALOG_CREATED_TIME,
                 new JET_COLUMNDEF
                 {
                     coltyp = JET_coltyp.LongText,
@@ -1222,7 +1222,7 @@ namespace OzComponent
             Api.JetAddColumn(
                 sessionId,
                 tableTd,
-                "updated_time",
+                DBConstants.DB_TABLE_COLUMN_NAME_OZ_CATALOG_UPDATED_TIME,
                 new JET_COLUMNDEF
                 {
                     coltyp = JET_coltyp.LongText,
@@ -1236,7 +1236,7 @@ namespace OzComponent
             Api.JetAddColumn(
                 sessionId,
                 tableTd,
-                "asset_url",
+                DBConstants.DB_TABLE_COLUMN_NAME_OZ_CATALOG_ASSET_URL,
                 new JET_COLUMNDEF
                 {
                     coltyp = JET_coltyp.LongText,
@@ -1250,7 +1250,7 @@ namespace OzComponent
             Api.JetAddColumn(
                 sessionId,
                 tableTd,
-                "album_url",
+                DBConstants.DB_TABLE_COLUMN_NAME_OZ_CATALOG_ALBUM_URL,
                 new JET_COLUMNDEF
                 {
                     coltyp = JET_coltyp.LongText,
@@ -1265,7 +1265,7 @@ namespace OzComponent
             Api.JetAddColumn(
                 sessionId,
                 tableTd,
-                "count_albums",
+                DBConstants.DB_TABLE_COLUMN_NAME_OZ_CATALOG_ALBUM_COUNT,
                 new JET_COLUMNDEF
                 {
                     coltyp = JET_coltyp.Long,
@@ -1278,7 +1278,7 @@ namespace OzComponent
             Api.JetAddColumn(
                 sessionId,
                 tableTd,
-                "subtype",
+                DBConstants.DB_TABLE_COLUMN_NAME_OZ_CATALOG_SUBTYPE,
                 new JET_COLUMNDEF
                 {
                     coltyp = JET_coltyp.LongText,
@@ -1296,7 +1296,7 @@ namespace OzComponent
             Api.JetCreateIndex(
                 sessionId,
                 tableTd,
-                "IX_CATALOG_CATALOG_ID",
+                DBConstants.DB_TABLE_INDEX_NAME_OZ_CATALOG_CATALOG_ID,
                 CreateIndexGrbit.IndexDisallowNull,
                 indexKeyDescription,
                 indexKeyDescription.Length,
@@ -1316,7 +1316,7 @@ namespace OzComponent
             Api.JetCreateTable(
                 sessionId,
                 this.databaseId,
-                "revel_albums",
+                DBConstants.DB_TABLE_NAME_OZ_ALBUMS,
                 0,
                 100,
                 out tableTd);
@@ -1332,7 +1332,7 @@ namespace OzComponent
             Api.JetAddColumn(
                 sessionId,
                 tableTd,
-                "album_id",
+                DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_ALBUM_ID,
                 new JET_COLUMNDEF
                 {
                     coltyp = JET_coltyp.LongText,
@@ -1349,7 +1349,7 @@ namespace OzComponent
             Api.JetAddColumn(
                 sessionId,
                 tableTd,
-                "album_thumb_id",
+                DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_THUMB_ID,
                 new JET_COLUMNDEF
                 {
                     coltyp = JET_coltyp.LongText,
@@ -1363,7 +1363,7 @@ namespace OzComponent
             Api.JetAddColumn(
                 sessionId,
                 tableTd,
-                "album_thumb_path",
+                DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_THUMB_PATH,
                 new JET_COLUMNDEF
                 {
                     coltyp = JET_coltyp.LongText,
@@ -1377,7 +1377,7 @@ namespace OzComponent
             Api.JetAddColumn(
                 sessionId,
                 tableTd,
-                "catalog_id",
+                DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_CATALOG_ID,
                 new JET_COLUMNDEF
                 {
                     coltyp = JET_coltyp.LongText,
@@ -1391,7 +1391,7 @@ namespace OzComponent
             Api.JetAddColumn(
                 sessionId,
                 tableTd,
-                "album_name",
+                DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_ALBUM_NAME,
                 new JET_COLUMNDEF
                 {
                     coltyp = JET_coltyp.LongText,
@@ -1405,7 +1405,7 @@ namespace OzComponent
             Api.JetAddColumn(
                 sessionId,
                 tableTd,
-                "created_time",
+                DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_CREATED_TIME,
                 new JET_COLUMNDEF
                 {
                     coltyp = JET_coltyp.LongText,
@@ -1419,7 +1419,7 @@ namespace OzComponent
             Api.JetAddColumn(
                 sessionId,
                 tableTd,
-                "updated_time",
+                DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_UPDATED_TIME,
                 new JET_COLUMNDEF
                 {
                     coltyp = JET_coltyp.LongText,
@@ -1433,7 +1433,7 @@ namespace OzComponent
             Api.JetAddColumn(
                 sessionId,
                 tableTd,
-                "next_url",
+                DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_NEXT_URL,
                 new JET_COLUMNDEF
                 {
                     coltyp = JET_coltyp.LongText,
@@ -1447,7 +1447,7 @@ namespace OzComponent
             Api.JetAddColumn(
                 sessionId,
                 tableTd,
-                "count_assets",
+                DBConstants.DB_TABLE_COLUMN_NAME_OZ_ALBUM_COUNT_OF_ASSETS,
                 new JET_COLUMNDEF
                 {
                     coltyp = JET_coltyp.Long,
@@ -1463,7 +1463,7 @@ namespace OzComponent
             Api.JetCreateIndex(
                 sessionId,
                 tableTd,
-                "IX_ALBUM_CATALOG_ID",
+                DBConstants.DB_TABLE_INDEX_NAME_OZ_ALBUM_CATALOG_ID,
                 CreateIndexGrbit.IndexDisallowNull,
                 indexKeyDescription,
                 indexKeyDescription.Length,
@@ -1476,7 +1476,7 @@ namespace OzComponent
             Api.JetCreateIndex(
                 sessionId,
                 tableTd,
-                "IX_ALBUM_ALBUM_ID",
+                DBConstants.DB_TABLE_INDEX_NAME_OZ_ALBUM_ALBUM_ID,
                 CreateIndexGrbit.IndexDisallowNull,
                 indexKeyDescription,
                 indexKeyDescription.Length,
@@ -1496,7 +1496,7 @@ namespace OzComponent
             Api.JetCreateTable(
                 sessionId,
                 this.databaseId,
-                "revel_assets",
+                DBConstants.DB_TABLE_NAME_OZ_ASSETS,
                 0,
                 100,
                 out tableTd);
@@ -1516,7 +1516,7 @@ namespace OzComponent
             Api.JetAddColumn(
                 sessionId,
                 tableTd,
-                "asset_id",
+                DBConstants.DB_TABLE_COLUMN_NAME_OZ_ASSET_ASSET_ID,
                 new JET_COLUMNDEF
                 {
                     coltyp = JET_coltyp.LongText,
@@ -1530,7 +1530,7 @@ namespace OzComponent
             Api.JetAddColumn(
                 sessionId,
                 tableTd,
-                "catalog_id",
+                DBConstants.DB_TABLE_COLUMN_NAME_OZ_ASSET_CATALOG_ID,
                 new JET_COLUMNDEF
                 {
                     coltyp = JET_coltyp.LongText,
@@ -1544,7 +1544,7 @@ namespace OzComponent
             Api.JetAddColumn(
                 sessionId,
                 tableTd,
-                "album_id",
+                DBConstants.DB_TABLE_COLUMN_NAME_OZ_ASSET_ALBUM_ID,
                 new JET_COLUMNDEF
                 {
                     coltyp = JET_coltyp.LongText,
@@ -1560,7 +1560,7 @@ namespace OzComponent
             Api.JetAddColumn(
                 sessionId,
                 tableTd,
-                "sub_type",
+                DBConstants.DB_TABLE_COLUMN_NAME_OZ_ASSET_SUB_TYPE,
                 new JET_COLUMNDEF
                 {
                     coltyp = JET_coltyp.Text,
@@ -1575,7 +1575,7 @@ namespace OzComponent
             Api.JetAddColumn(
                 sessionId,
                 tableTd,
-                "height",
+                DBConstants.DB_TABLE_COLUMN_NAME_OZ_ASSET_ASSET_HEIGHT,
                 new JET_COLUMNDEF
                 {
                     coltyp = JET_coltyp.Long,
@@ -1588,7 +1588,7 @@ namespace OzComponent
             Api.JetAddColumn(
                 sessionId,
                 tableTd,
-                "width",
+                DBConstants.DB_TABLE_COLUMN_NAME_OZ_ASSET_ASSET_WIDTH,
                 new JET_COLUMNDEF
                 {
                     coltyp = JET_coltyp.Long,
@@ -1602,7 +1602,7 @@ namespace OzComponent
             Api.JetAddColumn(
                 sessionId,
                 tableTd,
-                "rendition_144",
+                DBConstants.DB_TABLE_COLUMN_NAME_OZ_ASSET_RENDITION_144,
                 new JET_COLUMNDEF
                 {
                     coltyp = JET_coltyp.LongText,
@@ -1616,7 +1616,7 @@ namespace OzComponent
             Api.JetAddColumn(
                 sessionId,
                 tableTd,
-                "rendition_2X",
+                DBConstants.DB_TABLE_COLUMN_NAME_OZ_ASSET_RENDITION_2X,
                 new JET_COLUMNDEF
                 {
                     coltyp = JET_coltyp.LongText,
@@ -1630,7 +1630,7 @@ namespace OzComponent
             Api.JetAddColumn(
                 sessionId,
                 tableTd,
-                "created_time",
+                DBConstants.DB_TABLE_COLUMN_NAME_OZ_ASSET_CREATED_TIME,
                 new JET_COLUMNDEF
                 {
                     coltyp = JET_coltyp.LongText,
@@ -1644,7 +1644,7 @@ namespace OzComponent
             Api.JetAddColumn(
                 sessionId,
                 tableTd,
-                "updated_time",
+                DBConstants.DB_TABLE_COLUMN_NAME_OZ_ASSET_UPDATED_TIME,
                 new JET_COLUMNDEF
                 {
                     coltyp = JET_coltyp.LongText,
@@ -1660,7 +1660,7 @@ namespace OzComponent
             Api.JetCreateIndex(
                 sessionId,
                 tableTd,
-                "IX_ASSET_CATALOG_ID",
+                DBConstants.DB_TABLE_INDEX_NAME_OZ_ASSET_CATALOG_ID,
                 CreateIndexGrbit.IndexDisallowNull,
                 indexKeyDescription,
                 indexKeyDescription.Length,
@@ -1670,7 +1670,7 @@ namespace OzComponent
             Api.JetCreateIndex(
                 sessionId,
                 tableTd,
-                "IX_ASSET_ALBUM_ID",
+                DBConstants.DB_TABLE_INDEX_NAME_OZ_ASSET_ALBUM_ID,
                 CreateIndexGrbit.IndexDisallowNull,
                 indexKeyDescription,
                 indexKeyDescription.Length,
@@ -1682,7 +1682,7 @@ namespace OzComponent
             Api.JetCreateIndex(
                 sessionId,
                 tableTd,
-                "IX_ASSET_ASSET_ID",
+                DBConstants.DB_TABLE_INDEX_NAME_OZ_ASSET_ASSET_ID,
                 CreateIndexGrbit.IndexDisallowNull,
                 indexKeyDescription,
                 indexKeyDescription.Length,
