@@ -156,20 +156,20 @@ namespace OzComponent
                                 httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                             } else if (uploadStep.Equals("2"))//thumbnail
                             {
-                                httpContent.Headers.Add("Content-Type", "image/jpeg");
+                                httpContent.Headers.Add("Content-Type", OzConstants.IMAGE_MIME_TYPE_JPG_DESC);
                                 httpContent.Headers.Add("X-Rendition-Type", "144h");
                             } else if (uploadStep.Equals("3"))//medium(1024)
                             {
-                                httpContent.Headers.Add("Content-Type", "image/jpeg");
+                                httpContent.Headers.Add("Content-Type", OzConstants.IMAGE_MIME_TYPE_JPG_DESC);
                                 httpContent.Headers.Add("X-Rendition-Type", "1024");
                             } else if (uploadStep.Equals("4"))//thumbnail2x
                             {
-                                httpContent.Headers.Add("Content-Type", "image/jpeg");
+                                httpContent.Headers.Add("Content-Type", OzConstants.IMAGE_MIME_TYPE_JPG_DESC);
                                 httpContent.Headers.Add("X-Rendition-Type", "thumbnail2x");
                             }
                             else if (uploadStep.Equals("5"))//master
                             {
-                                httpContent.Headers.Add("Content-Type", "image/jpeg");
+                                httpContent.Headers.Add("Content-Type", OzConstants.IMAGE_MIME_TYPE_JPG_DESC);
                             }
 
                         }

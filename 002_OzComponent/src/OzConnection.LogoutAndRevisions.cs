@@ -177,10 +177,10 @@ namespace OzComponent
             // Standard OAuth refresh-token grant, sent as form parameters with the client
             // credentials.
             Dictionary<string, string> queryParameters = new Dictionary<string, string>();
-            queryParameters.Add("grant_type", "refresh_token");
+            queryParameters.Add(OzConstants.OZ_AUTHORIZATOIN_PARAMETERS_GRANT_TYPE, "refresh_token");
             queryParameters.Add("refresh_token", mRefreshToken);
-            queryParameters.Add("client_id", ozClientId);
-            queryParameters.Add("client_secret", ozClientSecret);
+            queryParameters.Add(OzConstants.OZ_AUTHORIZATOIN_PARAMETERS_CLIENT_ID, ozClientId);
+            queryParameters.Add(OzConstants.OZ_AUTHORIZATOIN_PARAMETERS_CLIENT_SECRET, ozClientSecret);
 
 
             NetworkManager.GetInstance().SendPostRequest(refreshTokenURL, queryParameters, HandleRefreshAccessTokenOzResponse, stateInfo);
@@ -239,7 +239,7 @@ namespace OzComponent
             if (res == true)
             {
                 //Need to handle OZ error
-                int retryCount = 3;
+                int retryCount = MAXSHARERETRYCOUNT;
 
                 if (stateInfo.ContainsKey("RETRY_COUNT"))
                 {
@@ -528,7 +528,7 @@ namespace OzComponent
 
 
 
-                int retryCount = 3;
+                int retryCount = MAXSHARERETRYCOUNT;
 
                 if (stateInfo.ContainsKey("RETRY_COUNT"))
                 {
@@ -599,7 +599,7 @@ namespace OzComponent
             if (res == true)
             {
                 //Need to handle OZ error
-                int retryCount = 3;
+                int retryCount = MAXSHARERETRYCOUNT;
 
                 if (stateInfo.ContainsKey("RETRY_COUNT"))
                 {
@@ -668,7 +668,7 @@ namespace OzComponent
             if (res == true)
             {
                 //Need to handle OZ error
-                int retryCount = 3;
+                int retryCount = MAXSHARERETRYCOUNT;
 
                 if (stateInfo.ContainsKey("RETRY_COUNT"))
                 {
@@ -738,7 +738,7 @@ namespace OzComponent
             if (res == true)
             {
                 //Need to handle OZ error
-                int retryCount = 3;
+                int retryCount = MAXSHARERETRYCOUNT;
 
                 if (stateInfo.ContainsKey("RETRY_COUNT"))
                 {

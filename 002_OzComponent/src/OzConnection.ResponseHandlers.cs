@@ -57,23 +57,23 @@ namespace OzComponent
 				// optional and is passed on as null when it is absent.
 				JsonValue jsonValue = JsonValue.Parse(content.Substring(13));
 				JsonObject payload = null;
-				bool hasPayload = jsonValue.GetObject().ContainsKey("payload");
+				bool hasPayload = jsonValue.GetObject().ContainsKey(OzConstants.ASSET_INFO_ASSET_PAYLOAD);
 				if (hasPayload)
 				{
-					payload = jsonValue.GetObject().GetNamedObject("payload");
+					payload = jsonValue.GetObject().GetNamedObject(OzConstants.ASSET_INFO_ASSET_PAYLOAD);
 				}
-				JsonObject links = jsonValue.GetObject().GetNamedObject("links");
+				JsonObject links = jsonValue.GetObject().GetNamedObject(OzConstants.ASSET_INFO_ASSET_LINKS);
 				string masterAssetId = null;
 				string revisionAssetId = null;
-				bool hasLatestRevision = (jsonValue.GetObject().GetNamedObject("links").GetObject().ContainsKey("/rels/latest_revision") && jsonValue.GetObject().GetNamedObject("links").GetObject().GetNamedObject("/rels/latest_revision") != null);
+				bool hasLatestRevision = (jsonValue.GetObject().GetNamedObject(OzConstants.ASSET_INFO_ASSET_LINKS).GetObject().ContainsKey(OzConstants.ASSET_INFO_ASSET_LINKS_LATEST_REVISION) && jsonValue.GetObject().GetNamedObject(OzConstants.ASSET_INFO_ASSET_LINKS).GetObject().GetNamedObject(OzConstants.ASSET_INFO_ASSET_LINKS_LATEST_REVISION) != null);
 				if (hasLatestRevision)
 				{
-					revisionAssetId = jsonValue.GetObject().GetNamedObject("links").GetObject().GetNamedObject("/rels/latest_revision").GetNamedString(OzConstants.ASSET_INFO_ASSET_LINKS_HREF);
+					revisionAssetId = jsonValue.GetObject().GetNamedObject(OzConstants.ASSET_INFO_ASSET_LINKS).GetObject().GetNamedObject(OzConstants.ASSET_INFO_ASSET_LINKS_LATEST_REVISION).GetNamedString(OzConstants.ASSET_INFO_ASSET_LINKS_HREF);
 				}
-				bool hasMaster = (jsonValue.GetObject().GetNamedObject("links").GetObject().ContainsKey(OzConstants.ASSET_INFO_ASSET_LINKS_MASTER) && jsonValue.GetObject().GetNamedObject("links").GetObject().GetNamedObject(OzConstants.ASSET_INFO_ASSET_LINKS_MASTER) != null);
+				bool hasMaster = (jsonValue.GetObject().GetNamedObject(OzConstants.ASSET_INFO_ASSET_LINKS).GetObject().ContainsKey(OzConstants.ASSET_INFO_ASSET_LINKS_MASTER) && jsonValue.GetObject().GetNamedObject(OzConstants.ASSET_INFO_ASSET_LINKS).GetObject().GetNamedObject(OzConstants.ASSET_INFO_ASSET_LINKS_MASTER) != null);
 				if (hasMaster)
 				{
-					masterAssetId = jsonValue.GetObject().GetNamedObject("links").GetObject().GetNamedObject(OzConstants.ASSET_INFO_ASSET_LINKS_MASTER).GetNamedString(OzConstants.ASSET_INFO_ASSET_LINKS_HREF);
+					masterAssetId = jsonValue.GetObject().GetNamedObject(OzConstants.ASSET_INFO_ASSET_LINKS).GetObject().GetNamedObject(OzConstants.ASSET_INFO_ASSET_LINKS_MASTER).GetNamedString(OzConstants.ASSET_INFO_ASSET_LINKS_HREF);
 				}
 				// Only the links are read into the share properties. "OZ_ASSET_ID" always gets the
 				// requested id from the state, not the "_id" returned by the server.
@@ -434,8 +434,8 @@ namespace OzComponent
 			{
 				Dictionary<string, string> dictionary = new Dictionary<string, string>();
 				dictionary.Add("access_token", this.mAccessToken);
-				dictionary.Add("client_id", this.ozClientId);
-				dictionary.Add("client_secret", this.ozClientSecret);
+				dictionary.Add(OzConstants.OZ_AUTHORIZATOIN_PARAMETERS_CLIENT_ID, this.ozClientId);
+				dictionary.Add(OzConstants.OZ_AUTHORIZATOIN_PARAMETERS_CLIENT_SECRET, this.ozClientSecret);
 				string url = this.mIMSBaseURL + "/ims/exchange/access_token";
 				NetworkManager.GetInstance().SendPostRequest(url, dictionary, new Action<HttpResponseMessage, Dictionary<string, object>>(this.HandleIMSExchangeForAccessTokenResponse), null);
 			}
@@ -499,7 +499,7 @@ namespace OzComponent
 			}
 			string facebookToken = jsonValue.GetObject().GetNamedString("facebook_token");
 			FBConnection.GetInstance().DeleteAllCredentials();
-			ApplicationUtils.StoreSecurePassword("FacebookInApp", "FacebookInApp", facebookToken);
+			ApplicationUtils.StoreSecurePassword(OzConstants.FACEBOOK_ACCESSTOKEN_RESOURCE, OzConstants.FACEBOOK_ACCESSTOKEN_RESOURCE, facebookToken);
 		}
 
 		private void HandleRefreshAccessTokenOzResponse(HttpResponseMessage response, IDictionary<string, object> stateInfo)

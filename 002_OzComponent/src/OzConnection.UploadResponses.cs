@@ -59,11 +59,11 @@ namespace OzComponent
                 // before parsing. For example, "while (1) {} " is exactly 13 characters, and the
                 // text after it starts at the opening brace.
                 var jsonResponse = JsonValue.Parse(responseString.Substring(13));
-                if (jsonResponse.GetObject().ContainsKey("payload"))
+                if (jsonResponse.GetObject().ContainsKey(OzConstants.ASSET_INFO_ASSET_PAYLOAD))
                 {
-                    var jsonPayload = jsonResponse.GetObject().GetNamedObject("payload");
+                    var jsonPayload = jsonResponse.GetObject().GetNamedObject(OzConstants.ASSET_INFO_ASSET_PAYLOAD);
                 }
-                JsonObject links = jsonResponse.GetObject().GetNamedObject("links");
+                JsonObject links = jsonResponse.GetObject().GetNamedObject(OzConstants.ASSET_INFO_ASSET_LINKS);
 
                 string rendition2XLink = null;
                 string rendition144Link = null;

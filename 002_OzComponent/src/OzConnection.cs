@@ -235,11 +235,11 @@ namespace OzComponent
         /// </summary>
         public void UpdateServerUrls()
         {
-            string strServer = ApplicationSettings.GetApplicationSettingsStringForKey("OZ_SERVER_URL", "api.photocatalog.example");
+            string strServer = ApplicationSettings.GetApplicationSettingsStringForKey(OzConstants.SETTINGOZSERVERURL, "api.photocatalog.example");
             
             mAPIRootURL = "https://" + strServer;
             mAPIBaseURL = mAPIRootURL + "/v1.0";
-            mIMSBaseURL = "https://" + ApplicationSettings.GetApplicationSettingsStringForKey("IMS_SERVER_URL", "ims.signin.example");
+            mIMSBaseURL = "https://" + ApplicationSettings.GetApplicationSettingsStringForKey(OzConstants.SETTINGIMSSERVERURL, "ims.signin.example");
 
             // The comparison is exact and case-sensitive, so a host that differs only in case or
             // has a trailing slash selects the staging credentials.
