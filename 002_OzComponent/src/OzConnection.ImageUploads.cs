@@ -68,7 +68,7 @@ namespace OzComponent {
             {
                 StreamContent content = new StreamContent(stream);
 
-                NetworkManager.GetInstance().SendPutRequest(url, content, new Action<System.Net.Http.HttpResponseMessage, System.Collections.Generic.Dictionary<string, object>>(this.HandleUploadMasterImageToRevelOzResponse), userData);
+                NetworkManager.GetInstance().SendPutRequest(url, content, this.HandleUploadMasterImageToRevelOzResponse, userData);
             }
             else if (EventRegistrationTokenTable<ShareCompletionHandler>.GetOrCreateEventRegistrationTokenTable(ref shareCompletionHandlerTokens).InvocationList != null)
             {
@@ -127,7 +127,7 @@ namespace OzComponent {
             if (stream != null)
             {
                 StreamContent content = new StreamContent(stream);
-                NetworkManager.GetInstance().SendPutRequest(renditionUrl, content, new Action<System.Net.Http.HttpResponseMessage, System.Collections.Generic.Dictionary<string, object>>(this.HandleUpload144HImageToRevelOzResponse), userData);
+                NetworkManager.GetInstance().SendPutRequest(renditionUrl, content, this.HandleUpload144HImageToRevelOzResponse, userData);
             }
             else if (EventRegistrationTokenTable<ShareCompletionHandler>.GetOrCreateEventRegistrationTokenTable(ref shareCompletionHandlerTokens).InvocationList != null)
             {
@@ -184,9 +184,9 @@ namespace OzComponent {
                 // master upload handler instead of back to this handler. Steps 4 and 5 are then
                 // the only steps that follow.
                 if (stateInfo.ContainsKey("updateImage"))
-                    NetworkManager.GetInstance().SendPutRequest(renditionUrl, content, new Action<System.Net.Http.HttpResponseMessage, System.Collections.Generic.Dictionary<string, object>>(this.HandleUploadMasterImageToRevelOzResponse), userData);
+                    NetworkManager.GetInstance().SendPutRequest(renditionUrl, content, this.HandleUploadMasterImageToRevelOzResponse, userData);
                 else
-                    NetworkManager.GetInstance().SendPutRequest(renditionUrl, content, new Action<System.Net.Http.HttpResponseMessage, System.Collections.Generic.Dictionary<string, object>>(this.HandleUpload1024ImageToRevelOzResponse), userData);
+                    NetworkManager.GetInstance().SendPutRequest(renditionUrl, content, this.HandleUpload1024ImageToRevelOzResponse, userData);
             }
             else if (EventRegistrationTokenTable<ShareCompletionHandler>.GetOrCreateEventRegistrationTokenTable(ref shareCompletionHandlerTokens).InvocationList != null)
             {
@@ -235,7 +235,7 @@ namespace OzComponent {
             if (stream != null)
             {
                 StreamContent content = new StreamContent(stream);
-                NetworkManager.GetInstance().SendPutRequest(renditionUrl, content, new Action<System.Net.Http.HttpResponseMessage, System.Collections.Generic.Dictionary<string, object>>(this.HandleUpload2xthumbnailImageToRevelOzResponse), userData);
+                NetworkManager.GetInstance().SendPutRequest(renditionUrl, content, this.HandleUpload2xthumbnailImageToRevelOzResponse, userData);
             }
             else if (EventRegistrationTokenTable<ShareCompletionHandler>.GetOrCreateEventRegistrationTokenTable(ref shareCompletionHandlerTokens).InvocationList != null)
             {

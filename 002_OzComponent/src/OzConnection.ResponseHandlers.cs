@@ -437,7 +437,7 @@ namespace OzComponent
 				dictionary.Add(OzConstants.OZ_AUTHORIZATOIN_PARAMETERS_CLIENT_ID, this.ozClientId);
 				dictionary.Add(OzConstants.OZ_AUTHORIZATOIN_PARAMETERS_CLIENT_SECRET, this.ozClientSecret);
 				string url = this.mIMSBaseURL + "/ims/exchange/access_token";
-				NetworkManager.GetInstance().SendPostRequest(url, dictionary, new Action<HttpResponseMessage, Dictionary<string, object>>(this.HandleIMSExchangeForAccessTokenResponse), null);
+				NetworkManager.GetInstance().SendPostRequest(url, dictionary, this.HandleIMSExchangeForAccessTokenResponse, null);
 			}
 		}
 
@@ -451,7 +451,7 @@ namespace OzComponent
 				"&token=",
 				this.mAccessToken
 			});
-			NetworkManager.GetInstance().SendGetRequest(url, new Action<HttpResponseMessage, Dictionary<string, object>>(this.HandleValidateAndRefreshCurrentAccessTokenOzResponse), null);
+			NetworkManager.GetInstance().SendGetRequest(url, this.HandleValidateAndRefreshCurrentAccessTokenOzResponse, null);
 		}
 
 		private void HandleValidateAndRefreshCurrentAccessTokenOzResponse(HttpResponseMessage response, IDictionary<string, object> stateInfo)

@@ -92,7 +92,7 @@ namespace OzComponent
                     string appendUrl = mIMSBaseURL + "/ims/token/v1";
                     // The request is started without being awaited, so the method returns before
                     // the token response arrives and HandleLoginOzResponse reports the outcome.
-                    NetworkManager.GetInstance().SendPostRequest(appendUrl, dictionary2, new Action<HttpResponseMessage, Dictionary<string, object>>(HandleLoginOzResponse), dictionary);
+                    NetworkManager.GetInstance().SendPostRequest(appendUrl, dictionary2, HandleLoginOzResponse, dictionary);
                 }
                 else if (authResult.ResponseStatus == WebAuthenticationStatus.ErrorHttp)
                 {
@@ -169,7 +169,7 @@ namespace OzComponent
             if (imageStream != null)
             {
                 HttpContent content = new StreamContent(imageStream);
-                NetworkManager.GetInstance().SendPutRequest(renditionUrl, content, new Action<HttpResponseMessage, Dictionary<string, object>>(HandleNewAssetRevisionOnOzUpload2xthumbnailRendition), requestParams);
+                NetworkManager.GetInstance().SendPutRequest(renditionUrl, content, HandleNewAssetRevisionOnOzUpload2xthumbnailRendition, requestParams);
             }
             else if (EventRegistrationTokenTable<ShareCompletionHandler>.GetOrCreateEventRegistrationTokenTable(ref shareCompletionHandlerTokens).InvocationList != null)
             {
@@ -213,7 +213,7 @@ namespace OzComponent
             if (imageStream != null)
             {
                 HttpContent content = new StreamContent(imageStream);
-                NetworkManager.GetInstance().SendPutRequest(renditionUrl, content, new Action<HttpResponseMessage, Dictionary<string, object>>(HandleNewAssetRevisionOnOzUpload144HRendition), requestParams);
+                NetworkManager.GetInstance().SendPutRequest(renditionUrl, content, HandleNewAssetRevisionOnOzUpload144HRendition, requestParams);
             }
             else if (EventRegistrationTokenTable<ShareCompletionHandler>.GetOrCreateEventRegistrationTokenTable(ref shareCompletionHandlerTokens).InvocationList != null)
             {

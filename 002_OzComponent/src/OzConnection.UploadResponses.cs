@@ -37,8 +37,8 @@ namespace OzComponent
                     if (tempLoadAssetInfoEvent != null)
                         tempLoadAssetInfoEvent(
                             (String)stateInfo["assetId"],
-                            (JsonObject)null,
-                            (JsonObject)null,
+                            null,
+                            null,
                             (String)stateInfo["imageFilePath"]
                             );
                     return;
@@ -499,15 +499,15 @@ namespace OzComponent
             string apiUrl = mAPIBaseURL + "/catalogs/" + catalogId + "/assets/" + assetIdStr + "/revisions/" + revisionIdStr;
 
 
-            string captureDateStr = (string)sharePropertyInfo["CAPTURE_TIME"];
-            string imageWidthStr = (string)sharePropertyInfo["IMAGE_WIDTH"]; ;
-            string imageHeightStr = (string)sharePropertyInfo["IMAGE_HEIGHT"];
+            string captureDateStr = sharePropertyInfo["CAPTURE_TIME"];
+            string imageWidthStr = sharePropertyInfo["IMAGE_WIDTH"];
+            string imageHeightStr = sharePropertyInfo["IMAGE_HEIGHT"];
             string jsonSha256Value = null;
             // If no SHA256 entry exists, the value stays null and is concatenated into the JSON as
             // an empty string.
             if (sharePropertyInfo.ContainsKey("SHA256"))
             {
-                jsonSha256Value = (string)sharePropertyInfo["SHA256"];
+                jsonSha256Value = sharePropertyInfo["SHA256"];
             }
 
             DateTimeOffset serverTimeOffset = DateTimeOffset.Now;

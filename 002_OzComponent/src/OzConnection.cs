@@ -323,7 +323,7 @@ namespace OzComponent
         public void CreateDefaultCatalog()
         {
             Dictionary<string, object> httpCallbackParam = new Dictionary<string, object>();
-            httpCallbackParam.Add("accessToken" as string, mAccessToken);
+            httpCallbackParam.Add("accessToken", mAccessToken);
 
             String adobeUUID = Guid.NewGuid().ToString("N");
             // The name is written as a JSON string, so a first name with a quote or backslash
@@ -346,12 +346,12 @@ namespace OzComponent
         public void LoadAssetInformation(String catalogId, String assetId, String imageFilePath)
         {
             Dictionary<string, object> httpCallbackParam = new Dictionary<string, object>();
-            httpCallbackParam.Add("accessToken" as string, mAccessToken);
-            httpCallbackParam.Add("catalogId" as string, catalogId);
-            httpCallbackParam.Add("assetId" as string, assetId);
+            httpCallbackParam.Add("accessToken", mAccessToken);
+            httpCallbackParam.Add("catalogId", catalogId);
+            httpCallbackParam.Add("assetId", assetId);
             if (imageFilePath != null)
             {
-                httpCallbackParam.Add("imageFilePath" as string, imageFilePath);
+                httpCallbackParam.Add("imageFilePath", imageFilePath);
             }
 
             string path = mAPIBaseURL + "/catalogs/" + catalogId + "/assets/" + assetId;
@@ -365,9 +365,9 @@ namespace OzComponent
         public void LoadAssetInformation(String catalogId, String assetId)
         {
             Dictionary<string, object> httpCallbackParam = new Dictionary<string, object>();
-            httpCallbackParam.Add("accessToken" as string, mAccessToken);
-            httpCallbackParam.Add("catalogId" as string, catalogId);
-            httpCallbackParam.Add("assetId" as string, assetId);
+            httpCallbackParam.Add("accessToken", mAccessToken);
+            httpCallbackParam.Add("catalogId", catalogId);
+            httpCallbackParam.Add("assetId", assetId);
 
             string path = mAPIBaseURL + "/catalogs/" + catalogId + "/assets/" + assetId;
             NetworkManager.GetInstance().SendGetRequest(path, UpdateDBAssetAfterUpload, httpCallbackParam);
@@ -376,11 +376,11 @@ namespace OzComponent
         public void LoadAssetInformation(String catalogId, String assetId, String shareId, IDictionary<String, String> shareProperties)
         {
             Dictionary<string, object> httpCallbackParam = new Dictionary<string, object>();
-            httpCallbackParam.Add("accessToken" as string, mAccessToken);
-            httpCallbackParam.Add("catalogId" as string, catalogId);
-            httpCallbackParam.Add("assetId" as string, assetId);
-            httpCallbackParam.Add("shareProperties" as string, shareProperties);
-            httpCallbackParam.Add("shareId" as string, shareId);
+            httpCallbackParam.Add("accessToken", mAccessToken);
+            httpCallbackParam.Add("catalogId", catalogId);
+            httpCallbackParam.Add("assetId", assetId);
+            httpCallbackParam.Add("shareProperties", shareProperties);
+            httpCallbackParam.Add("shareId", shareId);
 
             string path = mAPIBaseURL + "/catalogs/" + catalogId + "/assets/" + assetId;
             NetworkManager.GetInstance().SendGetRequest(path, HandleLoadAssetInformationOzResponse, httpCallbackParam);
@@ -389,9 +389,9 @@ namespace OzComponent
         public void LoadAlbumInformation(OzAlbum albumItem, String catalogId)
         {
             Dictionary<string, object> httpCallbackParam = new Dictionary<string, object>();
-            httpCallbackParam.Add("albumItem" as string, albumItem);
-            httpCallbackParam.Add("accessToken" as string, mAccessToken);
-            httpCallbackParam.Add("catalogId" as string, catalogId);
+            httpCallbackParam.Add("albumItem", albumItem);
+            httpCallbackParam.Add("accessToken", mAccessToken);
+            httpCallbackParam.Add("catalogId", catalogId);
 
             // NextUrl is expected to have no query string already, because "?limit=1&subtype=jpeg"
             // is appended directly.
@@ -402,9 +402,9 @@ namespace OzComponent
         public void LoadAlbumCountInformation(OzAlbum albumItem, String catalogId)
         {
             Dictionary<string, object> httpCallbackParam = new Dictionary<string, object>();
-            httpCallbackParam.Add("albumItem" as string, albumItem);
-            httpCallbackParam.Add("accessToken" as string, mAccessToken);
-            httpCallbackParam.Add("catalogId" as string, catalogId);
+            httpCallbackParam.Add("albumItem", albumItem);
+            httpCallbackParam.Add("accessToken", mAccessToken);
+            httpCallbackParam.Add("catalogId", catalogId);
 
             string path = mAPIBaseURL + "/catalogs/" + catalogId + "/albums/" + albumItem.AlbumId + "/assets/count";
             NetworkManager.GetInstance().SendGetRequest(path, HandleLoadAlbumCountInformationOzResponse, httpCallbackParam);
@@ -417,9 +417,9 @@ namespace OzComponent
         public void LoadCatalogAssetCountInformation(OzAlbum albumItem, String catalogId)
         {
             Dictionary<string, object> httpCallbackParam = new Dictionary<string, object>();
-            httpCallbackParam.Add("albumItem" as string, albumItem);
-            httpCallbackParam.Add("accessToken" as string, mAccessToken);
-            httpCallbackParam.Add("catalogId" as string, catalogId);
+            httpCallbackParam.Add("albumItem", albumItem);
+            httpCallbackParam.Add("accessToken", mAccessToken);
+            httpCallbackParam.Add("catalogId", catalogId);
 
             string path = mAPIBaseURL + "/catalogs/" + catalogId + "/assets/count";
             NetworkManager.GetInstance().SendGetRequest(path, HandleLoadAlbumCountInformationOzResponse, httpCallbackParam);
@@ -435,9 +435,9 @@ namespace OzComponent
             String fileName = assetId + "_" + renditionType;
 
             Dictionary<string, object> httpCallbackParam = new Dictionary<string, object>();
-            httpCallbackParam.Add("fileName" as string, fileName);
-            httpCallbackParam.Add("assetId" as string, assetId);
-            httpCallbackParam.Add("accessToken" as string, mAccessToken);
+            httpCallbackParam.Add("fileName", fileName);
+            httpCallbackParam.Add("assetId", assetId);
+            httpCallbackParam.Add("accessToken", mAccessToken);
 
             // assetRelativeUri is appended to the API root, not the versioned base, so it must
             // start with "/" and carry any version segment itself.
