@@ -55,7 +55,7 @@ namespace OzComponent
         /// Completion handler for every queued download; it frees a slot, forwards to the caller's
         /// own callback stored in stateInfo, then drains more of the queue.
         /// </summary>
-        private void test(HttpResponseMessage response, Dictionary<string, object> stateInfo)
+        private void HandleDownloadCompleted(HttpResponseMessage response, Dictionary<string, object> stateInfo)
         {
             lock (syncObject)
             {
@@ -108,7 +108,7 @@ namespace OzComponent
                         task.StateInfo.Add("IMAGE_DOWNLOAD_COMPLETE", task.CallBack);
                         // SendGetRequest returns without calling back when the same URL is already
                         // active, so a duplicate URL yields no completion for this task.
-                        NetworkManager.GetInstance().SendGetRequest(task.Url, test, task.StateInfo);
+                        NetworkManager.GetInstance().SendGetRequest(task.Url, HandleDownloadCompleted, task.StateInfo);
                         pendingRequests.RemoveAt(0);
                     }
                 }

@@ -304,35 +304,35 @@ namespace OzComponent {
                  
                  JsonArray catalogs = root.GetObject().GetNamedArray(OzConstants.CATALOG_INFO_CATALOG_GROUP);
                 
-                 foreach (JsonValue var in catalogs)
+                 foreach (JsonValue catalogValue in catalogs)
                  {
                   
-                  OzCatalog cfr = new OzCatalog();
-                  var objectValue = var.GetObject();
+                  OzCatalog catalogItem = new OzCatalog();
+                  var objectValue = catalogValue.GetObject();
 
                   string catalog_id = objectValue.GetNamedString(OzConstants.CATALOG_INFO_CATALOG_ID);
 
-                  cfr.CatalogId = catalog_id;
-                  cfr.CatalogName = objectValue.GetNamedString(OzConstants.CATALOG_INFO_CATALOG_NAME);
-                  cfr.CreatedTime = objectValue.GetNamedString(OzConstants.CATALOG_INFO_CATALOG_CREATED);
-                  cfr.UpdatedTime = objectValue.GetNamedString(OzConstants.CATALOG_INFO_CATALOG_UPDATED);
+                  catalogItem.CatalogId = catalog_id;
+                  catalogItem.CatalogName = objectValue.GetNamedString(OzConstants.CATALOG_INFO_CATALOG_NAME);
+                  catalogItem.CreatedTime = objectValue.GetNamedString(OzConstants.CATALOG_INFO_CATALOG_CREATED);
+                  catalogItem.UpdatedTime = objectValue.GetNamedString(OzConstants.CATALOG_INFO_CATALOG_UPDATED);
 
                   // The link hrefs are joined onto mAPIRootURL, not mAPIBaseURL. This applies to
                   // both the assets and albums links.
-                  cfr.AssetUrl = mAPIRootURL + var.GetObject().GetNamedObject("links").GetNamedObject("/rels/assets").GetObject().GetNamedString("href");
-                  cfr.AlbumUrl = mAPIRootURL + var.GetObject().GetNamedObject("links").GetNamedObject("/rels/albums").GetObject().GetNamedString("href");
+                  catalogItem.AssetUrl = mAPIRootURL + catalogValue.GetObject().GetNamedObject("links").GetNamedObject("/rels/assets").GetObject().GetNamedString("href");
+                  catalogItem.AlbumUrl = mAPIRootURL + catalogValue.GetObject().GetNamedObject("links").GetNamedObject("/rels/albums").GetObject().GetNamedString("href");
                   
                   /* The value -1 indicates that we don't have the count yet */
-                  cfr.AlbumCount = -1;
+                  catalogItem.AlbumCount = -1;
                   
                   // The subtype is optional, so SubType stays unset when the key is absent.
                   if (objectValue.ContainsKey(OzConstants.CATALOG_INFO_CATALOG_SUBTYPE))
-                   cfr.SubType = objectValue.GetNamedString(OzConstants.CATALOG_INFO_CATALOG_SUBTYPE);
+                   catalogItem.SubType = objectValue.GetNamedString(OzConstants.CATALOG_INFO_CATALOG_SUBTYPE);
                  
 
                   
                   // Add throws if the same catalog id appears twice in the response.
-                  catalogList.Add(catalog_id, cfr);
+                  catalogList.Add(catalog_id, catalogItem);
                  }
 
                  DBManager.GetInstance().AddCatalogListToDatabase(catalogList);

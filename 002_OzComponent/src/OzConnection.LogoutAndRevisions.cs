@@ -235,8 +235,8 @@ namespace OzComponent
 
             // A null response was replaced by the empty error response above, so a network failure
             // also takes this error path and uses the retry count.
-            bool res = checkForOzError(Ozresponse, out ozerrortype, out ozerrorcode, out ozerrordetail);
-            if (res == true)
+            bool hasError = checkForOzError(Ozresponse, out ozerrortype, out ozerrorcode, out ozerrordetail);
+            if (hasError == true)
             {
                 //Need to handle OZ error
                 int retryCount = MAXSHARERETRYCOUNT;
@@ -509,8 +509,8 @@ namespace OzComponent
             double ozerrorcode = -1;
             JsonObject ozerrordetail = null;
 
-            bool res = checkForOzError(Ozresponse, out ozerrortype, out ozerrorcode, out ozerrordetail);
-            if (res == true)
+            bool hasError = checkForOzError(Ozresponse, out ozerrortype, out ozerrorcode, out ozerrordetail);
+            if (hasError == true)
             {
                 //Need to handle OZ error
 
@@ -595,8 +595,8 @@ namespace OzComponent
             double ozerrorcode = -1;
             JsonObject ozerrordetail = null;
 
-            bool res = checkForOzError(Ozresponse, out ozerrortype, out ozerrorcode, out ozerrordetail);
-            if (res == true)
+            bool hasError = checkForOzError(Ozresponse, out ozerrortype, out ozerrorcode, out ozerrordetail);
+            if (hasError == true)
             {
                 //Need to handle OZ error
                 int retryCount = MAXSHARERETRYCOUNT;
@@ -664,8 +664,8 @@ namespace OzComponent
             double ozerrorcode = -1;
             JsonObject ozerrordetail = null;
 
-            bool res = checkForOzError(Ozresponse, out ozerrortype, out ozerrorcode, out ozerrordetail);
-            if (res == true)
+            bool hasError = checkForOzError(Ozresponse, out ozerrortype, out ozerrorcode, out ozerrordetail);
+            if (hasError == true)
             {
                 //Need to handle OZ error
                 int retryCount = MAXSHARERETRYCOUNT;
@@ -734,8 +734,8 @@ namespace OzComponent
             double ozerrorcode = -1;
             JsonObject ozerrordetail = null;
 
-            bool res = checkForOzError(Ozresponse, out ozerrortype, out ozerrorcode, out ozerrordetail);
-            if (res == true)
+            bool hasError = checkForOzError(Ozresponse, out ozerrortype, out ozerrorcode, out ozerrordetail);
+            if (hasError == true)
             {
                 //Need to handle OZ error
                 int retryCount = MAXSHARERETRYCOUNT;

@@ -136,18 +136,18 @@ namespace OzComponent
 				{
 					JsonValue jsonValue = JsonValue.Parse(content.Substring(13));
 					JsonArray assetArray = jsonValue.GetObject().GetNamedArray(OzConstants.ASSET_INFO_ASSET_GROUP);
-					Dictionary<string, OzAsset> dictionary = new Dictionary<string, OzAsset>();
-					this.ParseForAssetInformation(assetArray, dictionary);
+					Dictionary<string, OzAsset> assets = new Dictionary<string, OzAsset>();
+					this.ParseForAssetInformation(assetArray, assets);
 					// An empty album keeps its previous thumbnail fields, but it is still written
 					// to the database and reported to listeners.
-					bool hasAssets = dictionary != null && dictionary.Count > 0;
+					bool hasAssets = assets != null && assets.Count > 0;
 					if (hasAssets)
 					{
 						// The thumbnail is the first entry the dictionary enumerates, using its 2x
 						// rendition link, which is never null because of the placeholder set
 						// during parsing.
-						albumItemInfo.ThumbAssetId = dictionary.ElementAt(0).Key;
-						albumItemInfo.ThumbAssetOzPath = dictionary.ElementAt(0).Value.Link2XRendition;
+						albumItemInfo.ThumbAssetId = assets.ElementAt(0).Key;
+						albumItemInfo.ThumbAssetOzPath = assets.ElementAt(0).Value.Link2XRendition;
 					}
 					DBManager.GetInstance().UpdateAlbumThumbInfoInDatabase(albumItemInfo);
 					EventRegistrationTokenTable<LoadAlbumInfoHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAlbumInfoRegistrations).InvocationList(albumItemInfo);
@@ -212,7 +212,7 @@ namespace OzComponent
 			// The catalog list is read from the database off the calling thread. An empty or null
 			// result, or one without this catalog, leaves the catalog unset, which the success
 			// path reports below.
-			IDictionary<string, OzCatalog> catalogDictionary = await Task.Run<IDictionary<string, OzCatalog>>(new Func<IDictionary<string, OzCatalog>>(OzConnection.GetCatalogDictionary1));
+			IDictionary<string, OzCatalog> catalogDictionary = await Task.Run<IDictionary<string, OzCatalog>>(OzConnection.GetCatalogDictionary);
 			OzCatalog catalog = null;
 			bool hasCatalogs = catalogDictionary != null && catalogDictionary.Count > 0;
 			if (hasCatalogs)
@@ -407,8 +407,8 @@ namespace OzComponent
 				this.NotifyLoadLoggedInUserInfoCompletion(null);
 				return;
 			}
-			string str = response.Content.ReadAsStringAsync().Result;
-			JsonValue loggedInUserValue = JsonValue.Parse(str);
+			string responseText = response.Content.ReadAsStringAsync().Result;
+			JsonValue loggedInUserValue = JsonValue.Parse(responseText);
 			bool hasError = loggedInUserValue.GetObject().ContainsKey("error");
 			if (hasError)
 			{
@@ -423,7 +423,7 @@ namespace OzComponent
 				// "SSO_OPTION" whatever its value.
 				this.IMSExchangeForAccessToken(stateInfo["scope"] as string);
 				ApplicationSettings.SetApplicationSettingsStringForKey("SSO_OPTION", stateInfo["scope"] as string);
-				this.LoadLoggedInUserInfo(str);
+				this.LoadLoggedInUserInfo(responseText);
 			}
 		}
 
@@ -432,12 +432,12 @@ namespace OzComponent
 			bool isFacebookScope = scope != null && scope.Equals("facebook");
 			if (isFacebookScope)
 			{
-				Dictionary<string, string> dictionary = new Dictionary<string, string>();
-				dictionary.Add("access_token", this.mAccessToken);
-				dictionary.Add(OzConstants.OZ_AUTHORIZATOIN_PARAMETERS_CLIENT_ID, this.ozClientId);
-				dictionary.Add(OzConstants.OZ_AUTHORIZATOIN_PARAMETERS_CLIENT_SECRET, this.ozClientSecret);
+				Dictionary<string, string> parameters = new Dictionary<string, string>();
+				parameters.Add("access_token", this.mAccessToken);
+				parameters.Add(OzConstants.OZ_AUTHORIZATOIN_PARAMETERS_CLIENT_ID, this.ozClientId);
+				parameters.Add(OzConstants.OZ_AUTHORIZATOIN_PARAMETERS_CLIENT_SECRET, this.ozClientSecret);
 				string url = this.mIMSBaseURL + "/ims/exchange/access_token";
-				NetworkManager.GetInstance().SendPostRequest(url, dictionary, this.HandleIMSExchangeForAccessTokenResponse, null);
+				NetworkManager.GetInstance().SendPostRequest(url, parameters, this.HandleIMSExchangeForAccessTokenResponse, null);
 			}
 		}
 
@@ -461,8 +461,8 @@ namespace OzComponent
 			bool isSuccess = response != null && response.IsSuccessStatusCode && (int)response.StatusCode == 200;
 			if (isSuccess)
 			{
-				string str = response.Content.ReadAsStringAsync().Result;
-				JsonValue jsonValue = JsonValue.Parse(str);
+				string responseText = response.Content.ReadAsStringAsync().Result;
+				JsonValue jsonValue = JsonValue.Parse(responseText);
 				bool hasError = jsonValue.GetObject().ContainsKey("error");
 				if (!hasError)
 				{
@@ -491,8 +491,8 @@ namespace OzComponent
 			{
 				return;
 			}
-			string str = response.Content.ReadAsStringAsync().Result;
-			JsonValue jsonValue = JsonValue.Parse(str);
+			string responseText = response.Content.ReadAsStringAsync().Result;
+			JsonValue jsonValue = JsonValue.Parse(responseText);
 			if (!jsonValue.GetObject().ContainsKey("facebook_token"))
 			{
 				return;
@@ -516,8 +516,8 @@ namespace OzComponent
 				}
 				return;
 			}
-			string httpResponseMessage = response.Content.ReadAsStringAsync().Result;
-			JsonValue jsonValue = JsonValue.Parse(httpResponseMessage);
+			string responseText = response.Content.ReadAsStringAsync().Result;
+			JsonValue jsonValue = JsonValue.Parse(responseText);
 			// An error reply signs the user out only while the user is still signed in, and it
 			// drops any request that was waiting for a new token.
 			bool hasError = jsonValue.GetObject().ContainsKey("error");
@@ -673,18 +673,18 @@ namespace OzComponent
 		/// be parsed at all (message "Unknown", code -1). A null or empty body returns false, so
 		/// callers must test for null content themselves.
 		/// </summary>
-		private bool checkForOzError(string httpResponseMessage, out string message, out double errorCode, out JsonObject errorJsonObject)
+		private bool checkForOzError(string responseText, out string message, out double errorCode, out JsonObject errorJsonObject)
 		{
 			bool result = false;
 			message = null;
 			errorCode = -1.0;
 			errorJsonObject = null;
-			bool hasContent = httpResponseMessage != null && httpResponseMessage.Length > 0;
+			bool hasContent = responseText != null && responseText.Length > 0;
 			if (hasContent)
 			{
 				try
 				{
-					JsonValue jsonValue = JsonValue.Parse(httpResponseMessage.Substring(13));
+					JsonValue jsonValue = JsonValue.Parse(responseText.Substring(13));
 					bool hasErrors = jsonValue.GetObject().ContainsKey("errors");
 					if (hasErrors)
 					{
@@ -720,7 +720,7 @@ namespace OzComponent
 			return result;
 		}
 
-		private static IDictionary<string, OzCatalog> GetCatalogDictionary1()
+		private static IDictionary<string, OzCatalog> GetCatalogDictionary()
 		{
 			return DBManager.GetInstance().GetAllCatalogs();
 		}

@@ -50,23 +50,23 @@ namespace OzComponent
                 WebAuthenticationResult authResult = await WebAuthenticationBroker.AuthenticateAsync(WebAuthenticationOptions.None, authorizeUri);
                 if (authResult.ResponseStatus == WebAuthenticationStatus.Success)
                 {
-                    string str2 = string.Empty;
+                    string code = string.Empty;
                     Uri resultUri = new Uri(authResult.ResponseData);
-                    string[] strArray = resultUri.Query.Split(new char[] { '?' });
+                    string[] queryParts = resultUri.Query.Split(new char[] { '?' });
                     // Query keeps its leading '?', so element 1 of the split is everything after
                     // it; a callback with no query string makes this index throw, which the catch
                     // below turns into a null login event.
-                    string[] strArray2 = strArray[1].Split(new char[] { '&' });
-                    if (strArray2.Length > 0)
+                    string[] pairs = queryParts[1].Split(new char[] { '&' });
+                    if (pairs.Length > 0)
                     {
-                        for (int i = 0; i < strArray2.Length; i++)
+                        for (int i = 0; i < pairs.Length; i++)
                         {
                             // Only the first "code" pair is taken, and the value stops at its
-                            // first '='. If no pair matches, str2 stays empty and is still sent to
+                            // first '='. If no pair matches, code stays empty and is still sent to
                             // the token endpoint.
-                            if (strArray2[i].Split(new char[] { '=' })[0].Equals("code"))
+                            if (pairs[i].Split(new char[] { '=' })[0].Equals("code"))
                             {
-                                str2 = strArray2[i].Split(new char[] { '=' })[1];
+                                code = pairs[i].Split(new char[] { '=' })[1];
                                 break;
                             }
                         }
@@ -74,25 +74,25 @@ namespace OzComponent
                     // The code value is checked for "access_denied" rather than a separate error
                     // parameter; a match raises the login event with null and skips the token
                     // request.
-                    if (str2.Contains("access_denied"))
+                    if (code.Contains("access_denied"))
                     {
                         EventRegistrationTokenTable<LoggedInHandler>.GetOrCreateEventRegistrationTokenTable(ref loggedInTokenTable).InvocationList.Invoke(null);
                         return;
                     }
-                    Dictionary<string, object> dictionary = new Dictionary<string, object>();
+                    Dictionary<string, object> requestParameters = new Dictionary<string, object>();
                     // mAccessToken is always null here, since a non-null token returns above; this
                     // dictionary travels to HandleLoginOzResponse as its state.
-                    dictionary.Add("accessToken", mAccessToken);
-                    dictionary.Add("scope", "CreateAccount");
-                    Dictionary<string, string> dictionary2 = new Dictionary<string, string>();
-                    dictionary2.Add(OzConstants.OZ_AUTHORIZATOIN_PARAMETERS_CODE, str2);
-                    dictionary2.Add(OzConstants.OZ_AUTHORIZATOIN_PARAMETERS_CLIENT_ID, ozClientId);
-                    dictionary2.Add(OzConstants.OZ_AUTHORIZATOIN_PARAMETERS_CLIENT_SECRET, ozClientSecret);
-                    dictionary2.Add(OzConstants.OZ_AUTHORIZATOIN_PARAMETERS_GRANT_TYPE, OzConstants.OZ_AUTHORIZATION_TYPE);
-                    string appendUrl = mIMSBaseURL + "/ims/token/v1";
+                    requestParameters.Add("accessToken", mAccessToken);
+                    requestParameters.Add("scope", "CreateAccount");
+                    Dictionary<string, string> authorizationParameters = new Dictionary<string, string>();
+                    authorizationParameters.Add(OzConstants.OZ_AUTHORIZATOIN_PARAMETERS_CODE, code);
+                    authorizationParameters.Add(OzConstants.OZ_AUTHORIZATOIN_PARAMETERS_CLIENT_ID, ozClientId);
+                    authorizationParameters.Add(OzConstants.OZ_AUTHORIZATOIN_PARAMETERS_CLIENT_SECRET, ozClientSecret);
+                    authorizationParameters.Add(OzConstants.OZ_AUTHORIZATOIN_PARAMETERS_GRANT_TYPE, OzConstants.OZ_AUTHORIZATION_TYPE);
+                    string tokenUrl = mIMSBaseURL + "/ims/token/v1";
                     // The request is started without being awaited, so the method returns before
                     // the token response arrives and HandleLoginOzResponse reports the outcome.
-                    NetworkManager.GetInstance().SendPostRequest(appendUrl, dictionary2, HandleLoginOzResponse, dictionary);
+                    NetworkManager.GetInstance().SendPostRequest(tokenUrl, authorizationParameters, HandleLoginOzResponse, requestParameters);
                 }
                 else if (authResult.ResponseStatus == WebAuthenticationStatus.ErrorHttp)
                 {

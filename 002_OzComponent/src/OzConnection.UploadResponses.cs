@@ -21,10 +21,10 @@ namespace OzComponent
             {
                 responseString = response.Content.ReadAsStringAsync().Result;
             }
-            string  errorCode = null;
-            double apiVersion = -1;
+            string  errorMessage = null;
+            double errorCode = -1;
             JsonObject jsonErrorObject = null;
-            bool hasErrorOccured = checkForOzError(responseString, out errorCode, out apiVersion,out jsonErrorObject);
+            bool hasErrorOccured = checkForOzError(responseString, out errorMessage, out errorCode,out jsonErrorObject);
                 
             if (hasErrorOccured)
             {
@@ -108,8 +108,8 @@ namespace OzComponent
             // The default is used only when there is neither a response nor an ERROR_MESSAGE
             // entry. In that case checkForOzError parses it and reports an error.
             string responseString = loadEmptyErrorResponse();
-            string errorCode = null;
-            double apiVersion = -1;
+            string errorMessage = null;
+            double errorCode = -1;
             JsonObject jsonErrorObject = null;
             bool hasErrorOccured = false;
             
@@ -119,12 +119,12 @@ namespace OzComponent
             }
             else if (stateInfo.ContainsKey("ERROR_MESSAGE"))
             {
-                errorCode = stateInfo["ERROR_MESSAGE"] as string;
+                errorMessage = stateInfo["ERROR_MESSAGE"] as string;
             }
 
-            if (errorCode == null)
+            if (errorMessage == null)
             {
-                hasErrorOccured = checkForOzError(responseString, out errorCode, out apiVersion, out jsonErrorObject);
+                hasErrorOccured = checkForOzError(responseString, out errorMessage, out errorCode, out jsonErrorObject);
             }
             else
             {
@@ -157,7 +157,7 @@ namespace OzComponent
                     ShareCompletionHandler tempShareCompletionEvent = EventRegistrationTokenTable<ShareCompletionHandler>.GetOrCreateEventRegistrationTokenTable(ref shareCompletionHandlerTokens).InvocationList;
                     if (tempShareCompletionEvent != null)
                         tempShareCompletionEvent(stateInfo["shareId"] as string,
-                            errorCode, null);
+                            errorMessage, null);
 
                 }
                 else 
@@ -218,10 +218,10 @@ namespace OzComponent
             {
                 responseString = response.Content.ReadAsStringAsync().Result;
             }
-            string errorCode = null;
-            double apiVersion = -1;
+            string errorMessage = null;
+            double errorCode = -1;
             JsonObject jsonErrorObject = null;
-            bool hasErrorOccured = checkForOzError(responseString, out errorCode, out apiVersion, out jsonErrorObject);
+            bool hasErrorOccured = checkForOzError(responseString, out errorMessage, out errorCode, out jsonErrorObject);
                 
             if (hasErrorOccured)
             {
@@ -240,7 +240,7 @@ namespace OzComponent
                     ShareCompletionHandler tempShareCompletionEvent = EventRegistrationTokenTable<ShareCompletionHandler>.GetOrCreateEventRegistrationTokenTable(ref shareCompletionHandlerTokens).InvocationList;
                         if (tempShareCompletionEvent != null)
                         tempShareCompletionEvent(stateInfo["shareId"] as string,
-                            errorCode, null);
+                            errorMessage, null);
                 }
                 else
                 {
@@ -282,10 +282,10 @@ namespace OzComponent
             {
                 responseString = response.Content.ReadAsStringAsync().Result;
             }
-            string errorCode = null;
-            double apiVersion = -1;
+            string errorMessage = null;
+            double errorCode = -1;
             JsonObject jsonErrorObject = null;
-            bool hasErrorOccured = checkForOzError(responseString, out errorCode, out apiVersion, out jsonErrorObject);
+            bool hasErrorOccured = checkForOzError(responseString, out errorMessage, out errorCode, out jsonErrorObject);
 
             if (hasErrorOccured)
             {
@@ -304,7 +304,7 @@ namespace OzComponent
                     ShareCompletionHandler tempShareCompletionEvent = EventRegistrationTokenTable<ShareCompletionHandler>.GetOrCreateEventRegistrationTokenTable(ref shareCompletionHandlerTokens).InvocationList;
                     if (tempShareCompletionEvent != null)
                         tempShareCompletionEvent(stateInfo["shareId"] as string,
-                            errorCode, null);
+                            errorMessage, null);
                 }
                 else
                 {
@@ -345,10 +345,10 @@ namespace OzComponent
             {
                 responseString = response.Content.ReadAsStringAsync().Result;
             }
-            string errorCode = null;
-            double apiVersion = -1;
+            string errorMessage = null;
+            double errorCode = -1;
             JsonObject jsonErrorObject = null;
-            bool hasErrorOccured = checkForOzError(responseString, out errorCode, out apiVersion, out jsonErrorObject);
+            bool hasErrorOccured = checkForOzError(responseString, out errorMessage, out errorCode, out jsonErrorObject);
 
             if (hasErrorOccured)
             {
@@ -367,7 +367,7 @@ namespace OzComponent
                     ShareCompletionHandler tempShareCompletionEvent = EventRegistrationTokenTable<ShareCompletionHandler>.GetOrCreateEventRegistrationTokenTable(ref shareCompletionHandlerTokens).InvocationList;
                     if (tempShareCompletionEvent != null)
                         tempShareCompletionEvent(stateInfo["shareId"] as string,
-                            errorCode, null);
+                            errorMessage, null);
                 }
                 else
                 {
@@ -417,10 +417,10 @@ namespace OzComponent
             {
                 responseString = response.Content.ReadAsStringAsync().Result;
             }
-            string errorCode = null;
-            double apiVersion = -1;
+            string errorMessage = null;
+            double errorCode = -1;
             JsonObject jsonErrorObject = null;
-            bool hasErrorOccured = checkForOzError(responseString, out errorCode, out apiVersion, out jsonErrorObject);
+            bool hasErrorOccured = checkForOzError(responseString, out errorMessage, out errorCode, out jsonErrorObject);
 
             if (hasErrorOccured)
             {
@@ -439,7 +439,7 @@ namespace OzComponent
                     ShareCompletionHandler tempShareCompletionEvent = EventRegistrationTokenTable<ShareCompletionHandler>.GetOrCreateEventRegistrationTokenTable(ref shareCompletionHandlerTokens).InvocationList;
                     if (tempShareCompletionEvent != null)
                         tempShareCompletionEvent(stateInfo["shareId"] as string,
-                            errorCode, null);
+                            errorMessage, null);
                 }
                 else
                 {
@@ -631,10 +631,10 @@ namespace OzComponent
             {
                 responseString = response.Content.ReadAsStringAsync().Result;
             }
-            string errorCode = null;
-            double apiVersion = -1;
+            string errorMessage = null;
+            double errorCode = -1;
             JsonObject jsonErrorObject = null;
-            bool hasErrorOccured = checkForOzError(responseString, out errorCode, out apiVersion, out jsonErrorObject);
+            bool hasErrorOccured = checkForOzError(responseString, out errorMessage, out errorCode, out jsonErrorObject);
                 
             // Only success notifies listeners. A failure is not reported here.
             if (!hasErrorOccured)
