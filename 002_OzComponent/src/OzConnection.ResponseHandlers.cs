@@ -724,30 +724,5 @@ namespace OzComponent
 		{
 			return DBManager.GetInstance().GetAllCatalogs();
 		}
-
-		private static IDictionary<string, OzCatalog> GetCatalogDictionary2()
-		{
-			return DBManager.GetInstance().GetAllCatalogs();
-		}
-
-		private static IDictionary<string, OzCatalog> GetCatalogDictionary3()
-		{
-			return DBManager.GetInstance().GetAllCatalogs();
-		}
-
-		private static IDictionary<string, OzCatalog> GetCatalogDictionary4()
-		{
-			return DBManager.GetInstance().GetAllCatalogs();
-		}
-
-		private static IDictionary<string, OzCatalog> GetCatalogDictionary5()
-		{
-			return DBManager.GetInstance().GetAllCatalogs();
-		}
-
-		private static IDictionary<string, OzCatalog> GetCatalogDictionary6()
-		{
-			return DBManager.GetInstance().GetAllCatalogs();
-		}
 	}
 }
