@@ -314,7 +314,7 @@ namespace OzComponent
                 httpClient.DefaultRequestHeaders.Add("user-agent", "PSExpress%28" + appVersion + "%3BNA%3BNA%3BWindows%3B8.0%29");
 
                 httpClient.DefaultRequestHeaders.Remove("user-agent");
-                bool worked = httpClient.DefaultRequestHeaders.TryAddWithoutValidation("user-agent", userAgentString);
+                httpClient.DefaultRequestHeaders.TryAddWithoutValidation("user-agent", userAgentString);
             }
             catch (Exception e)
             {

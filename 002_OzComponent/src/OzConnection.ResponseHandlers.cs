@@ -18,8 +18,7 @@ namespace OzComponent
 		private void HandleLoadAssetInformationOzResponse(HttpResponseMessage response, IDictionary<string, object> stateInfo)
 		{
 			string content = null;
-			bool hasResponse = response != null;
-			if (hasResponse)
+			if (response != null)
 			{
 				content = response.Content.ReadAsStringAsync().Result;
 			}
@@ -44,8 +43,7 @@ namespace OzComponent
 					(stateInfo["shareProperties"] as IDictionary<string, string>)["LINK_LATEST_REVISION"] = null;
 					(stateInfo["shareProperties"] as IDictionary<string, string>)["OZ_ASSET_ID"] = (stateInfo["assetId"] as string);
 					ShareHelper2.deleteImages(stateInfo["shareId"] as string);
-					bool hasShareHandlers = EventRegistrationTokenTable<ShareCompletionHandler>.GetOrCreateEventRegistrationTokenTable(ref this.shareCompletionHandlerTokens).InvocationList != null;
-					if (hasShareHandlers)
+					if (EventRegistrationTokenTable<ShareCompletionHandler>.GetOrCreateEventRegistrationTokenTable(ref this.shareCompletionHandlerTokens).InvocationList != null)
 					{
 						EventRegistrationTokenTable<ShareCompletionHandler>.GetOrCreateEventRegistrationTokenTable(ref this.shareCompletionHandlerTokens).InvocationList(stateInfo["shareId"] as string, "", null);
 					}
@@ -112,8 +110,7 @@ namespace OzComponent
 		{
 			OzAlbum albumItemInfo = stateInfo["albumItem"] as OzAlbum;
 			string content = null;
-			bool hasResponse = response != null;
-			if (hasResponse)
+			if (response != null)
 			{
 				content = response.Content.ReadAsStringAsync().Result;
 			}
@@ -124,8 +121,7 @@ namespace OzComponent
 			bool isFailed = hasError || content == null;
 			if (isFailed)
 			{
-				bool hasAlbumInfoHandlers = EventRegistrationTokenTable<LoadAlbumInfoHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAlbumInfoRegistrations).InvocationList != null;
-				if (hasAlbumInfoHandlers)
+				if (EventRegistrationTokenTable<LoadAlbumInfoHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAlbumInfoRegistrations).InvocationList != null)
 				{
 					EventRegistrationTokenTable<LoadAlbumInfoHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAlbumInfoRegistrations).InvocationList(albumItemInfo);
 				}
@@ -163,8 +159,7 @@ namespace OzComponent
 		private void HandleLoadAlbumCountInformationOzResponse(HttpResponseMessage response, IDictionary<string, object> stateInfo)
 		{
 			string content = null;
-			bool hasResponse = response != null;
-			if (hasResponse)
+			if (response != null)
 			{
 				content = response.Content.ReadAsStringAsync().Result;
 			}
@@ -176,8 +171,7 @@ namespace OzComponent
 			bool isFailed = hasError || content == null;
 			if (isFailed)
 			{
-				bool hasCountHandlers = EventRegistrationTokenTable<LoadAssetCountInAlbumHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAssetCountInAlbumRegistrations).InvocationList != null;
-				if (hasCountHandlers)
+				if (EventRegistrationTokenTable<LoadAssetCountInAlbumHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAssetCountInAlbumRegistrations).InvocationList != null)
 				{
 					// A failed count is reported as 0 assets, and the stored album count is left
 					// as it was.
@@ -189,8 +183,7 @@ namespace OzComponent
 				JsonValue jsonValue = JsonValue.Parse(content.Substring(13));
 				albumItemInfo.CountOfAssets = (int)jsonValue.GetObject().GetNamedNumber(OzConstants.ALBUM_INFO_ASSET_COUNT);
 				DBManager.GetInstance().UpdateAlbumCountInDatabase(albumItemInfo);
-				bool hasCountHandlers = EventRegistrationTokenTable<LoadAssetCountInAlbumHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAssetCountInAlbumRegistrations).InvocationList != null;
-				if (hasCountHandlers)
+				if (EventRegistrationTokenTable<LoadAssetCountInAlbumHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAssetCountInAlbumRegistrations).InvocationList != null)
 				{
 					EventRegistrationTokenTable<LoadAssetCountInAlbumHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAssetCountInAlbumRegistrations).InvocationList((string)stateInfo["catalogId"], ((OzAlbum)stateInfo["albumItem"]).AlbumId, albumItemInfo.CountOfAssets);
 				}
@@ -200,8 +193,7 @@ namespace OzComponent
 		private async void HandleLoadAlbumsCountInCatalogOzResponse(HttpResponseMessage response, IDictionary<string, object> stateInfo)
 		{
 			string responseText = null;
-			bool hasResponse = response != null;
-			if (hasResponse)
+			if (response != null)
 			{
 				responseText = response.Content.ReadAsStringAsync().Result;
 			}
@@ -222,8 +214,7 @@ namespace OzComponent
 			bool isFailed = hasError || responseText == null;
 			if (isFailed)
 			{
-				bool hasAlbumCountHandlers = EventRegistrationTokenTable<LoadAlbumCountInCatalogHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAlbumCountTokens).InvocationList != null;
-				if (hasAlbumCountHandlers)
+				if (EventRegistrationTokenTable<LoadAlbumCountInCatalogHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAlbumCountTokens).InvocationList != null)
 				{
 					EventRegistrationTokenTable<LoadAlbumCountInCatalogHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAlbumCountTokens).InvocationList(stateInfo["catalogId"] as string, -1);
 				}
@@ -233,8 +224,7 @@ namespace OzComponent
 				try
 				{
 					JsonValue jsonValue = JsonValue.Parse(responseText.Substring(13));
-					bool isCatalogMissing = catalog == null;
-					if (isCatalogMissing)
+					if (catalog == null)
 					{
 						DebugHelper.SendDebugNotification("HandleLoadAlbumsCountInCatalogOzResponse: catalogDictionary is empty");
 						// A missing catalog is reported with an empty catalog id and a count of 0,
@@ -248,8 +238,7 @@ namespace OzComponent
 						// example, a total_count of 5 is saved and reported as 6.
 						catalog.AlbumCount = totalCount + 1;
 						DBManager.GetInstance().UpdateAlbumCountForACatalogInDatabase(catalog);
-						bool hasAlbumCountHandlers = EventRegistrationTokenTable<LoadAlbumCountInCatalogHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAlbumCountTokens).InvocationList != null;
-						if (hasAlbumCountHandlers)
+						if (EventRegistrationTokenTable<LoadAlbumCountInCatalogHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAlbumCountTokens).InvocationList != null)
 						{
 							EventRegistrationTokenTable<LoadAlbumCountInCatalogHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAlbumCountTokens).InvocationList(catalog.CatalogId, catalog.AlbumCount);
 						}
@@ -360,8 +349,7 @@ namespace OzComponent
 
 		private void NotifyLoadAlbumsInCatalogCompletion(IDictionary<string, OzAsset> assetDictionary, int pageNo)
 		{
-			bool hasAssetListHandlers = EventRegistrationTokenTable<LoadAssetListHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAssetListRegistrations).InvocationList != null;
-			if (hasAssetListHandlers)
+			if (EventRegistrationTokenTable<LoadAssetListHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAssetListRegistrations).InvocationList != null)
 			{
 				EventRegistrationTokenTable<LoadAssetListHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAssetListRegistrations).InvocationList(assetDictionary, pageNo);
 			}
@@ -389,8 +377,7 @@ namespace OzComponent
 
 		private void NotifyLoadAssetCompletion(string assetId, string imageFilePath)
 		{
-			bool hasAssetHandlers = EventRegistrationTokenTable<LoadAssetHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAssetRegistrations).InvocationList != null;
-			if (hasAssetHandlers)
+			if (EventRegistrationTokenTable<LoadAssetHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAssetRegistrations).InvocationList != null)
 			{
 				EventRegistrationTokenTable<LoadAssetHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAssetRegistrations).InvocationList(assetId, imageFilePath);
 			}
@@ -443,14 +430,7 @@ namespace OzComponent
 
 		public void ValidateAndRefreshCurrentAccessToken()
 		{
-			string url = string.Concat(new string[]
-			{
-				this.mIMSBaseURL,
-				"/ims/validate_token/v1?client_id=",
-				this.ozClientId,
-				"&token=",
-				this.mAccessToken
-			});
+			string url = this.mIMSBaseURL + "/ims/validate_token/v1?client_id=" + this.ozClientId + "&token=" + this.mAccessToken;
 			NetworkManager.GetInstance().SendGetRequest(url, this.HandleValidateAndRefreshCurrentAccessTokenOzResponse, null);
 		}
 
@@ -467,15 +447,13 @@ namespace OzComponent
 				if (!hasError)
 				{
 					bool isValid = jsonValue.GetObject().GetNamedBoolean("valid");
-					bool hasValidateHandlers = EventRegistrationTokenTable<ValidateAndRefreshCurrentAccessTokenHandler>.GetOrCreateEventRegistrationTokenTable(ref this.validateAccessTokenRegistrations).InvocationList != null;
-					if (hasValidateHandlers)
+					if (EventRegistrationTokenTable<ValidateAndRefreshCurrentAccessTokenHandler>.GetOrCreateEventRegistrationTokenTable(ref this.validateAccessTokenRegistrations).InvocationList != null)
 					{
 						// Listeners learn whether the token is valid before any refresh starts. An
 						// invalid token then triggers a refresh with no request kept for replay.
 						EventRegistrationTokenTable<ValidateAndRefreshCurrentAccessTokenHandler>.GetOrCreateEventRegistrationTokenTable(ref this.validateAccessTokenRegistrations).InvocationList(isValid);
 					}
-					bool isInvalid = !isValid;
-					if (isInvalid)
+					if (!isValid)
 					{
 						this.RefreshAccessToken(null);
 					}
@@ -552,8 +530,7 @@ namespace OzComponent
 				// A request that failed for want of a token is resent with the new access token.
 				// Without one, user info is reloaded instead. Either way, the saved request is
 				// cleared so it runs at most once.
-				bool hasFailedCall = this.backupFailedCall != null;
-				if (hasFailedCall)
+				if (this.backupFailedCall != null)
 				{
 					NetworkManager.GetInstance().MakeHttpCall(this.backupFailedCall, this.mAccessToken);
 				}
@@ -578,23 +555,14 @@ namespace OzComponent
 			{
 				string key = keyValuePair.Key;
 				string value = keyValuePair.Value;
-				bool appendFirst = isFirst;
-				if (appendFirst)
+				if (isFirst)
 				{
 					text = key + "=" + value;
 					isFirst = false;
 				}
 				else
 				{
-					string str = text;
-					text = string.Concat(new string[]
-					{
-						str,
-						"&",
-						key,
-						"=",
-						value
-					});
+					text = text + "&" + key + "=" + value;
 				}
 			}
 			return text;
@@ -617,8 +585,7 @@ namespace OzComponent
 				ozAssetInfo.UpdatedTime = assetValue.GetObject().GetNamedString(OzConstants.ASSET_INFO_ASSET_UPDATED_TIME);
 				ozAssetInfo.CreatedTime = assetValue.GetObject().GetNamedString(OzConstants.ASSET_INFO_ASSET_CREATED_TIME);
 				JsonObject payload = assetValue.GetObject().GetNamedObject(OzConstants.ASSET_INFO_ASSET_PAYLOAD);
-				bool hasPayload = payload != null;
-				if (hasPayload)
+				if (payload != null)
 				{
 					// Height and width are optional and stay at their defaults when they are
 					// absent.
@@ -634,8 +601,7 @@ namespace OzComponent
 					}
 				}
 				JsonObject links = assetValue.GetObject().GetNamedObject(OzConstants.ASSET_INFO_ASSET_LINKS);
-				bool hasLinks = links != null;
-				if (hasLinks)
+				if (links != null)
 				{
 					bool has144Rendition = links.GetObject().ContainsKey(OzConstants.ASSET_INFO_ASSET_LINKS_RENDITION_144) && links.GetObject().GetNamedObject(OzConstants.ASSET_INFO_ASSET_LINKS_RENDITION_144) != null;
 					if (has144Rendition)
@@ -653,13 +619,11 @@ namespace OzComponent
 				{
 					// Missing rendition links fall back to a bundled placeholder image, so callers
 					// never see a null link for a newly added asset.
-					bool lacks144Rendition = ozAssetInfo.Link144Rendition == null;
-					if (lacks144Rendition)
+					if (ozAssetInfo.Link144Rendition == null)
 					{
 						ozAssetInfo.Link144Rendition = "ms-appx:///Assets/Preview_thumb.png";
 					}
-					bool lacks2XRendition = ozAssetInfo.Link2XRendition == null;
-					if (lacks2XRendition)
+					if (ozAssetInfo.Link2XRendition == null)
 					{
 						ozAssetInfo.Link2XRendition = "ms-appx:///Assets/Preview_thumb.png";
 					}
