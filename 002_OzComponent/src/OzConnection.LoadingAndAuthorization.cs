@@ -131,7 +131,7 @@ namespace OzComponent
             // An album not stored gives an empty page, as an unknown catalog does for albums.
             if (albumDictionary == null || !albumDictionary.TryGetValue(albumId, out ozAlbum))
             {
-                this.NotifyLoadAlbumsInCatalogCompletion(new Dictionary<string, OzAsset>(), pageNo);
+                this.NotifyLoadAssetsInAlbumCompletion(new Dictionary<string, OzAsset>(), pageNo);
                 return;
             }
 
@@ -148,7 +148,7 @@ namespace OzComponent
 
             if (pageNo > totalPage)
             {
-                this.NotifyLoadAlbumsInCatalogCompletion(new Dictionary<string, OzAsset>(), pageNo);
+                this.NotifyLoadAssetsInAlbumCompletion(new Dictionary<string, OzAsset>(), pageNo);
                 return;
             }
             
@@ -156,7 +156,7 @@ namespace OzComponent
 
             if (assetDictionary != null && assetDictionary.Count > 0 && assetDictionary.Count == lastPageSize)
             {
-                this.NotifyLoadAlbumsInCatalogCompletion(assetDictionary, pageNo);
+                this.NotifyLoadAssetsInAlbumCompletion(assetDictionary, pageNo);
                 return;
             }
             else

@@ -272,7 +272,7 @@ namespace OzComponent
 					DBManager.GetInstance().UpdateAlbumNextUrlInDatabase(albumItem);
 				});
 			}
-			this.NotifyLoadAlbumsInCatalogCompletion(assets, (int)stateInfo["pageNo"]);
+			this.NotifyLoadAssetsInAlbumCompletion(assets, (int)stateInfo["pageNo"]);
 		}
 
 		/// <summary>
@@ -347,7 +347,7 @@ namespace OzComponent
 			return mAPIRootURL + page.GetNamedObject(OzConstants.ALBUM_INFO_ALBUM_LINKS).GetNamedObject("next").GetNamedString(OzConstants.ASSET_INFO_ASSET_LINKS_HREF);
 		}
 
-		private void NotifyLoadAlbumsInCatalogCompletion(IDictionary<string, OzAsset> assetDictionary, int pageNo)
+		private void NotifyLoadAssetsInAlbumCompletion(IDictionary<string, OzAsset> assetDictionary, int pageNo)
 		{
 			if (EventRegistrationTokenTable<LoadAssetListHandler>.GetOrCreateEventRegistrationTokenTable(ref this.loadAssetListRegistrations).InvocationList != null)
 			{
