@@ -569,19 +569,13 @@ namespace OzComponent
 
         private void HandleLoggedInUserInfoOzResponse(string response)
         {
-            string responseString = null;
-            if (response != null)
-            {
-                responseString = response;
-            }
-
             // The user is marked as logged in before parsing, so this flag is set even when
             // parsing fails.
             isUserloggedOut = false;
             
             try
             {
-                var jsonResponse = JsonValue.Parse(responseString);
+                var jsonResponse = JsonValue.Parse(response);
             
                 CurrentAccountInfo = new OzAccount();
                 CurrentAccountInfo.AccountId    = jsonResponse.GetObject().GetNamedString(OzConstants.ACCOUNT_INFO_ACCOUNT_ID);

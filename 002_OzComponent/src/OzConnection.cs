@@ -296,7 +296,6 @@ namespace OzComponent
         /// </summary>
         public void LoadLoggedInUserInfo(Boolean forceRefresh, String response)
         {
-            String accountInfo = null;
             if (CurrentAccountInfo == null || forceRefresh)
             {
                 if (response == null)
@@ -311,8 +310,7 @@ namespace OzComponent
             }
             else
             {
-                accountInfo = CurrentAccountInfo.FullName;
-                NotifyLoadLoggedInUserInfoCompletion(accountInfo);
+                NotifyLoadLoggedInUserInfoCompletion(CurrentAccountInfo.FullName);
             }
         }
 
