@@ -252,7 +252,6 @@ namespace OzComponent
 			}
 		}
 
-		[DebuggerStepThrough]
 		/// <summary>
 		/// Parses one page of an album's assets, stores it with the album's link to the next page
 		/// and hands it to the listeners; a failed page reaches them empty.
@@ -355,7 +354,6 @@ namespace OzComponent
 			}
 		}
 
-		[DebuggerStepThrough]
 		/// <summary>
 		/// Saves a downloaded rendition in the temporary folder as "assetId_rendition" and hands
 		/// its path to the listeners, or null when the download failed.
