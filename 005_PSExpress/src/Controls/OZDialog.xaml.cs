@@ -308,25 +308,22 @@ namespace PSExpress.Controls
             if (albumsInfo != null && albumsInfo.Count() > 0)
             {
                
-                if (albumsInfo.Count() > 0)
+                foreach (var item in albumsInfo)
                 {
-                    foreach (var item in albumsInfo)
-                    {
-                        ComboBoxItem cmBoxItem = new ComboBoxItem();
-                        cmBoxItem.Content = item.Value.AlbumName;
-                        cmBoxItem.Tag = item.Value.AlbumId;
-                        OzAlbumComboBox.Items.Add(cmBoxItem);
-                    }
-                    if (OzAlbumComboBox.Items.Count < albumCount)
-                    {
-                        OzConnection.GetInstance().LoadAlbumListHandlerEvent += LoadAlbumsListHandler;
-                        OzConnection.GetInstance().LoadAlbumsInCatalog((OzCatalogComboBox.SelectedItem as ComboBoxItem).Tag as String, pageNo + 1);
-                        return;
-                    }
-                    // The connecting state ends only when at least one album was listed.
-                    OzAlbumComboBox.SelectedIndex = 0;
-                    UIChangeWhileConnecting(false);
+                    ComboBoxItem cmBoxItem = new ComboBoxItem();
+                    cmBoxItem.Content = item.Value.AlbumName;
+                    cmBoxItem.Tag = item.Value.AlbumId;
+                    OzAlbumComboBox.Items.Add(cmBoxItem);
                 }
+                if (OzAlbumComboBox.Items.Count < albumCount)
+                {
+                    OzConnection.GetInstance().LoadAlbumListHandlerEvent += LoadAlbumsListHandler;
+                    OzConnection.GetInstance().LoadAlbumsInCatalog((OzCatalogComboBox.SelectedItem as ComboBoxItem).Tag as String, pageNo + 1);
+                    return;
+                }
+                // The connecting state ends only when at least one album was listed.
+                OzAlbumComboBox.SelectedIndex = 0;
+                UIChangeWhileConnecting(false);
                 
             }
             else
